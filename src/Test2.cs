@@ -1,0 +1,7 @@
+using UnityEngine;
+
+/// <summary>
+/// Adds nothing to Test.
+/// </summary>
+public class Test2 : Test {
+}

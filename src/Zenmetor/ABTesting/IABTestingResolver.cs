@@ -1,0 +1,10 @@
+namespace Zenmetor.ABTesting
+{
+    /// <summary>
+    /// Gives an ABTestingResolution for callers.
+    /// </summary>
+    public interface IABTestingResolver
+    {
+        ABTestingResolution Resolve();
+    }
+}
