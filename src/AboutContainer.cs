@@ -2,8 +2,8 @@ using UnityEngine;
 using Zenmetor.Localization;
 using Zenmetor.UnityBuildSystem;
 
-using AGlucnTools;
-using AJavaTools;
+using static AGlucnTools;
+using static AJavaTools;
 
 public class AboutContainer : PausePopupContainerWithText
 {

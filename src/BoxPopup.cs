@@ -1,4 +1,4 @@
-using StatsSave;
+using static StatsSave;
 using System;
 using System.Linq;
 using UnityEngine;

@@ -1,6 +1,6 @@
-using Events;
+using static Events;
 using Zenmetor.Localization;
-using StatsSave;
+using static StatsSave;
 using UnityEngine;
 
 public class ChanceUpgradePopup : NUIPopup

@@ -57,7 +57,7 @@ public class CustomModifier : WeaponModifier {
     /// Only these ammo types may be replaced by this modifier's ammunition.
     /// </summary>
     public override bool CanOverrideAmmunition(WeaponData.AmmoType ammoType) {
-        return ammoType == WeaponData.AmmoType.Normal
+        return ammoType == WeaponData.AmmoType.Jacketed
             || ammoType == WeaponData.AmmoType.Explosive
             || ammoType == WeaponData.AmmoType.ArmorPiercing
             || ammoType == WeaponData.AmmoType.Incendiary;

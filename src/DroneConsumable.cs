@@ -43,7 +43,7 @@ public class DroneConsumable : Consumable
 		{
 			for (int i = 0; i < dronesTotal; i++)
 			{
-				Transform drone = Scene.Hive.Spawn(droneId, root).transform;
+				Transform drone = Scene.Hive.Spawn(droneId, root, null, null).transform;
 				if (drone != null)
 				{
 					Vector3 dir = Scene.Mission.FightingDir();

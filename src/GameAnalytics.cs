@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using AStats;
+using static AStats;
 using Zenmetor.DynamicContentPipeline;
 using Zenmetor.UnityBuildSystem;
 using Zenmetor.Localization;

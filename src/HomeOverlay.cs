@@ -1,6 +1,6 @@
 using UnityEngine;
 using Zenmetor.Localization;
-using AJavaTools;
+using static AJavaTools;
 using Zenmetor.Plugins.AAds;
 using Zenmetor.Plugins.ASocial;
 

@@ -1,6 +1,6 @@
 using ZenmetorFramework;
-using AJavaTools;
-using AAds;
+using static AJavaTools;
+using static AAds;
 
 using UnityEngine;
 using System.Collections.Generic;

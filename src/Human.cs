@@ -911,7 +911,7 @@ public class Human : Character, IShooter
     Vector3 velocity = 8f * delta.normalized + gravityVelocity * Vector3.up;
 
     GameObject prefab = Resources.Load("GrenadeBeacon") as GameObject;
-    GameObject projectile = AbstractProjectile.Create(prefab, position, velocity, this);
+    GameObject projectile = AbstractProjectile.Create(prefab, position, velocity, this, null);
 
     projectile.rigidbody.position = preThrownProjectile.transform.position;
     projectile.rigidbody.rotation = preThrownProjectile.transform.rotation;
@@ -960,7 +960,7 @@ public class Human : Character, IShooter
     GameObject prefab = Resources.Load("GrenadeBeacon") as GameObject;
     // A dropped grenade takes over the hand-held copy's captured velocity and explodes on contact.
     // The throw animation ended before release, so nothing is aimed.
-    GameObject projectile = AbstractProjectile.Create(prefab, Vector3.zero, Vector3.zero, this);
+    GameObject projectile = AbstractProjectile.Create(prefab, Vector3.zero, Vector3.zero, this, null);
 
     // preThrownProjectile is read here after Destroy on the line above. Destroy only takes effect
     // at the end of the frame, so its transform and MotionCapture data are still readable now.

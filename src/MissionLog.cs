@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Zenmetor.UnityUtils;
-using CommonData = Singleton; // Can't use it directly because of name conflicts
 using System.Collections.Specialized;
 using System.Globalization;
 
@@ -35,15 +34,15 @@ public class MissionLog : MonoBehaviour {
     /// </summary>
     private void Subscribe(bool subscribe) {
 		if(subscribe) {
-	        CommonData.events.onKill += OnKill;
-	        CommonData.events.onStageCompleted += OnStageCompleted;
-	        CommonData.events.onMissionStarted += OnMissionStarted;
-	        CommonData.events.onMissionFinished += OnMissionFinished;
+	        Singleton.events.onKill += OnKill;
+	        Singleton.events.onStageCompleted += OnStageCompleted;
+	        Singleton.events.onMissionStarted += OnMissionStarted;
+	        Singleton.events.onMissionFinished += OnMissionFinished;
 		} else {
-	        CommonData.events.onKill -= OnKill;
-	        CommonData.events.onStageCompleted -= OnStageCompleted;
-	        CommonData.events.onMissionStarted -= OnMissionStarted;
-	        CommonData.events.onMissionFinished -= OnMissionFinished;
+	        Singleton.events.onKill -= OnKill;
+	        Singleton.events.onStageCompleted -= OnStageCompleted;
+	        Singleton.events.onMissionStarted -= OnMissionStarted;
+	        Singleton.events.onMissionFinished -= OnMissionFinished;
 		}
     }
 
@@ -105,14 +104,14 @@ public class MissionLog : MonoBehaviour {
             { "damageDealtCover", Scene.Hive.dealtDamageCover },
             { "damageReceived", Scene.Hive.realDamage },
             { "damageReceivedCover", Scene.Hive.realDamageCover },
-            { "weapon", CommonData.playerInfo.weapons.GetEquippedWeapon() },
-            { "weaponUpgrades", CommonData.playerInfo.weapons.GetEquippedWeaponData().upgradeSumNode.summedNodes },
-            { "suitUpgrade", CommonData.playerInfo.upgrades.GetSuitUpgradesLevel() },
-            { "drones", CommonData.statistics.missionStatistics.numConsumablesUsed.Peek("drone", 0) },
-            { "medkits", CommonData.statistics.missionStatistics.numConsumablesUsed.Peek("medkit", 0) },
-            { "rp", CommonData.playerInfo.stats.rp + entry.rp },
-            { "sc", CommonData.playerInfo.stats.softCurrency + entry.sc },
-            { "hc", CommonData.playerInfo.stats.hardCurrency + entry.hc }
+            { "weapon", Singleton.playerInfo.weapons.GetEquippedWeapon() },
+            { "weaponUpgrades", Singleton.playerInfo.weapons.GetEquippedWeaponData().upgradeSumNode.summedNodes },
+            { "suitUpgrade", Singleton.playerInfo.upgrades.GetSuitUpgradesLevel() },
+            { "drones", Singleton.statistics.missionStatistics.numConsumablesUsed.Peek("drone", 0) },
+            { "medkits", Singleton.statistics.missionStatistics.numConsumablesUsed.Peek("medkit", 0) },
+            { "rp", Singleton.playerInfo.stats.rp + entry.rp },
+            { "sc", Singleton.playerInfo.stats.softCurrency + entry.sc },
+            { "hc", Singleton.playerInfo.stats.hardCurrency + entry.hc }
         };
         // The mission row leads the combined log with a forced header, because its columns differ
         // from the enemy rows.

@@ -52,7 +52,7 @@ public class NotEnoughEnergyPopup : InfoPopup
 			Close();
 		}
 		else
-			BankPopup.Open(BankPopup.Tab.Hc);
+			BankPopup.Open(Singleton.data.common.energyRefillHard);
 	}
 
 	private void Update()

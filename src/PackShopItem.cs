@@ -106,7 +106,7 @@ public class PackShopItem : CommonShopItem
 	}
 
 	/// <summary>
-	/// The combined state is the least complete among the items: NotDownloaded beats InProgress,
+	/// The combined state is the least complete among the items: Failed (not downloaded) beats InProgress,
 	/// which beats Downloaded. With no items it reports Downloaded and size 0.
 	/// </summary>
 	public override DLCHandler.PacksState GetDLCPacksState(out float size, out float loadedSize)
@@ -123,7 +123,7 @@ public class PackShopItem : CommonShopItem
 
 			if (res == DLCHandler.PacksState.Downloaded)
 				res = itemState;
-			else if (res == DLCHandler.PacksState.InProgress && itemState == DLCHandler.PacksState.NotDownloaded )
+			else if (res == DLCHandler.PacksState.InProgress && itemState == DLCHandler.PacksState.Failed )
 				res = itemState;
 
 			size += itemSize;

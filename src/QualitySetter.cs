@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using AStats;
+using static AStats;
 
 using Zenmetor.Personalization;
 

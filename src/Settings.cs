@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
-using AStats;
+using static AStats;
 
 public class Settings : MonoBehaviourExt
 {

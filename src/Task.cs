@@ -3,7 +3,6 @@ using UnityEngine;
 using System.Linq;
 using Zenmetor.Shortcuts;
 using System;
-using CommonData = Singleton; // Can't use it directly because of name conflicts
 using Zenmetor.UnityUtils;
 
 /// <summary>
@@ -200,12 +199,12 @@ public class Task : MonoBehaviourExt {
 	void Subscribe(bool subscribe) {
 		// The flag keeps repeated calls from adding or removing the handler twice.
 		if(subscribe && !_subscribed) {
-			CommonData.events.onKill += OnKill;
+			Singleton.events.onKill += OnKill;
 			_subscribed = true;
 		} else if(!subscribe && _subscribed) {
 			// Client code may destroy Singleton gameobject itself before triggering OnDestroy
-			if(CommonData.Exists()) {
-				CommonData.events.onKill -= OnKill;
+			if(Singleton.Exists()) {
+				Singleton.events.onKill -= OnKill;
 			}
 			_subscribed = false;
 		}
@@ -222,7 +221,7 @@ public class Task : MonoBehaviourExt {
 		} else {
 			Singleton.visual.HideOverlays(gameObject);
 		}
-		CommonData.events.onTaskCompleted(this);
+		Singleton.events.onTaskCompleted(this);
 		Subscribe(false);
 	}
 
