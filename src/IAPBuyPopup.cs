@@ -29,7 +29,7 @@ public class IAPBuyPopup : NUIPopup
     public void Init(IAPShopItem item)
     {
         this._item = item;
-        ZalvodorDebug.Log("BuyProduct " + item.productId);
-        AZalvodorTools.IAP.BuyProduct(item.productId);
+        GlucnDebug.Log("BuyProduct " + item.productId);
+        AGlucnTools.IAP.BuyProduct(item.productId);
     }
 }

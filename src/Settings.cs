@@ -243,10 +243,10 @@ public class Settings : MonoBehaviourExt
 		
 		UpdateVolume();
 		
-		if(AZalvodorTools.Settings.GetChannel() == ZalvodorChannelType.GooglePlay)
+		if(AGlucnTools.Settings.GetChannel() == GlucnChannelType.GooglePlay)
 		{
-			ZalvodorDebug.LogError("AZalvodorTools.IAP.GetIsSdkSoundEnabled()  = "+AZalvodorTools.IAP.GetIsSdkSoundEnabled());
-			if(AZalvodorTools.IAP.GetIsSdkSoundEnabled() == false)
+			GlucnDebug.LogError("AGlucnTools.IAP.GetIsSdkSoundEnabled()  = "+AGlucnTools.IAP.GetIsSdkSoundEnabled());
+			if(AGlucnTools.IAP.GetIsSdkSoundEnabled() == false)
 			{
 				SoundVolume = 0f;
 				MusicVolume = 0f;

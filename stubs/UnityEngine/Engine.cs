@@ -22,6 +22,9 @@ namespace UnityEngine
         static string pendingLevel;
         static int pendingIndex;
 
+        // The physics stand-in's step, run once a frame before FixedUpdate.
+        internal static event Action OnPhysicsStep;
+
         class Invocation { public MonoBehaviour owner; public string method; public float at, rate; }
 
         internal static IEnumerable<GameObject> Objects { get { return objects.Where(g => !g.isDestroyed).ToList(); } }
@@ -317,6 +320,7 @@ namespace UnityEngine
             for (var t = from.GetType(); t != null && !engineBases.Contains(t); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
+                    if (f.IsDefined(typeof(NonSerializedAttribute), false) && t.Assembly == typeof(Engine).Assembly) continue; // a stand-in's runtime state stays the copy's own
                     var v = f.GetValue(from);
                     if (v is Object o && map.TryGetValue(o, out var mapped)) v = mapped;
                     else if (v is Array a) v = a.Clone();
@@ -393,6 +397,7 @@ namespace UnityEngine
             Time.Advance();
             foreach (var b in behaviours.ToList())
                 if (!b.isDestroyed && !b.started && b.awoken && b.enabled && b.gameObject.activeInHierarchy) { b.started = true; Call(b, "Start"); }
+            OnPhysicsStep?.Invoke();
             foreach (var b in Running()) Call(b, "FixedUpdate");
             foreach (var b in Running()) Call(b, "Update");
             RunCoroutines(false);

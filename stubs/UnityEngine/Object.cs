@@ -45,11 +45,18 @@ namespace UnityEngine
         public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Engine.Clone(original, position, rotation); }
         public static T Instantiate<T>(T original) where T : Object { return (T)Engine.Clone(original, null, null); }
 
-        public static Object[] FindObjectsOfType(Type type) { return Engine.FindAll(type).ToArray(); }
+        // As in the engine, the array is of the type asked for, so `as Camera[]` works.
+        public static Object[] FindObjectsOfType(Type type)
+        {
+            var found = Engine.FindAll(type).ToArray();
+            var typed = (Object[])Array.CreateInstance(type, found.Length);
+            Array.Copy(found, typed, found.Length);
+            return typed;
+        }
         public static T[] FindObjectsOfType<T>() where T : Object { return Engine.FindAll(typeof(T)).Cast<T>().ToArray(); }
         public static Object FindObjectOfType(Type type) { return Engine.FindAll(type).FirstOrDefault(); }
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 
-        internal object ShallowCopy() { return MemberwiseClone(); }
+        internal virtual object ShallowCopy() { return MemberwiseClone(); }
     }
 }

@@ -52,7 +52,7 @@ namespace UnityEngine
             return loaded[(path, type)] = asset;
         }
 
-        public static Object[] FindObjectsOfTypeAll(Type type) { return Engine.FindAll(type).ToArray(); }
+        public static Object[] FindObjectsOfTypeAll(Type type) { return Object.FindObjectsOfType(type); }
 
         public static void UnloadUnusedAssets() { }
     }

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+namespace Zenmetor.ABTesting
+{
+    // The A/B variant this player was given, with the values (URLs by key) that come with it.
+    public class ABTestingResolution
+    {
+        public string VariantId { get; private set; }
+        public Dictionary<string, string> Data { get; private set; }
+
+        public ABTestingResolution(string variantId, Dictionary<string, string> data)
+        {
+            VariantId = variantId;
+            Data = data;
+        }
+    }
+}

@@ -1,0 +1,30 @@
+namespace Zenmetor.RuntimeDataProtection
+{
+    // A protected value that reads and writes as a plain T. Here it simply holds the value; in a save
+    // it is written as its Value element.
+    public struct Encrypted<T>
+    {
+        T _value;
+
+        public Encrypted(T value)
+        {
+            _value = value;
+        }
+
+        public T Value
+        {
+            get { return _value; }
+            set { _value = value; }
+        }
+
+        public static implicit operator T(Encrypted<T> encrypted)
+        {
+            return encrypted._value;
+        }
+
+        public static implicit operator Encrypted<T>(T value)
+        {
+            return new Encrypted<T>(value);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+
+namespace Zenmetor.UnityBuildSystem
+{
+    // What the build system stamps into a build: the store version and the tag of this build.
+    public static class BuildInfo
+    {
+        public static string bundleVersion
+        {
+            get { return Application.version; }
+        }
+
+        public static string buildTag
+        {
+            get { return "local"; }
+        }
+    }
+}

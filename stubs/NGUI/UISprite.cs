@@ -1,0 +1,19 @@
+// Stand-in for the UI library's UISprite: holds its atlas, sprite name and fill amount; nothing is drawn.
+using UnityEngine;
+
+public class UISprite : UIWidget
+{
+    public UIAtlas atlas;
+    public string spriteName;
+    public float fillAmount = 1f;
+
+    public UIAtlas.Sprite GetAtlasSprite() { return atlas != null ? atlas.GetSprite(spriteName) : null; }
+
+    // A sprite's pixel-perfect size is its size in the atlas.
+    public override void MakePixelPerfect()
+    {
+        UIAtlas.Sprite sp = GetAtlasSprite();
+        if (sp != null) cachedTransform.localScale = new Vector3(sp.outer.width, sp.outer.height, 1f);
+        base.MakePixelPerfect();
+    }
+}

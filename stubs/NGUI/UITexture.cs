@@ -1,0 +1,9 @@
+// Stand-in for the UI library's UITexture: holds its texture, material and UV rectangle; nothing is drawn.
+using UnityEngine;
+
+public class UITexture : UIWidget
+{
+    public Texture mainTexture;
+    public Material material;
+    public Rect uvRect = new Rect(0f, 0f, 1f, 1f);
+}

@@ -1,0 +1,22 @@
+// Stand-in for the Android helper wrapper AJavaTools: a Google Play build on an unrooted device with a fixed id.
+using UnityEngine;
+
+public static class AJavaTools
+{
+    public static bool initialized { get; private set; }
+
+    public static void Init(GameObject owner) { initialized = true; SdkLog.Write("AJavaTools.Init", owner.name); }
+
+    public static class DeviceInfo
+    {
+        public static string GetAndroidID() { return "0123456789abcdef"; }
+        public static bool IsDeviceRooted() { return false; }
+    }
+
+    public static class Properties
+    {
+        public static bool IsBuildGoogle() { return true; }
+        public static bool IsBuildAmazon() { return false; }
+        public static bool IsBuildTStore() { return false; }
+    }
+}
