@@ -5,6 +5,7 @@ using UnityEngine;
 /// </summary>
 public abstract class BaseData
 {
+	[System.Xml.Serialization.XmlAttribute]
 	public string id;
 
 	public virtual void Process()

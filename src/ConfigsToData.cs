@@ -229,7 +229,9 @@ public static class ConfigsToData
                     // also, handling arrays
                     if (read == ',' || isCloseBracket)
                     {
-                        parsingCell = false;
+                        // A comma ends this cell and begins the next one at once.
+                        parsingCell = !isCloseBracket;
+                        trimmingCell = true;
                         currentRow.Add(currentCell.ToString());
                         currentCell.Length = 0;
                         if (isCloseBracket)

@@ -9,7 +9,7 @@ using System;
 public class MGMCodes
 {
 	[XmlAttribute]
-	public bool enabled { get; private set; }
+	public bool enabled { get; set; }
 
 	public List<MGMCode> codes;
 }
@@ -17,19 +17,19 @@ public class MGMCodes
 public class MGMCode
 {
 	[XmlAttribute]
-	public string id { get; private set; }
+	public string id { get; set; }
 
 	/// <summary>
 	/// Soft-currency, RP and hard-currency amounts. Only positive values are shown and granted.
 	/// </summary>
 	[XmlAttribute]
-	public int sc { get; private set; }
+	public int sc { get; set; }
 
 	[XmlAttribute]
-	public int rp { get; private set; }
+	public int rp { get; set; }
 
 	[XmlAttribute]
-	public int hc { get; private set; }
+	public int hc { get; set; }
 }
 
 public class MGMCodePopup : BasePopup

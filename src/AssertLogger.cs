@@ -1,0 +1,8 @@
+// Reports a broken expectation in the log and carries on.
+public static class AssertLogger
+{
+	public static void Assert(bool condition, string message)
+	{
+		if (!condition) UnityEngine.Debug.LogError("Assertion failed: " + message);
+	}
+}

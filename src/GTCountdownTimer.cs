@@ -1,0 +1,5 @@
+// A CountdownTimer on game time: it holds while the game is paused and slows with bullet time.
+public class GTCountdownTimer : CountdownTimer
+{
+	protected override float Now() { return TimeControl.gameTime; }
+}

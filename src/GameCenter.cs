@@ -1,0 +1,12 @@
+using UnityEngine;
+
+/// <summary>
+/// The platform's achievements service, reached through the social SDK.
+/// </summary>
+public class GameCenter : MonoBehaviour
+{
+	public void ShowAchievements()
+	{
+		Debug.Log("GameCenter.ShowAchievements");
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// A MiniScript on real time, for scripts that must run at their pace during slow motion or pause.
+public class RTMiniScript : MiniScript
+{
+	protected override float DeltaTime() { return Time.unscaledDeltaTime; }
+}
