@@ -442,7 +442,7 @@ public class Drone : Character, IShooter
             // MovingToPlace in the history and a non-null place whenever an Alive state updates.
             // The Waiting branch above plans a move first when place is null.
             Vector3 alla = place.place + (state is MovingToPlace ? Vector3.zero : Quaternion.FromToRotation(Vector3.forward, transform.forward) * // Transform to Drone space
-                Mathf.Clamp01((Time.time - states.xhistory.FirstOfType<MovingToPlace>().endTime) / 1) * new Vector3(0.5f * Mathf.Cos(wangle + angle), 0.25f * Mathf.Sin(2 * wangle + angle), 0));
+                (Mathf.Clamp01((Time.time - states.xhistory.FirstOfType<MovingToPlace>().endTime) / 1) * new Vector3(0.5f * Mathf.Cos(wangle + angle), 0.25f * Mathf.Sin(2 * wangle + angle), 0)));
             Debug.DrawLine(transform.position, alla, Color.green);
             Vector3 diff = alla - transform.position;
             direction = diff.normalized;

@@ -4,7 +4,8 @@ using UnityEngine;
 /// <summary>
 /// Loads the home level and the missions' levels through the engine, and tells its listeners the name
 /// of each level once it has loaded. At the start it sends a player still in the tutorial's first state
-/// to the tutorial's mission, and everyone else home.
+/// to the tutorial's mission, and everyone else home. Scenes are not written, so a level loads empty
+/// but for the home level's root, which Loader makes.
 /// </summary>
 public class Loader : MonoBehaviourExt
 {
@@ -52,6 +53,9 @@ public class Loader : MonoBehaviourExt
 	void OnLevelWasLoaded(int level)
 	{
 		_loading = false;
+		// The home level's scene is not written: its root, which builds the home menus, is made here.
+		if (!IsGameScene() && !Home.Exists())
+			new GameObject("Home").AddComponent<Home>();
 		if (onLevelLoaded != null)
 			onLevelLoaded(Application.loadedLevelName);
 	}

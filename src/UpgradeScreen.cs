@@ -471,11 +471,11 @@ public sealed class UpgradeScreen : BaseHomeScreen
 
                 _statsGrid.AddStatWithSubstitutions(Zenmetor.Localization.Strings.GetString("Health"), sum,
                     healthInc, currentHealthBonus, currentMaxShow, maxMaxShow, mode,
-                    _healthIconSpriteName, settings.iconHealthColor, iconRightPosition: false);
+                    _healthIconSpriteName, settings.iconHealthColor, blueMinus: false);
 
                 _statsGrid.AddStat(Zenmetor.Localization.Strings.GetString("Tap to fire"), GetPointShooting(),
                     isCompleted ? GetPointShooting() : GetPointShootingWithUpgrade(nodeStats), 100f, mode, _tapToFireIconSpriteName, settings.iconTap2FireColor,
-                    iconRightPosition: false);
+                    blueMinus: false);
             }
 
             RefreshPanel();

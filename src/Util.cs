@@ -147,12 +147,10 @@ public static class Util
 		return found != null ? found.GetComponent<T>() : null;
 	}
 
-	// Fills the field from the child at the path, unless it is already set.
+	// Fills the field from the child at the path, unless it is already set (see NUIElement.FindComponent).
 	public static void GetComponent<T>(Component root, ref T field, string path) where T : Component
 	{
-		if (field != null) return;
-		var child = root.transform.Find(path);
-		if (child != null) field = child.GetComponent<T>();
+		if (field == null) field = NUIElement.FindComponent<T>(root.transform, path);
 	}
 
 	// Starts at the object itself.
@@ -699,12 +697,17 @@ public static class Util
 	}
 
 	// t is where the nearest point lies on the segment, from 0 at a to 1 at b.
-	public static float DistanceToSegment(Vector3 point, Vector3 a, Vector3 b, out float t)
+	/// <summary>
+	/// The offset from the segment's nearest point to the point; inside tells whether that nearest
+	/// point lies strictly between the ends.
+	/// </summary>
+	public static Vector3 DistanceToSegment(Vector3 point, Vector3 a, Vector3 b, out bool inside)
 	{
 		Vector3 ab = b - a;
 		float lengthSq = Vector3.Dot(ab, ab);
-		t = lengthSq > 0f ? Mathf.Clamp01(Vector3.Dot(point - a, ab) / lengthSq) : 0f;
-		return Vector3.Distance(point, a + ab * t);
+		float t = lengthSq > 0f ? Vector3.Dot(point - a, ab) / lengthSq : 0f;
+		inside = t > 0f && t < 1f;
+		return point - (a + ab * Mathf.Clamp01(t));
 	}
 
 	public static DateTime UtcNow { get { return ServerTime.GetCurrentUTCTime(); } }

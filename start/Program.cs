@@ -2,6 +2,7 @@
 // and reads typed commands from standard input, one a line (see README.md).
 using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 
 static class Program
@@ -9,6 +10,9 @@ static class Program
     static void Main()
     {
         Console.WriteLine("Save folder: " + Application.persistentDataPath);
+        // What the first scene holds: the game's hub and the App; they build the rest themselves.
+        Singleton.MakeSureItExists();
+        App.Instance.Create();
         Engine.Frame();
         string line;
         while ((line = Console.ReadLine()) != null)
@@ -39,15 +43,28 @@ static class Program
         Engine.Frame();
     }
 
+    // The open windows, oldest first, with the text of their active labels and the paths of their buttons.
     static void Show()
     {
-        foreach (var root in Engine.Roots.Where(g => g.activeInHierarchy)) Show(root.transform, "");
+        Console.WriteLine("level: " + Application.loadedLevelName);
+        foreach (var window in Singleton.nui.windowManager.activeWindows)
+        {
+            Console.WriteLine("window " + window.GetType().Name + " (" + PathOf(window.transform) + ")");
+            foreach (var label in window.GetComponentsInChildren<UILabel>().Where(l => l.enabled && !string.IsNullOrEmpty(l.text)))
+                Console.WriteLine("  label: " + label.text.Replace("\n", " "));
+            foreach (var button in window.GetComponentsInChildren<MonoBehaviour>().Where(IsButton).Select(b => b.transform).Distinct())
+                Console.WriteLine("  button: " + PathOf(button));
+        }
     }
 
-    static void Show(Transform t, string indent)
+    static bool IsButton(MonoBehaviour b)
     {
-        Console.WriteLine(indent + t.name + " [" + string.Join(", ", t.GetComponents<Component>().Skip(1).Select(c => c.GetType().Name)) + "]");
-        foreach (Transform child in t) if (child.gameObject.activeSelf) Show(child, indent + "  ");
+        return b.enabled && b.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null;
+    }
+
+    static string PathOf(Transform t)
+    {
+        return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
     }
 
     static void Quit()

@@ -4,6 +4,8 @@ using UnityEngine;
 
 public class UICamera : MonoBehaviour
 {
+    public Camera cachedCamera { get { return GetComponent<Camera>(); } }
+
     public class MouseOrTouch
     {
         public Vector2 pos;

@@ -2,7 +2,7 @@
 // pass its validator, which may change a character or drop it by returning 0.
 using UnityEngine;
 
-public class UIInput : MonoBehaviour
+public class UIInput : MonoBehaviour, IMGUILayoutElement
 {
     public delegate char Validator(string currentText, char nextChar);
 

@@ -4,6 +4,6 @@ using UnityEngine;
 public class UITexture : UIWidget
 {
     public Texture mainTexture;
-    public Material material;
+    public override Material material { get; set; }
     public Rect uvRect = new Rect(0f, 0f, 1f, 1f);
 }

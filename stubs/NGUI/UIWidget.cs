@@ -2,9 +2,11 @@
 // pivot; its size is the transform's scale times relativeSize, as in the library's 2.x line. Nothing is drawn.
 using UnityEngine;
 
-public class UIWidget : MonoBehaviour
+public class UIWidget : MonoBehaviour, IMGUILayoutElement
 {
     public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+
+    public virtual Material material { get; set; }
 
     Color mColor = Color.white;
     Pivot mPivot = Pivot.Center;

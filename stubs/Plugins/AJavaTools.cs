@@ -18,5 +18,6 @@ public static class AJavaTools
         public static bool IsBuildGoogle() { return true; }
         public static bool IsBuildAmazon() { return false; }
         public static bool IsBuildTStore() { return false; }
+        public static string GetBuildTag() { return "local"; }
     }
 }

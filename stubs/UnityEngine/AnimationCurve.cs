@@ -18,6 +18,7 @@ namespace UnityEngine
         }
     }
 
+    [System.Serializable]
     public class AnimationCurve
     {
         private Keyframe[] _keys;

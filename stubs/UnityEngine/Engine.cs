@@ -334,6 +334,20 @@ namespace UnityEngine
                 }
         }
 
+        // As the engine's serializer does, a script's serialized field of a [Serializable] class is never null.
+        internal static void FillSerializedFields(Component c)
+        {
+            for (var t = c.GetType(); t != null && !engineBases.Contains(t); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    var ft = f.FieldType;
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && f.GetValue(c) == null && ft.IsClass && !ft.IsAbstract
+                        && ft.IsSerializable && !typeof(Object).IsAssignableFrom(ft) && ft != typeof(string) && !ft.IsArray
+                        && !ft.IsGenericType && ft.GetConstructor(Type.EmptyTypes) != null)
+                        f.SetValue(c, Activator.CreateInstance(ft));
+                }
+        }
+
         // ---- queries ----
         internal static GameObject Find(string name)
         {

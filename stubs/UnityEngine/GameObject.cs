@@ -60,6 +60,7 @@ namespace UnityEngine
                 if (GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
+            Engine.FillSerializedFields(c);
             components.Add(c);
             Engine.ComponentAdded(c);
             return c;

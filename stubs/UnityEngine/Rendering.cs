@@ -257,6 +257,8 @@ namespace UnityEngine
     public static class SystemInfo
     {
         public static string deviceModel { get { return "Headless"; } }
+        public static int systemMemorySize { get { return 2048; } }
+        public static int processorCount { get { return System.Environment.ProcessorCount; } }
     }
 
     public static class Gizmos
@@ -269,5 +271,6 @@ namespace UnityEngine
     public static class GUI
     {
         public static bool Button(Rect position, string text) { return false; }
+        public static void Label(Rect position, string text) { }
     }
 }

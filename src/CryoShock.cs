@@ -1,0 +1,6 @@
+/// <summary>
+/// A cold shock; all behaviour comes from the base class.
+/// </summary>
+public class CryoShock : DestructibleElementalShock
+{
+}

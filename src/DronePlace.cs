@@ -1,0 +1,5 @@
+// A place a drone flies to and hovers at; a drone starts at one that can be first.
+public class DronePlace : MonoBehaviourExt
+{
+	public bool canBeFirst;
+}

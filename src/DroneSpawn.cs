@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+// Where a drone comes in; its DronePlace children are the places the drone flies between.
+public class DroneSpawn : Spawn
+{
+	public List<DronePlace> GetAllDronePlacesCopy()
+	{
+		return new List<DronePlace>(GetComponentsInChildren<DronePlace>());
+	}
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// An electric shock; all behaviour comes from the base class.
+/// </summary>
+public class ElectroShock : DestructibleElementalShock
+{
+}

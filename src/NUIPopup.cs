@@ -1,0 +1,15 @@
+/// <summary>
+/// A window shown over the others. The phone's back key closes the topmost popup.
+/// </summary>
+public class NUIPopup : NUIWindow
+{
+	public override DepthOrderPriority GetDepthOrderPriority()
+	{
+		return DepthOrderPriority.Popup;
+	}
+
+	public override float GetFadeAlpha()
+	{
+		return 0.7f;
+	}
+}

@@ -1,0 +1,4 @@
+// Where the player's drones come in (the drone consumable and friendly drones of a wave).
+public class PlayerDroneSpawn : DroneSpawn
+{
+}

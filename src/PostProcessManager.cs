@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// The camera's post effects, switched on and off with the component (the quality settings decide);
+/// nothing is drawn here.
+/// </summary>
+public class PostProcessManager : MonoBehaviour
+{
+}

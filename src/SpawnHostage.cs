@@ -1,0 +1,9 @@
+// A place of the level where a wave's hostage is put (KillEnemies hands the wave's hostages out
+// over these, at random).
+public class SpawnHostage : MonoBehaviourExt
+{
+	void Awake()
+	{
+		LogTo("Mission.Spawn");
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// Keeps the new stage's enemies invulnerable until three of them and the player are in cover, then
+// teaches focus mode.
+public class TutorialScript_HowToPlay_HowToFocusPart2 : TutorialScript_Base_WaitForEnemyTakeCover<TutorialScript_HowToPlay_HowToFocusPart3>
+{
+}

@@ -1,0 +1,22 @@
+namespace Zenmetor.AssetBundles
+{
+    using System.Collections.Generic;
+
+    // The package's entry point: one IndexInfo for each index URL, kept for the whole run, so
+    // every caller asking for the same URL shares its state and its downloads.
+    public static class AssetBundles
+    {
+        private static readonly Dictionary<string, IndexInfo> indexes = new Dictionary<string, IndexInfo>();
+
+        public static IndexInfo GetOrCreateIndex(string url)
+        {
+            IndexInfo index;
+            if (!indexes.TryGetValue(url, out index))
+            {
+                index = new IndexInfo(url);
+                indexes[url] = index;
+            }
+            return index;
+        }
+    }
+}

@@ -1,0 +1,39 @@
+namespace Zenmetor.DynamicContentPipeline
+{
+    using System;
+    using System.Net.Http;
+    using UnityEngine;
+
+    // The game's own config files on the content server, fetched by name over HTTP. The
+    // environment variable GAME_CONTENT_URL holds the server's base URL; while it is empty there
+    // is no server and nothing is fetched.
+    public static class CustomConfigs
+    {
+        private const string URL_VARIABLE = "GAME_CONTENT_URL";
+
+        private static readonly TimeSpan TIMEOUT = TimeSpan.FromSeconds(10);
+
+        // With GAME_CONTENT_URL "http://127.0.0.1:8080/content", "dlc.xml" is at
+        // "http://127.0.0.1:8080/content/dlc.xml"; null without a server.
+        public static string GetUrl(string name)
+        {
+            var baseUrl = Environment.GetEnvironmentVariable(URL_VARIABLE);
+            return string.IsNullOrEmpty(baseUrl) ? null : new Uri(new Uri(baseUrl.TrimEnd('/') + "/"), name).AbsoluteUri;
+        }
+
+        // Waits for the file; throws when it can't be had.
+        public static string Load(string name)
+        {
+            using (var client = new HttpClient { Timeout = TIMEOUT })
+            {
+                return client.GetStringAsync(GetUrl(name)).GetAwaiter().GetResult();
+            }
+        }
+
+        // The component a scene carries for the configs; they need no frame calls, so it adds
+        // nothing.
+        public class Impl : MonoBehaviour
+        {
+        }
+    }
+}

@@ -1,7 +1,0 @@
-namespace Zenmetor.Shortcuts
-{
-    // Files import this namespace but use nothing from it.
-    internal static class Placeholder
-    {
-    }
-}
