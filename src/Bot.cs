@@ -2,12 +2,10 @@ using System;
 using System.Linq;
 using UnityEngine;
 
-/// <summary>
-/// A soldier the Hive runs: it walks to the cover it is given, waits in it, and when the Hive's
-/// quotas let it, leans out to attack (before-shoot, pre-shoot aiming, shooting, post-shoot, timed
-/// by its data), throws a grenade, or moves to another cover. Its shots hit by plan (see
-/// Character.PlanShooting). Without a Hive nothing limits it.
-/// </summary>
+// A soldier the Hive runs: it walks to the cover it is given, waits in it, and when the Hive's
+// quotas let it, leans out to attack (before-shoot, pre-shoot aiming, shooting, post-shoot, timed
+// by its data), throws a grenade, or moves to another cover. Its shots hit by plan (see
+// Character.PlanShooting). Without a Hive nothing limits it.
 public class Bot : Human
 {
     enum Phase { Covered, BeforeShoot, PreShoot, Shoot, PostShoot }
@@ -46,10 +44,8 @@ public class Bot : Human
             GoToCover(cover);
     }
 
-    /// <summary>
-    /// The data names a weapon by id, or by its type in lower case: then the weapon of that type
-    /// closest to the enemy's tier.
-    /// </summary>
+    // The data names a weapon by id, or by its type in lower case: then the weapon of that type
+    // closest to the enemy's tier.
     string WeaponId(string entry)
     {
         if (Singleton.data.weapons.ContainsKey(entry))
@@ -70,9 +66,7 @@ public class Bot : Human
         base.OnUpdate(state);
     }
 
-    /// <summary>
-    /// Decides what to do in the state; true when it changed the state.
-    /// </summary>
+    // Decides what to do in the state; true when it changed the state.
     bool Think(CharState state)
     {
         _target = Scene.Exists() ? Hive.GetTarget(this) : null;
@@ -241,10 +235,8 @@ public class Bot : Human
         return false;
     }
 
-    /// <summary>
-    /// Of what its dps has fired since the last attack, at most half is planned to land, and never
-    /// more than is left to plan; a launcher gets its volley.
-    /// </summary>
+    // Of what its dps has fired since the last attack, at most half is planned to land, and never
+    // more than is left to plan; a launcher gets its volley.
     void PlanAttack()
     {
         float fireAmount = data.dps * (Time.time - _lastAttackTime);

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-/// <summary>
-/// Base of everything that fights: health, damage and death, the side it is on, its body sizes and
-/// movement, and a state machine whose current state says what it does. Subclasses react to the
-/// states through OnEnter, OnUpdate and OnLeave, and to the animator's layers through the
-/// OnBaseLayer.../OnSecondLayer... callbacks.
-/// </summary>
+// Base of everything that fights: health, damage and death, the side it is on, its body sizes and
+// movement, and a state machine whose current state says what it does. Subclasses react to the
+// states through OnEnter, OnUpdate and OnLeave, and to the animator's layers through the
+// OnBaseLayer.../OnSecondLayer... callbacks.
 public class Character : MonoBehaviourExt
 {
     #region States
@@ -19,9 +17,7 @@ public class Character : MonoBehaviourExt
     public class Dying : NotAlive { }
     public class Dead : NotAlive { }
 
-    /// <summary>
-    /// Alive and fully under its own control: standing or walking, not jumping.
-    /// </summary>
+    // Alive and fully under its own control: standing or walking, not jumping.
     public class FullState : Alive { }
     public class Staying : FullState { }
     public class Moving : FullState
@@ -30,10 +26,8 @@ public class Character : MonoBehaviourExt
         public Moving(Vector3 to) { this.to = to; }
     }
 
-    /// <summary>
-    /// A ballistic jump to a point: the subclass starts the flight (move, velocity, gravity) once
-    /// the take-off animation has played, and Character moves the body while move is set.
-    /// </summary>
+    // A ballistic jump to a point: the subclass starts the flight (move, velocity, gravity) once
+    // the take-off animation has played, and Character moves the body while move is set.
     public class Jumping : Alive
     {
         public enum State { WaitForStart, Middle, End }
@@ -45,18 +39,14 @@ public class Character : MonoBehaviourExt
         public Jumping(Vector3 to) { this.to = to; }
     }
 
-    /// <summary>
-    /// States of the upper body (shooting, reloading, throwing), run by a second machine beside the
-    /// main one.
-    /// </summary>
+    // States of the upper body (shooting, reloading, throwing), run by a second machine beside the
+    // main one.
     public class UpperState : CharState { }
     #endregion
 
     #region Animator helper
-    /// <summary>
-    /// Watches the animator's base and second layers and tells the character when a layer enters a
-    /// new state or starts a transition.
-    /// </summary>
+    // Watches the animator's base and second layers and tells the character when a layer enters a
+    // new state or starts a transition.
     public class AnimatorHelper
     {
         readonly Character _character;
@@ -65,9 +55,7 @@ public class Character : MonoBehaviourExt
         bool _baseInTransition, _secondInTransition;
 
         public int baseLayerIndex { get; set; }
-        /// <summary>
-        /// -1 means the animator has no second layer.
-        /// </summary>
+        // -1 means the animator has no second layer.
         public int secondLayerIndex { get; set; }
 
         public AnimatorHelper(Character character, Animator animator)
@@ -96,10 +84,8 @@ public class Character : MonoBehaviourExt
             return secondLayerIndex >= 0 && _animator && _animator.GetCurrentAnimatorStateInfo(secondLayerIndex).tagHash == tagHash;
         }
 
-        /// <summary>
-        /// Brings the root onto the point on the ground plane (height is left to the animation) and
-        /// into the rotation by the given normalized time of the current animation.
-        /// </summary>
+        // Brings the root onto the point on the ground plane (height is left to the animation) and
+        // into the rotation by the given normalized time of the current animation.
         public void MatchRootTarget(Vector3 position, Quaternion rotation, float endTime)
         {
             if (_animator)
@@ -140,9 +126,7 @@ public class Character : MonoBehaviourExt
     public event Action<Character, DamageInfo> onDamage = (c, i) => { };
     public event Action<Character> onDying = c => { };
     public event Action<Character> onPreDestroy = c => { };
-    /// <summary>
-    /// Raised by subclasses when the cover the character is in has nothing left standing.
-    /// </summary>
+    // Raised by subclasses when the cover the character is in has nothing left standing.
     public Action<Character> onCurrentCoverDestroyed;
     #endregion
 
@@ -150,17 +134,13 @@ public class Character : MonoBehaviourExt
     public float healthBase = 100f;
     public float speedBase = 5.5f;
     public Transform headBone;
-    /// <summary>
-    /// Bones the ground shadow follows; the first one is the body.
-    /// </summary>
+    // Bones the ground shadow follows; the first one is the body.
     public Transform[] shadowAnchors = new Transform[0];
     #endregion
 
     public float health;
     public float healthTotal;
-    /// <summary>
-    /// Damage never takes health below this share of the total.
-    /// </summary>
+    // Damage never takes health below this share of the total.
     public float minHealthPercent;
     public bool isInvulnerable;
 
@@ -272,10 +252,8 @@ public class Character : MonoBehaviourExt
     }
     #endregion
 
-    /// <summary>
-    /// Sets the character up for a fight: the data gives health and speed (a character without
-    /// data, as the player, keeps its own), and the state machine starts standing.
-    /// </summary>
+    // Sets the character up for a fight: the data gives health and speed (a character without
+    // data, as the player, keeps its own), and the state machine starts standing.
     public virtual void Init(Hive.EnemyInfo newEnemyInfo)
     {
         enemyInfo = newEnemyInfo;
@@ -352,10 +330,8 @@ public class Character : MonoBehaviourExt
     #endregion
 
     #region Damage and death
-    /// <summary>
-    /// Takes the damage as ModifyDamage changes it, never below the minimum health, and dies at
-    /// zero health.
-    /// </summary>
+    // Takes the damage as ModifyDamage changes it, never below the minimum health, and dies at
+    // zero health.
     public virtual void OnDamage(DamageInfo info)
     {
         if (!CanBeHurt())
@@ -386,9 +362,7 @@ public class Character : MonoBehaviourExt
         return IsAlive() && !isInvulnerable;
     }
 
-    /// <summary>
-    /// A hit on the head collider counts as a head shot and takes the weapon's critical multiplier.
-    /// </summary>
+    // A hit on the head collider counts as a head shot and takes the weapon's critical multiplier.
     protected virtual float ModifyDamage(float damage, DamageInfo info)
     {
         HitInfo hit = info as HitInfo;
@@ -418,34 +392,30 @@ public class Character : MonoBehaviourExt
         return 3f;
     }
 
-    /// <summary>
-    /// Gives up the fight: it counts as neutralized, as a kill does.
-    /// </summary>
+    // Gives up the fight: it counts as neutralized, as a kill does.
     public virtual void Surrender()
     {
         if (IsAlive())
             Die();
     }
 
+    // The character is dying before anyone is told, so it counts once whatever the listeners do.
     void Die()
     {
         _timeDied = Time.time;
 
+        Dying dying = new Dying();
+        dying.duration = GetDyingDuration();
+        states.Change(dying, new Dead());
+
+        OnDying();
         onDying(this);
         SendMessageUpwards("OnCharacterDying", this, SendMessageOptions.DontRequireReceiver);
         if (Singleton.Exists())
             Singleton.events.onKill(lastDamageInfo != null ? lastDamageInfo.source : null, this, lastDamageInfo);
-
-        OnDying();
-
-        Dying dying = new Dying();
-        dying.duration = GetDyingDuration();
-        states.Change(dying, new Dead());
     }
 
-    /// <summary>
-    /// Brings the fallen back with full health, in the last state it stood in before it fell.
-    /// </summary>
+    // Brings the fallen back with full health, in the last state it stood in before it fell.
     public void Resurrect()
     {
         health = healthTotal;
@@ -466,28 +436,22 @@ public class Character : MonoBehaviourExt
     #endregion
 
     #region Shooting plan
-    /// <summary>
-    /// Characters with data hit by plan: the damage of an attack is decided beforehand and shared
-    /// among its shots, instead of coming from the weapons.
-    /// </summary>
+    // Characters with data hit by plan: the damage of an attack is decided beforehand and shared
+    // among its shots, instead of coming from the weapons.
     public bool IsBallisticsUsed()
     {
         return data != null;
     }
 
-    /// <summary>
-    /// What the character may still plan: its dps over the time it has lived, less the damage
-    /// already planned.
-    /// </summary>
+    // What the character may still plan: its dps over the time it has lived, less the damage
+    // already planned.
     protected float plannedDamage
     {
         get { return data != null ? Mathf.Max(0, data.dps * TimeLived() - _damagePlanned) : 0; }
     }
 
-    /// <summary>
-    /// Plans an attack: of fireAmount fired, damageAmount is to land, shared among the shots the
-    /// weapons fire in the data's shooting time.
-    /// </summary>
+    // Plans an attack: of fireAmount fired, damageAmount is to land, shared among the shots the
+    // weapons fire in the data's shooting time.
     protected void PlanShooting(float fireAmount, float damageAmount, Weapon[] weapons)
     {
         float shotsPerSecond = weapons.Where(w => w).Sum(w => w.rateOfFire * w.numPellets);
@@ -503,10 +467,8 @@ public class Character : MonoBehaviourExt
             hive.plannedDamage += damageAmount;
     }
 
-    /// <summary>
-    /// The damage of one planned shot that hit a character (until the plan is spent) or a
-    /// destructible (its fire share, by the data's factor); a miss only counts.
-    /// </summary>
+    // The damage of one planned shot that hit a character (until the plan is spent) or a
+    // destructible (its fire share, by the data's factor); a miss only counts.
     public float ProjectileDamage(Character character, Destructible destructible, bool missed)
     {
         Hive hive = SceneHive();
@@ -537,10 +499,8 @@ public class Character : MonoBehaviourExt
     #endregion
 
     #region Movement
-    /// <summary>
-    /// Characters moved by the agent walk to their Moving target at their base speed; those moved
-    /// as a character controller go where their direction and speed say, under their gravity.
-    /// </summary>
+    // Characters moved by the agent walk to their Moving target at their base speed; those moved
+    // as a character controller go where their direction and speed say, under their gravity.
     void Move()
     {
         Jumping jumping = state as Jumping;
@@ -592,9 +552,7 @@ public class Character : MonoBehaviourExt
         RotateTo(moving.to, _rotationSpeed * Time.deltaTime);
     }
 
-    /// <summary>
-    /// Turns about the vertical axis toward the point, by at most the given degrees.
-    /// </summary>
+    // Turns about the vertical axis toward the point, by at most the given degrees.
     protected void RotateTo(Vector3 target, float maxDegrees)
     {
         Vector3 to = target - transform.position;
@@ -615,9 +573,7 @@ public class Character : MonoBehaviourExt
     {
     }
 
-    /// <summary>
-    /// The body capsule takes the first radius and a spherical head the second.
-    /// </summary>
+    // The body capsule takes the first radius and a spherical head the second.
     protected void SetColliderSizes(float bodyRadius, float headRadius)
     {
         if (_capsuleCollider)
@@ -654,9 +610,7 @@ public class Character : MonoBehaviourExt
     #endregion
 
     #region Sides
-    /// <summary>
-    /// The player's side: the player, hostages and characters whose data says friend.
-    /// </summary>
+    // The player's side: the player, hostages and characters whose data says friend.
     public bool IsFriend()
     {
         return this is Player || this is Hostage || data != null && (data.HasMod("friend") || data.name != null && data.name.Contains("friend"));
@@ -746,18 +700,14 @@ public class Character : MonoBehaviourExt
         return false;
     }
 
-    /// <summary>
-    /// A hit counts on the weak spot when it lands within the distance of its bounds.
-    /// </summary>
+    // A hit counts on the weak spot when it lands within the distance of its bounds.
     protected bool IsWeakSpotHit(Collider weakSpot, Vector3 hitPoint, float distance)
     {
         return weakSpot && (weakSpot.bounds.ClosestPoint(hitPoint) - hitPoint).magnitude <= distance;
     }
     #endregion
 
-    /// <summary>
-    /// The base text, then what every gizmoText handler adds, for debug displays.
-    /// </summary>
+    // The base text, then what every gizmoText handler adds, for debug displays.
     public string GismoText()
     {
         IEnumerable<string> parts = new[] { gizmoBase != null ? gizmoBase(this) : name };

@@ -2,29 +2,21 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-/// <summary>
-/// A place to take cover at: the character stands at inside and aims from outside. A cover protects
-/// while it is covered and its destructible parts (if it has any) are not all destroyed.
-/// </summary>
+// A place to take cover at: the character stands at inside and aims from outside. A cover protects
+// while it is covered and its destructible parts (if it has any) are not all destroyed.
 public class Cover : MonoBehaviourExt
 {
-    /// <summary>
-    /// The side of the cover the character leans out to.
-    /// </summary>
+    // The side of the cover the character leans out to.
     public enum Side { Left, Right }
 
-    /// <summary>
-    /// What happened to a cover, as the Hive tells the character in it.
-    /// </summary>
+    // What happened to a cover, as the Hive tells the character in it.
     public enum Change { Damaged, Destroyed }
 
     public Transform inside;
     public Transform outside;
     public Side side = Side.Right;
     public bool covered = true;
-    /// <summary>
-    /// A low cover: the character sits behind it, and sits to aim over it when sittingOut.
-    /// </summary>
+    // A low cover: the character sits behind it, and sits to aim over it when sittingOut.
     public bool sittingIn;
     public bool sittingOut;
 
@@ -54,9 +46,7 @@ public class Cover : MonoBehaviourExt
         return sittingOut;
     }
 
-    /// <summary>
-    /// How far, in whole meters on the ground, the aiming place is from the inside one.
-    /// </summary>
+    // How far, in whole meters on the ground, the aiming place is from the inside one.
     public int OutRangeAsInt()
     {
         Vector3 delta = outside.position - inside.position;
@@ -64,18 +54,14 @@ public class Cover : MonoBehaviourExt
         return Mathf.RoundToInt(delta.magnitude);
     }
 
-    /// <summary>
-    /// The parts of the cover still standing.
-    /// </summary>
+    // The parts of the cover still standing.
     public List<Destructible> GetDestructibles()
     {
         return _destructibles.Where(d => d && !d.IsDestroyed()).ToList();
     }
 
-    /// <summary>
-    /// A part of the cover was damaged or destroyed: the one taking it is told through the Hive,
-    /// and a destroyed part scores.
-    /// </summary>
+    // A part of the cover was damaged or destroyed: the one taking it is told through the Hive,
+    // and a destroyed part scores.
     public void OnDestructibleChanged(Destructible destructible)
     {
         if (!Scene.Exists())

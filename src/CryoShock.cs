@@ -1,6 +1,4 @@
-/// <summary>
-/// A cold shock; all behaviour comes from the base class.
-/// </summary>
+// A cold shock; all behaviour comes from the base class.
 public class CryoShock : DestructibleElementalShock
 {
 }

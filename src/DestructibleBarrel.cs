@@ -1,6 +1,4 @@
-/// <summary>
-/// An explosive barrel: it blows up when destroyed and hurts those near it.
-/// </summary>
+// An explosive barrel: it blows up when destroyed and hurts those near it.
 public class DestructibleBarrel : Destructible
 {
     public DestructibleBarrel()

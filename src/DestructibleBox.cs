@@ -1,6 +1,4 @@
-/// <summary>
-/// A crate: it breaks as the bullet lands, before the hit effect.
-/// </summary>
+// A crate: it breaks as the bullet lands, before the hit effect.
 public class DestructibleBox : Destructible
 {
     public DestructibleBox()

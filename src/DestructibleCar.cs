@@ -1,6 +1,4 @@
-/// <summary>
-/// A car: it takes much to destroy and blows up wide.
-/// </summary>
+// A car: it takes much to destroy and blows up wide.
 public class DestructibleCar : Destructible
 {
     public DestructibleCar()

@@ -1,6 +1,4 @@
-/// <summary>
-/// A destructible part of a cover, such as a wall or a sandbag pile.
-/// </summary>
+// A destructible part of a cover, such as a wall or a sandbag pile.
 public class DestructibleObject : Destructible
 {
     public DestructibleObject()

@@ -1,9 +1,7 @@
 using UnityEngine;
 
-/// <summary>
-/// A part of a bigger destructible (a car's door or wheel): what hits it hits the target, the
-/// destructible above it unless set.
-/// </summary>
+// A part of a bigger destructible (a car's door or wheel): what hits it hits the target, the
+// destructible above it unless set.
 public class DestructibleProxy : Destructible
 {
     public Destructible target;

@@ -1,6 +1,4 @@
-/// <summary>
-/// An electric shock; all behaviour comes from the base class.
-/// </summary>
+// An electric shock; all behaviour comes from the base class.
 public class ElectroShock : DestructibleElementalShock
 {
 }

@@ -1,11 +1,9 @@
 using System;
 using UnityEngine;
 
-/// <summary>
-/// A cover the Hive gives enemies: its range from the player and the kinds of enemy it is meant for
-/// decide who takes it. A cover may also say where a robot stands at it (robots are too big to hide):
-/// a copy of it so changed is made for the stages that bring robots.
-/// </summary>
+// A cover the Hive gives enemies: its range from the player and the kinds of enemy it is meant for
+// decide who takes it. A cover may also say where a robot stands at it (robots are too big to hide):
+// a copy of it so changed is made for the stages that bring robots.
 public class EnemyCover : Cover
 {
     public enum Range { Close, Medium, Far }
@@ -14,17 +12,13 @@ public class EnemyCover : Cover
     public bool onslaught;
     public bool sniper;
     public bool boss;
-    /// <summary>
-    /// Where an enemy for this cover spawns; none means any free spawn.
-    /// </summary>
+    // Where an enemy for this cover spawns; none means any free spawn.
     public Spawn specificSpawn;
     public Transform robotInside;
     public Transform robotOutside;
 
-    /// <summary>
-    /// What turns a copy of this cover into a robot's place: it stands at robotInside, aims from
-    /// robotOutside, in the open. Null for a cover without a robot place.
-    /// </summary>
+    // What turns a copy of this cover into a robot's place: it stands at robotInside, aims from
+    // robotOutside, in the open. Null for a cover without a robot place.
     public Action<EnemyCover> ModificationsForRobot()
     {
         if (!robotInside)
@@ -41,10 +35,8 @@ public class EnemyCover : Cover
         };
     }
 
-    /// <summary>
-    /// Makes a copy of the cover beside it (sharing its places, not its parts), changes it with
-    /// modify and adds it to the covers of its task.
-    /// </summary>
+    // Makes a copy of the cover beside it (sharing its places, not its parts), changes it with
+    // modify and adds it to the covers of its task.
     public EnemyCover CloneAndModify(bool active, Action<EnemyCover> modify)
     {
         GameObject copy = new GameObject(name + "(Clone)");

@@ -1,6 +1,4 @@
-/// <summary>
-/// Marks the area a GotoArea task sends the player to; the task shows an arrow to it when asked.
-/// </summary>
+// Marks the area a GotoArea task sends the player to; the task shows an arrow to it when asked.
 public class GotoArea : MonoBehaviourExt
 {
     public bool showArrow = true;

@@ -26,7 +26,6 @@ public class Home : MonoBehaviourExt
 
 	void Awake()
 	{
-		LogTo("Home");
 		instance = this;
 		robocopView = CreateRobocopView();
 		// The home screen shows this atlas while open but loads it itself only where gifting is

@@ -68,6 +68,7 @@ public class Mission : MonoBehaviourExt
 
 	void Start()
 	{
+		PreparePlayer();
 		FindTasks();
 		startTime = Time.time;
 		_started = true;
@@ -85,6 +86,17 @@ public class Mission : MonoBehaviourExt
 	{
 		if (Singleton.Exists())
 			Singleton.events.onKill -= OnKill;
+	}
+
+	// The player wears the equipped suit: a level without its player gets one made from the suit.
+	void PreparePlayer()
+	{
+		CostumeData costume = Singleton.playerInfo.costumes.GetEquippedCostumeData();
+		Player player = Scene.Player;
+		if (!player)
+			costume.CreatePlayer();
+		else if (player.costumeData == null)
+			player.costumeData = costume;
 	}
 
 	// The level's tasks in hierarchy order; each is switched on when it starts and off when it is
@@ -144,11 +156,11 @@ public class Mission : MonoBehaviourExt
 		log.Info(gameObject, "task {0}: '{1}'", index, task.gameObject.name);
 		task.gameObject.SetActive(true);
 		task.SendMessage("OnStarted");
-		Singleton.events.onTaskChanged(task);
 
 		KillEnemies killEnemies = task.killEnemies;
 		if (killEnemies && !killEnemies.GetComponentInParent<Trigger_>())
 			killEnemies.SendMessage("OnActivate");
+		Singleton.events.onTaskChanged(task);
 	}
 
 	void Update()

@@ -1,9 +1,7 @@
 using UnityEngine;
 
-/// <summary>
-/// Measures how its object moved over the last frame, so a hand-held thing can be let go with the
-/// speed and spin the animation gave it.
-/// </summary>
+// Measures how its object moved over the last frame, so a hand-held thing can be let go with the
+// speed and spin the animation gave it.
 public class MotionCapture : MonoBehaviour
 {
     Vector3 _lastPosition;

@@ -1,7 +1,5 @@
-/// <summary>
-/// How a character's body is moved: walked by its nav mesh agent and animator, or driven as a
-/// character controller along its direction and speed (flyers).
-/// </summary>
+// How a character's body is moved: walked by its nav mesh agent and animator, or driven as a
+// character controller along its direction and speed (flyers).
 public enum MovementType
 {
     AgentAnimator,

@@ -6,8 +6,8 @@ using Zenmetor.Localization;
 // The settings popup of the home screen, which is the pause popup in a mission. Its tabs are the
 // settings (sound and music volume, camera sensitivity, inverted camera, notifications, the language,
 // and the promo code entry while the codes are on) and the help, about and credits texts. A setting
-// takes effect at once and is saved when the popup closes. In a mission the game stays paused while
-// the popup is open, and the popup offers to continue or, past the tutorial, to quit the mission.
+// takes effect and is saved at once. In a mission the game stays paused while the popup is open, and
+// the popup offers to continue or, past the tutorial, to quit the mission.
 public class PausePopup : BasePopup
 {
 	const float Width = 1400f;
@@ -15,7 +15,7 @@ public class PausePopup : BasePopup
 	const float PageWidth = 1200f;
 	const float PageHeight = 560f;
 	const float RowHeight = 80f;
-	const float SliderStep = 0.1f;
+	const float StepsPerSlider = 10f;
 	// Sensitivity runs from 0 to 2 around its default of 1; the slider shows half of it.
 	const float MaxSensitivity = 2f;
 
@@ -29,6 +29,7 @@ public class PausePopup : BasePopup
 	{
 		base.OnActivate();
 		SetSize(Width, Height);
+		LayoutAbsolute(_closeButton, UIAnchorCustom.Side.TopRight, -60f, -50f, _background);
 
 		if (Loader.IsGameScene())
 		{
@@ -66,10 +67,6 @@ public class PausePopup : BasePopup
 		{
 			TimeControl.Pause(false, TimeControl.PauseTypes.Dialog);
 			_pausedGame = false;
-		}
-		if (Singleton.Exists())
-		{
-			Singleton.settings.Save();
 		}
 		base.OnDeactivate();
 	}
@@ -121,7 +118,7 @@ public class PausePopup : BasePopup
 		float y = AddRowTitle(Strings.GetString("LANGUAGE"));
 		UILabel language = AttachLabel(40, 0, _settingsPage);
 		language.text = settings.MainLocale.ToUpper();
-		language.cachedTransform.localPosition = new Vector3(250f, y, 0f);
+		language.cachedTransform.localPosition = new Vector3(150f, y, 0f);
 
 		// The promotion codes are switched on and off in their table.
 		if (Singleton.data.mgmCodes != null && Singleton.data.mgmCodes.enabled)
@@ -135,18 +132,38 @@ public class PausePopup : BasePopup
 		return _settingsPage.gameObject;
 	}
 
-	// A slider with a minus and a plus button beside it, each moving it by a tenth.
-	void AddSlider(string name, string title, float value, Action<float> onChange)
+	// A slider with a minus and a plus button beside it, each moving it by a tenth, and its value in
+	// percent after them.
+	void AddSlider(string name, string title, float value, Action<float> set)
 	{
 		float y = AddRowTitle(title);
+		UILabel percent = AttachLabel(40, 0, _settingsPage);
+		percent.name = name + "Value";
+		percent.pivot = UIWidget.Pivot.Left;
+		percent.cachedTransform.localPosition = new Vector3(520f, y, 0f);
+		percent.text = Mathf.RoundToInt(value * 100f) + "%";
+
 		UISimpleSlider slider = AttachPrefab<UISimpleSlider>("Slider", _settingsPage);
 		slider.name = name + "Slider";
 		slider.progressValue = value;
-		slider.onValueChanged = onChange;
-		slider.transform.localPosition = new Vector3(250f, y, 0f);
+		slider.onValueChanged = v =>
+		{
+			set(v);
+			Singleton.settings.Save();
+			percent.text = Mathf.RoundToInt(v * 100f) + "%";
+		};
+		slider.transform.localPosition = new Vector3(150f, y, 0f);
 
-		AddStepButton(name + "Minus", "-", y, -100f, () => slider.progressValue -= SliderStep);
-		AddStepButton(name + "Plus", "+", y, 600f, () => slider.progressValue += SliderStep);
+		AddStepButton(name + "Minus", "-", y, -150f, () => Step(slider, -1));
+		AddStepButton(name + "Plus", "+", y, 450f, () => Step(slider, 1));
+	}
+
+	// Moves to the next tenth in the direction, from wherever a drag left the slider.
+	static void Step(UISimpleSlider slider, int direction)
+	{
+		float steps = slider.progressValue * StepsPerSlider;
+		steps = direction > 0 ? Mathf.Floor(steps + 0.01f) + 1f : Mathf.Ceil(steps - 0.01f) - 1f;
+		slider.progressValue = steps / StepsPerSlider;
 	}
 
 	void AddStepButton(string name, string text, float y, float x, Action onClick)
@@ -167,6 +184,7 @@ public class PausePopup : BasePopup
 		button.onClick = () =>
 		{
 			set(!get());
+			Singleton.settings.Save();
 			show();
 		};
 	}
@@ -177,7 +195,7 @@ public class PausePopup : BasePopup
 		button.name = name;
 		button.SetWidth(300f);
 		button.pressSound = "generic_button_tap";
-		button.transform.localPosition = new Vector3(250f, y, 0f);
+		button.transform.localPosition = new Vector3(150f, y, 0f);
 		return button;
 	}
 

@@ -1,15 +1,11 @@
 using UnityEngine;
 
-/// <summary>
-/// A cover of the player: the camera looks along its constraint direction and may turn only between
-/// the yaw limits around it.
-/// </summary>
+// A cover of the player: the camera looks along its constraint direction and may turn only between
+// the yaw limits around it.
 public class PlayerCover : Cover
 {
     public bool missionStartsHere;
-    /// <summary>
-    /// Degrees the reference direction is turned from the outside's forward.
-    /// </summary>
+    // Degrees the reference direction is turned from the outside's forward.
     public float angleConstraintDirection;
     public float angleYFrom = -60f;
     public float angleYTo = 60f;
@@ -20,9 +16,7 @@ public class PlayerCover : Cover
         return Quaternion.Euler(0, angleConstraintDirection, 0) * outside.forward;
     }
 
-    /// <summary>
-    /// The yaw limits, relative to the camera's forward, or as world angles when absolute.
-    /// </summary>
+    // The yaw limits, relative to the camera's forward, or as world angles when absolute.
     public Vector2 GetAngleYConstraints(bool absolute = false)
     {
         Vector2 limits = new Vector2(angleYFrom, angleYTo);

@@ -1,9 +1,7 @@
 using UnityEngine;
 
-/// <summary>
-/// The camera's post effects, switched on and off with the component (the quality settings decide);
-/// nothing is drawn here.
-/// </summary>
+// The camera's post effects, switched on and off with the component (the quality settings decide);
+// nothing is drawn here.
 public class PostProcessManager : MonoBehaviour
 {
 }

@@ -8,7 +8,8 @@ using UnityEngine;
 // running Mission makes one on its own object; everything reaches it through the static members,
 // which give nothing while no level is running.
 // Characters and destructibles are gathered from the level once a frame, when first asked for;
-// OnCharacterAdded and OnDestructibleAdded tell of each newcomer, e.g. a spawned reinforcement.
+// OnCharacterAdded and OnDestructibleAdded tell of each newcomer (e.g. a spawned reinforcement) in
+// the frame it is first seen.
 public class Scene : MonoBehaviourExt
 {
 	public class ObjectGroups
@@ -27,9 +28,12 @@ public class Scene : MonoBehaviourExt
 	public static event Action<Character> OnCharacterAdded;
 	public static event Action<Destructible> OnDestructibleAdded;
 
-	Mission _mission;
-	Player _player;
-	GameCamera _camera;
+	// Kept past the level's end, as the engine keeps destroyed objects: what tears down with the
+	// level may still read the mission it ran in, while a test of one (if (Scene.Mission)) fails.
+	static Mission _mission;
+	static Player _player;
+	static GameCamera _camera;
+
 	Hive _hive;
 	MissionScore _score;
 	EffectsManager _effects;
@@ -37,6 +41,7 @@ public class Scene : MonoBehaviourExt
 	ObjectGroups _groups;
 	readonly List<Character> _chars = new List<Character>();
 	readonly List<Destructible> _destructibles = new List<Destructible>();
+	readonly HashSet<MonoBehaviour> _announced = new HashSet<MonoBehaviour>();
 	readonly Dictionary<string, ColorData> _colors = new Dictionary<string, ColorData>();
 	int _gatheredFrame = -1;
 
@@ -47,17 +52,17 @@ public class Scene : MonoBehaviourExt
 
 	public static Mission Mission
 	{
-		get { return Exists() ? inst.Find(ref inst._mission) : null; }
+		get { return Find(ref _mission); }
 	}
 
 	public static Player Player
 	{
-		get { return Exists() ? inst.Find(ref inst._player) : null; }
+		get { return Find(ref _player); }
 	}
 
 	public static GameCamera Camera
 	{
-		get { return Exists() ? inst.Find(ref inst._camera) : null; }
+		get { return Find(ref _camera); }
 	}
 
 	public static UnityEngine.Camera MainCamera
@@ -65,11 +70,11 @@ public class Scene : MonoBehaviourExt
 		get { return Camera ? Camera.camera : UnityEngine.Camera.main; }
 	}
 
-	public static Hive Hive { get { return Exists() ? inst._hive : null; } }
-	public static MissionScore Score { get { return Exists() ? inst._score : null; } }
-	public static EffectsManager EffectsManager { get { return Exists() ? inst._effects : null; } }
-	public static ProjectileManager ProjectileManager { get { return Exists() ? inst._projectiles : null; } }
-	public static ObjectGroups Groups { get { return Exists() ? inst._groups : null; } }
+	public static Hive Hive { get { return HasScene() ? inst._hive : null; } }
+	public static MissionScore Score { get { return HasScene() ? inst._score : null; } }
+	public static EffectsManager EffectsManager { get { return HasScene() ? inst._effects : null; } }
+	public static ProjectileManager ProjectileManager { get { return HasScene() ? inst._projectiles : null; } }
+	public static ObjectGroups Groups { get { return HasScene() ? inst._groups : null; } }
 
 	// Every character of the level, the dying and dead among them.
 	public static List<Character> CharsAll
@@ -148,17 +153,17 @@ public class Scene : MonoBehaviourExt
 	void Update()
 	{
 		Gather();
+		Announce();
 	}
 
-	void OnDestroy()
+	static bool HasScene()
 	{
-		if (inst == this)
-			inst = null;
+		return !ReferenceEquals(inst, null);
 	}
 
-	T Find<T>(ref T cached) where T : UnityEngine.Object
+	static T Find<T>(ref T cached) where T : UnityEngine.Object
 	{
-		if (!cached)
+		if (!cached && Exists())
 			cached = FindObjectOfType<T>();
 		return cached;
 	}
@@ -172,25 +177,28 @@ public class Scene : MonoBehaviourExt
 		inst._gatheredFrame = Time.frameCount;
 
 		inst._chars.RemoveAll(c => !c);
-		foreach (Character character in FindObjectsOfType<Character>())
+		inst._chars.AddRange(FindObjectsOfType<Character>().Where(c => !inst._chars.Contains(c)));
+		inst._destructibles.RemoveAll(d => !d);
+		inst._destructibles.AddRange(FindObjectsOfType<Destructible>().Where(d => !inst._destructibles.Contains(d)));
+		return true;
+	}
+
+	// Newcomers are told of from the scene's own update, so that a listener never runs inside a
+	// query of the registry.
+	void Announce()
+	{
+		foreach (Character character in _chars.Where(c => c && !_announced.Contains(c)).ToList())
 		{
-			if (inst._chars.Contains(character))
-				continue;
-			inst._chars.Add(character);
+			_announced.Add(character);
 			if (OnCharacterAdded != null)
 				OnCharacterAdded(character);
 		}
-
-		inst._destructibles.RemoveAll(d => !d);
-		foreach (Destructible destructible in FindObjectsOfType<Destructible>())
+		foreach (Destructible destructible in _destructibles.Where(d => d && !_announced.Contains(d)).ToList())
 		{
-			if (inst._destructibles.Contains(destructible))
-				continue;
-			inst._destructibles.Add(destructible);
+			_announced.Add(destructible);
 			if (OnDestructibleAdded != null)
 				OnDestructibleAdded(destructible);
 		}
-		return true;
 	}
 
 	// One colour per kind of enemy in the mission's waves is picked when the level starts, so its

@@ -2,9 +2,10 @@ using System;
 using UnityEngine;
 
 // The tutorial's pointer: an arrow at a side of a target on screen with a speaker's line beyond it,
-// and, if asked, a dark veil over the screen except a window that the player should look at. It
-// follows its target every frame. Hide removes it; Singleton.tutorial.tip then makes a new one.
-public class TutorialTip : NUIElement
+// and, if asked, a dark veil over the screen except a window that the player should look at. It is a
+// window in front of the others that lets taps through, and it follows its target every frame. Hide
+// closes it; Singleton.tutorial.tip then opens it again.
+public class TutorialTip : NUIWindow
 {
 	public enum Side
 	{
@@ -43,13 +44,21 @@ public class TutorialTip : NUIElement
 		set { _arrow.gameObject.SetActive(value); }
 	}
 
-	// Lives under the interface's root, in front of the windows.
 	public static TutorialTip Create()
 	{
-		TutorialTip tip = Create<TutorialTip>();
-		tip.cachedTransform.SetParent(Singleton.nui.uiCamera.transform, false);
+		TutorialTip tip = Open<TutorialTip>();
 		tip.SetZOrder(tip, FrontZ);
 		return tip;
+	}
+
+	public override DepthOrderPriority GetDepthOrderPriority()
+	{
+		return DepthOrderPriority.Popup;
+	}
+
+	public override bool IsBlockingInput()
+	{
+		return false;
 	}
 
 	void Awake()
@@ -66,11 +75,13 @@ public class TutorialTip : NUIElement
 	protected override void OnActivate()
 	{
 		_activated = true;
+		isArrowVisible = true;
 	}
 
 	protected override void OnDeactivate()
 	{
 		_activated = false;
+		_target = null;
 	}
 
 	public void SetTarget(Transform target, Side side)
@@ -113,7 +124,7 @@ public class TutorialTip : NUIElement
 	{
 		Action onHide = _onHide;
 		_onHide = null;
-		Remove();
+		Close();
 		if (onHide != null) onHide();
 	}
 

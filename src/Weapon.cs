@@ -4,12 +4,10 @@ using System.Linq;
 using UnityEngine;
 using Zenmetor.SoundManager;
 
-/// <summary>
-/// Base of firearms and launchers: the stats of its WeaponData as the attached modifiers change
-/// them, the ammunition in the clip and in the backpack, heat, sounds, and the model shown in the
-/// owner's hands. A negative clip size means the clip never runs out; a max ammo of -1 means the
-/// backpack never does.
-/// </summary>
+// Base of firearms and launchers: the stats of its WeaponData as the attached modifiers change
+// them, the ammunition in the clip and in the backpack, heat, sounds, and the model shown in the
+// owner's hands. A negative clip size means the clip never runs out; a max ammo of -1 means the
+// backpack never does.
 public class Weapon : MonoBehaviourExt
 {
     List<WeaponModifier> _modifiers = new List<WeaponModifier>();
@@ -27,9 +25,7 @@ public class Weapon : MonoBehaviourExt
     public WeaponData data { get { return weaponData; } }
     public ISoundEffect reloadEffect { get; private set; }
 
-    /// <summary>
-    /// A modifier's shot sound replaces the weapon's own.
-    /// </summary>
+    // A modifier's shot sound replaces the weapon's own.
     public ISoundEffect shotEffect
     {
         get
@@ -45,9 +41,7 @@ public class Weapon : MonoBehaviourExt
     public bool isAutomatic { get { return weaponData.isAutomatic; } }
     public float maxAutofireDistance { get { return weaponData.maxAutofireDistance; } }
 
-    /// <summary>
-    /// The last modifier that offers an ammunition and may replace the current one sets it.
-    /// </summary>
+    // The last modifier that offers an ammunition and may replace the current one sets it.
     public WeaponData.AmmoType ammunition
     {
         get
@@ -105,10 +99,8 @@ public class Weapon : MonoBehaviourExt
         this.owner = owner;
     }
 
-    /// <summary>
-    /// Heat cools down all the time, faster once overheated and faster in cover; an overheated
-    /// weapon fires again only when it has cooled down completely.
-    /// </summary>
+    // Heat cools down all the time, faster once overheated and faster in cover; an overheated
+    // weapon fires again only when it has cooled down completely.
     protected virtual void Update()
     {
         float cooling = (_overheat ? weaponData.heatReduceSpeedOverheat : weaponData.heatReduceSpeedUsual) * Modifier(m => m.GetHeatReduceSpeedModifier());
@@ -154,9 +146,7 @@ public class Weapon : MonoBehaviourExt
         return 0;
     }
 
-    /// <summary>
-    /// True while the last shot is not longer ago than the time between two shots.
-    /// </summary>
+    // True while the last shot is not longer ago than the time between two shots.
     public bool IsShooting()
     {
         return Time.time - _lastShotTime <= 1f / Mathf.Max(rateOfFire, 1f);
@@ -167,9 +157,7 @@ public class Weapon : MonoBehaviourExt
         return weaponData is LauncherData || ammunition == WeaponData.AmmoType.Explosive;
     }
 
-    /// <summary>
-    /// A launcher's blast radius, or the one meter an explosive bullet's shock reaches.
-    /// </summary>
+    // A launcher's blast radius, or the one meter an explosive bullet's shock reaches.
     public float GetExplosionRadius()
     {
         LauncherData launcher = weaponData as LauncherData;
@@ -217,9 +205,7 @@ public class Weapon : MonoBehaviourExt
     {
     }
 
-    /// <summary>
-    /// Fills the clip from the backpack, or from nothing when the backpack is endless.
-    /// </summary>
+    // Fills the clip from the backpack, or from nothing when the backpack is endless.
     public void OnReloadCompleted()
     {
         int clip = GetAmmoClipSize();
@@ -262,10 +248,8 @@ public class Weapon : MonoBehaviourExt
         return Instantiate(Util.LoadFromResourcesOrBundles("Assets/Weapons/Models/Bundles", weaponData.modelPath)) as GameObject;
     }
 
-    /// <summary>
-    /// Dresses the models in the hands (one, or two for dual wield) with the weapon's textures and
-    /// glow.
-    /// </summary>
+    // Dresses the models in the hands (one, or two for dual wield) with the weapon's textures and
+    // glow.
     public void SetupModel(GameObject model1, GameObject model2)
     {
         _models = new[] { model1, model2 }.Where(m => m != null).ToArray();
@@ -288,10 +272,8 @@ public class Weapon : MonoBehaviourExt
         }
     }
 
-    /// <summary>
-    /// Shows the models in the hands when the weapon is taken; OnHide hides them when it is put
-    /// away.
-    /// </summary>
+    // Shows the models in the hands when the weapon is taken; OnHide hides them when it is put
+    // away.
     public void OnDraw()
     {
         foreach (GameObject model in _models)
@@ -318,10 +300,8 @@ public class Weapon : MonoBehaviourExt
         _modifiers.Remove(modifier);
     }
 
-    /// <summary>
-    /// Puts the named custom modifier on the weapon or takes it off; asking for the state it is in
-    /// changes nothing.
-    /// </summary>
+    // Puts the named custom modifier on the weapon or takes it off; asking for the state it is in
+    // changes nothing.
     public void SwitchCustomModifier(string modifierName, bool on)
     {
         CustomModifier current;

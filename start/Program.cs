@@ -37,7 +37,7 @@ static class Program
 
     static void Click(string path)
     {
-        var target = GameObject.Find(path);
+        var target = Find(path);
         if (target == null) { Console.WriteLine("no active object at " + path); return; }
         target.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
         Engine.Frame();
@@ -62,9 +62,28 @@ static class Program
         return b.enabled && b.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null;
     }
 
+    // A name that several active siblings share takes its place among them: "Buttons/MainButton(Clone)[2]".
     static string PathOf(Transform t)
     {
-        return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+        var siblings = (t.parent == null ? Engine.Roots.Select(g => g.transform) : t.parent.Cast<Transform>())
+            .Where(s => s.gameObject.activeInHierarchy && s.name == t.name).ToList();
+        string name = siblings.Count > 1 ? t.name + "[" + (siblings.IndexOf(t) + 1) + "]" : t.name;
+        return t.parent == null ? name : PathOf(t.parent) + "/" + name;
+    }
+
+    static GameObject Find(string path)
+    {
+        Transform found = null;
+        foreach (var part in path.Trim('/').Split('/'))
+        {
+            int bracket = part.LastIndexOf('[');
+            int index = bracket > 0 && part.EndsWith("]") && int.TryParse(part.Substring(bracket + 1, part.Length - bracket - 2), out int i) ? i : 1;
+            string name = index > 1 || part.EndsWith("[1]") ? part.Substring(0, bracket) : part;
+            var candidates = found == null ? Engine.Roots.Select(g => g.transform) : found.Cast<Transform>();
+            found = candidates.Where(c => c.gameObject.activeInHierarchy && c.name == name).Skip(index - 1).FirstOrDefault();
+            if (found == null) return null;
+        }
+        return found.gameObject;
     }
 
     static void Quit()

@@ -1,6 +1,9 @@
 // Stand-in for the engine's Resources: text assets are read from the Resources/ folder beside the program;
 // any other asset (a prefab, a texture, a sound) is not here and comes back as a blank placeholder:
 // a GameObject named after it, outside the scene, carrying the component type asked for.
+// A prefab whose parts a job needs is described in a "<name>.prefab" text file: one GameObject a line,
+// "name: Component, Component", children indented by two spaces under their parent; a script's empty field
+// of an object type is pointed at the descendant of the same name, as the prefab's saved references would be.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,7 +41,13 @@ namespace UnityEngine
             var file = FindFile(path);
             var name = Path.GetFileName(path);
             Object asset;
-            if (file != null && (type == typeof(Object) || type == typeof(TextAsset)))
+            if (file != null && file.EndsWith(".prefab") && type != typeof(TextAsset))
+            {
+                var go = Prefab(name, File.ReadAllLines(file));
+                asset = type == typeof(Object) || type == typeof(GameObject) ? go
+                    : (Object)(go.GetComponent(type) ?? go.AddComponent(type));
+            }
+            else if (file != null && (type == typeof(Object) || type == typeof(TextAsset)))
                 asset = new TextAsset { name = name, text = File.ReadAllText(file), bytes = File.ReadAllBytes(file) };
             else if (type == typeof(TextAsset)) return null;
             else if (type == typeof(Object) || type == typeof(GameObject)) asset = new GameObject(name, false);
@@ -50,6 +59,38 @@ namespace UnityEngine
                 asset.name = name;
             }
             return loaded[(path, type)] = asset;
+        }
+
+        static GameObject Prefab(string name, string[] lines)
+        {
+            var chain = new List<GameObject>();
+            foreach (var line in lines.Where(l => l.Trim().Length > 0 && !l.TrimStart().StartsWith("#")))
+            {
+                int depth = (line.Length - line.TrimStart().Length) / 2;
+                var parts = line.Trim().Split(new[] { ':' }, 2);
+                var go = new GameObject(chain.Count == 0 ? name : parts[0].Trim(), false);
+                if (depth > 0) go.transform.SetParent(chain[depth - 1].transform, false);
+                chain.RemoveRange(depth, chain.Count - depth);
+                chain.Add(go);
+                if (parts.Length > 1)
+                    foreach (var typeName in parts[1].Split(',').Select(t => t.Trim()).Where(t => t.Length > 0))
+                        go.AddComponent(TypeNamed(typeName));
+            }
+            var all = chain[0].GetComponentsInChildren<Transform>(true);
+            foreach (var c in chain[0].GetComponentsInChildren<MonoBehaviour>(true))
+                foreach (var f in c.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                {
+                    var part = all.FirstOrDefault(t => t.name == f.Name);
+                    if (part == null || f.GetValue(c) as Object != null || !typeof(Object).IsAssignableFrom(f.FieldType)) continue;
+                    f.SetValue(c, f.FieldType == typeof(GameObject) ? part.gameObject : (object)part.GetComponent(f.FieldType));
+                }
+            return chain[0];
+        }
+
+        static Type TypeNamed(string name)
+        {
+            return AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name) ?? a.GetType("UnityEngine." + name))
+                .FirstOrDefault(t => t != null) ?? throw new ArgumentException("No component type " + name);
         }
 
         public static Object[] FindObjectsOfTypeAll(Type type) { return Object.FindObjectsOfType(type); }
