@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +29,6 @@ public class Mission : MonoBehaviourExt
 	public MissionData mission { get; private set; }
 	public Difficulty difficulty { get; private set; }
 	public List<WaveData> waves { get; private set; }
-	public ExitReason exitReason { get; private set; }
 
 	public int stage { get; set; }
 
@@ -243,7 +241,6 @@ public class Mission : MonoBehaviourExt
 
 		_finished = true;
 		_finishTime = Time.time;
-		exitReason = reason;
 		log.Info(gameObject, "mission '{0}' finished: {1}", mission.id, reason);
 
 		Task task = GetCurrentTask();

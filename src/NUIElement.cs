@@ -209,9 +209,17 @@ public class NUIElement : MonoBehaviour, IMGUILayoutElement
 		}
 		if (parent != null) go.transform.SetParent(parent, false);
 		T c = go.GetComponent<T>();
-		if (c == null) c = (T)AddPlaceholderComponent(go, typeof(T));
+		if (c == null) c = (T)AddPlaceholderComponent(go, ConcreteType(typeof(T), prefab));
 		go.SetActive(true);
 		return c;
+	}
+
+	// An abstract type asked of a placeholder is made as the class that the prefab's name names.
+	static Type ConcreteType(Type type, string prefab)
+	{
+		if (!type.IsAbstract || prefab == null) return type;
+		Type named = type.Assembly.GetType(prefab.Substring(prefab.LastIndexOf('/') + 1));
+		return named != null && type.IsAssignableFrom(named) ? named : type;
 	}
 
 	/// <summary>

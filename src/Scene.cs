@@ -6,7 +6,7 @@ using UnityEngine;
 // The level's registry: the running mission and its services (the hive, the score, the log, the
 // effects and the bullets), the cameras, and the characters and destructibles of the level. The
 // running Mission makes one on its own object; everything reaches it through the static members,
-// which give nothing while no level is running.
+// which give nothing before a mission's level runs.
 // Characters and destructibles are gathered from the level once a frame, when first asked for;
 // OnCharacterAdded and OnDestructibleAdded tell of each newcomer (e.g. a spawned reinforcement) in
 // the frame it is first seen.

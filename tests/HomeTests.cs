@@ -56,7 +56,7 @@ public class HomeTests
     [Fact]
     public void ALevelUpClaimedFromItsPopupPaysTheLevelsReward()
     {
-        StartHomeWithSave(stats => stats.xp += Singleton.data.GetCurrentLevelData().nextLevelXP + 1);
+        StartHomeWithSave(stats => { stats.energy = 0f; stats.xp += Singleton.data.GetCurrentLevelData().nextLevelXP + 1; });
         Engine.Frames(5);
         LevelUpPopup popup = Window<LevelUpPopup>();
         Assert.NotNull(popup);
@@ -71,6 +71,7 @@ public class HomeTests
         Assert.Equal(0, stats.levelUpState);
         Assert.Equal(soft + reward.rewardSoft, stats.softCurrency);
         Assert.Equal(hard + reward.rewardHard, stats.hardCurrency);
+        Assert.Equal(stats.maxEnergy, stats.energy);
     }
 
     [Fact]

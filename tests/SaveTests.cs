@@ -62,4 +62,31 @@ public class SaveTests
         Engine.Frames(70);
         Assert.Equal(stats.maxEnergy, stats.energy);
     }
+
+    // Rewrites the streak's file as it would stand after a last visit `lastSeen` days ago, rewarded `lastRewarded` days ago.
+    static void LastVisit(int days, int lastSeen, int lastRewarded)
+    {
+        var now = ServerTime.GetCurrentLocalTime();
+        StorageManager.WriteXml("dailybonusdata.dat", new DailyBonus.DailyBonusData
+        {
+            ConsequtiveDays = days,
+            LastSavedLocalTime = now.AddDays(-lastSeen),
+            LastRewardedLocalTime = now.Date.AddDays(-lastRewarded)
+        });
+    }
+
+    [Fact]
+    public void TheDailyStreakMovesOnANewDayAndRestartsAfterAMissedOne()
+    {
+        string folder = TestGame.StartPastTutorial();
+        LastVisit(3, 1, 1);
+        TestGame.Start(folder);
+        Engine.Frames(160);
+        Assert.Equal(4, DailyBonus.GetTotalConsecutiveDays());
+
+        LastVisit(3, 1, 3);
+        TestGame.Start(folder);
+        Engine.Frames(160);
+        Assert.Equal(1, DailyBonus.GetTotalConsecutiveDays());
+    }
 }
