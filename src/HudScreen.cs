@@ -181,12 +181,11 @@ public class HudScreen : NUIScreen
 			_timerLabel.text = string.Format("{0}:{1:00}", seconds / 60, seconds % 60);
 		}
 
-		if (_player == null)
-			return;
+		if (_player != null)
+			_healthBar.progressValue = _player.healthTotal > 0f ? Mathf.Clamp01(_player.health / _player.healthTotal) : 0f;
 
-		_healthBar.progressValue = _player.healthTotal > 0f ? Mathf.Clamp01(_player.health / _player.healthTotal) : 0f;
-
-		bool controls = _player.IsAlive() && !(mission && mission.IsFinished());
+		// The controls show while the player fights.
+		bool controls = _player != null && _player.IsAlive() && !(mission && mission.IsFinished());
 		_fireButton.gameObject.SetActive(controls);
 		_changeCoverLeftButton.gameObject.SetActive(controls && isChangeCoverLeftButtonVisible && _player.CanCoverLeft());
 		_changeCoverRightButton.gameObject.SetActive(controls && isChangeCoverRightButtonVisible && _player.CanCoverRight());

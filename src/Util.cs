@@ -483,9 +483,10 @@ public static class Util
 		return (T)Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
 	}
 
-	// "x, y, z", with or without parentheses.
+	// "x, y, z", with or without parentheses; a value left out of the data is zero.
 	public static Vector3 StringToVector(string text)
 	{
+		if (string.IsNullOrEmpty(text)) return Vector3.zero;
 		var parts = text.Trim().Trim('(', ')').Split(',');
 		var v = new float[3];
 		for (int i = 0; i < 3 && i < parts.Length; i++)
@@ -493,9 +494,10 @@ public static class Util
 		return new Vector3(v[0], v[1], v[2]);
 	}
 
-	// "r, g, b[, a]" in 0..1.
+	// "r, g, b[, a]" in 0..1; a colour left out of the data is white.
 	public static Color RGBAFromString(string text)
 	{
+		if (string.IsNullOrEmpty(text)) return Color.white;
 		var parts = text.Split(',').Select(p => float.Parse(p, CultureInfo.InvariantCulture)).ToArray();
 		return new Color(parts[0], parts[1], parts[2], parts.Length > 3 ? parts[3] : 1f);
 	}

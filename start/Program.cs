@@ -57,9 +57,12 @@ static class Program
         }
     }
 
+    // As the engine finds a message, in the script's class or the classes it derives from.
     static bool IsButton(MonoBehaviour b)
     {
-        return b.enabled && b.GetType().GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic) != null;
+        for (var t = b.GetType(); b.enabled && t != typeof(MonoBehaviour); t = t.BaseType)
+            if (t.GetMethod("OnClick", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) != null) return true;
+        return false;
     }
 
     // A name that several active siblings share takes its place among them: "Buttons/MainButton(Clone)[2]".

@@ -36,7 +36,8 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
-        public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
+        // The phone reports a connection, so the store and the bank open; the SDK stand-ins still send nothing.
+        public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
         public static string loadedLevelName { get; private set; } = "";
         public static int loadedLevel { get; private set; }
         public static bool isLoadingLevel { get; private set; }

@@ -1,0 +1,209 @@
+using System;
+using Zenmetor.AssetBundles;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// Downloadable packs served from a listener on 127.0.0.1, the FPS/memory recorder and the movie player.
+public class DlcTests : IDisposable
+{
+    readonly HttpListener listener = new HttpListener();
+    readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
+    readonly List<string> requests = new List<string>();
+    readonly List<string> posted = new List<string>();
+    readonly string url;
+
+    public DlcTests()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        url = "http://127.0.0.1:" + port + "/";
+        listener.Prefixes.Add(url);
+        listener.Start();
+        new Thread(Serve) { IsBackground = true }.Start();
+    }
+
+    public void Dispose()
+    {
+        listener.Stop();
+        Environment.SetEnvironmentVariable("GAME_CONTENT_URL", null);
+    }
+
+    void Serve()
+    {
+        while (listener.IsListening)
+        {
+            HttpListenerContext context;
+            try { context = listener.GetContext(); } catch { return; }
+            string path = context.Request.Url.AbsolutePath.TrimStart('/');
+            byte[] body;
+            string form = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
+            lock (files) { requests.Add(path); posted.Add(form); files.TryGetValue(path, out body); }
+            if (body == null) context.Response.StatusCode = 404;
+            else { context.Response.ContentLength64 = body.Length; context.Response.OutputStream.Write(body, 0, body.Length); }
+            context.Response.Close();
+        }
+    }
+
+    int Requests(string path) { lock (files) return requests.Count(r => r == path); }
+
+    // The remote config names the pack hd_pack that the black suit's data row requires; its index lists one
+    // bundle with its size and MD5.
+    void ServePack(byte[] bundle, string md5 = null)
+    {
+        lock (files)
+        {
+            files["content/dlc.xml"] = Encoding.UTF8.GetBytes("<dlc variant=\"A\"><pack id=\"hd_pack\" url=\"hd/index.txt\" /></dlc>");
+            files["content/hd/suit.bundle"] = bundle;
+            md5 = md5 ?? Convert.ToHexString(MD5.HashData(bundle)).ToLowerInvariant();
+            files["content/hd/index.txt"] = Encoding.UTF8.GetBytes("suit.bundle " + bundle.Length + " " + md5 + "\n");
+        }
+    }
+
+    static byte[] Bundle(int size) { return Enumerable.Range(0, size).Select(i => (byte)(i * 7)).ToArray(); }
+
+    string StartGame(string folder = null)
+    {
+        Environment.SetEnvironmentVariable("GAME_CONTENT_URL", url + "content");
+        if (folder != null) TestGame.Start(folder);
+        else folder = TestGame.StartPastTutorial();
+        return folder;
+    }
+
+    static CostumeShopItem Suit() { return Singleton.shopData.GetCostumeShopItemByCostume("suit_black"); }
+
+    static DLCHandler.PacksState State(CostumeShopItem item)
+    {
+        float size, loaded;
+        return item.GetDLCPacksState(out size, out loaded);
+    }
+
+    static void FramesUntil(Func<bool> done)
+    {
+        var until = DateTime.Now.AddSeconds(30);
+        while (!done() && DateTime.Now < until) { Engine.Frame(); Thread.Sleep(2); }
+    }
+
+    [Fact]
+    public void ALockedSuitsPackDownloadsIsCheckedAndCachedAndIsReadFromTheCacheNextTime()
+    {
+        ServePack(Bundle(200000));
+        string folder = StartGame();
+        CostumeShopItem suit = Suit();
+        Assert.True(suit.IsLockedByDLC());
+
+        suit.DownloadDLC();
+        Assert.Equal(DLCHandler.PacksState.InProgress, State(suit));
+        FramesUntil(() => State(suit) != DLCHandler.PacksState.InProgress);
+        Assert.Equal(DLCHandler.PacksState.Downloaded, State(suit));
+        Assert.False(suit.IsLockedByDLC());
+        Assert.Equal(1, Requests("content/hd/suit.bundle"));
+
+        // The next run finds the pack in its cache: the bundle is loaded from there, not fetched again.
+        StartGame(folder);
+        Assert.False(Suit().IsLockedByDLC());
+        IndexInfo.AssetBundleInfo bundle = Singleton.dlc.GetIndexInfo("hd_pack").assetBundleInfo.Single();
+        Assert.NotNull(bundle.assetBundle);
+        Assert.Null(bundle.downloadInfo);
+        Assert.Equal(1, Requests("content/hd/suit.bundle"));
+    }
+
+    // A bundle that does not match the MD5 in its index fails the download: nothing is cached and the item stays
+    // locked; tapping it again once the server is right downloads it.
+    [Fact]
+    public void ADownloadThatFailsLeavesThePackNotDownloadedAndTheItemLocked()
+    {
+        ServePack(Bundle(5000), "00000000000000000000000000000000");
+        StartGame();
+        CostumeShopItem suit = Suit();
+
+        suit.DownloadDLC();
+        FramesUntil(() => State(suit) != DLCHandler.PacksState.InProgress);
+        Assert.Equal(DLCHandler.PacksState.Failed, State(suit));
+        Assert.Equal(IndexInfo.State.Failed, Singleton.dlc.GetIndexInfo("hd_pack").state);
+        Assert.False(Singleton.dlc.GetIndexInfo("hd_pack").isCached);
+        Assert.True(suit.IsLockedByDLC());
+
+        ServePack(Bundle(5000));
+        suit.DownloadDLC();
+        FramesUntil(() => State(suit) != DLCHandler.PacksState.InProgress);
+        Assert.Equal(DLCHandler.PacksState.Downloaded, State(suit));
+        Assert.False(suit.IsLockedByDLC());
+    }
+
+    // The handler checks cached packs 5 seconds after it starts: an index that changed on the server marks the
+    // cache outdated, which locks the item until the new pack is downloaded.
+    [Fact]
+    public void AChangedIndexMarksTheCacheOutdated()
+    {
+        ServePack(Bundle(5000));
+        string folder = StartGame();
+        Suit().DownloadDLC();
+        FramesUntil(() => State(Suit()) != DLCHandler.PacksState.InProgress);
+        StartGame(folder);
+        ServePack(Bundle(6000));
+
+        IndexInfo index = Singleton.dlc.GetIndexInfo("hd_pack");
+        FramesUntil(() => index.checkStatus == IndexInfo.CheckStatus.Outdated);
+        Assert.Equal(IndexInfo.CheckStatus.Outdated, index.checkStatus);
+        Assert.True(Suit().IsLockedByDLC());
+
+        Suit().DownloadDLC();
+        FramesUntil(() => State(Suit()) != DLCHandler.PacksState.InProgress);
+        Assert.False(Suit().IsLockedByDLC());
+        Assert.Equal(2, Requests("content/hd/suit.bundle"));
+    }
+
+    // A recorder as a scene holds it: the checker (which the base data requires), its data and both stores.
+    [Fact]
+    public void TheRecordersRecordHoldsFpsMemorySceneAndPlatformAndReachesBothStores()
+    {
+        TestGame.Start();
+        var logged = new List<string>();
+        Application.LogCallback grab = (text, trace, type) => { lock (logged) logged.Add(text); };
+        var recorder = new GameObject("FPSMem");
+        recorder.AddComponent<FPSMemDataBase>();
+        recorder.AddComponent<FPSMemDataScene>();
+        recorder.AddComponent<FPSMemDataPlatform>();
+        recorder.AddComponent<FPSMemStoreConsole>();
+        recorder.AddComponent<FPSMemStoreWeb>().WebStoreAddress = url + "fps";
+        Application.logMessageReceived += grab;
+        try { Engine.Frames(160); }
+        finally { Application.logMessageReceived -= grab; }
+
+        string line;
+        lock (logged) line = logged.Single(l => l.Contains("fps: "));
+        Assert.Contains("fps: 30", line);
+        Assert.Matches("mem: [1-9][0-9]*", line);
+        Assert.Contains("scene: " + Application.loadedLevelName, line);
+        Assert.Contains("platform: Android", line);
+        FramesUntil(() => Requests("fps") == 1);
+        string form;
+        lock (files) form = posted[requests.IndexOf("fps")];
+        Assert.Contains("fps=30", form);
+        Assert.Contains("scene=" + Application.loadedLevelName, form);
+        Assert.Contains("platform=Android", form);
+    }
+
+    [Fact]
+    public void AMoviePlayedToItsEndCallsBack()
+    {
+        Engine.Reset();
+        bool played = false;
+        MoviePlayer.PlayMovie("Intro.mov", true, () => played = true);
+        Engine.Frames(5);
+        Assert.False(played);
+        Engine.Frames(10);
+        Assert.True(played);
+        Engine.Frame();
+        Assert.Null(GameObject.Find("MoviePlayer"));
+    }
+}
