@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using UnityEngine;
 
 /// <summary>
@@ -52,11 +53,19 @@ public class Loader : MonoBehaviourExt
 
 	void OnLevelWasLoaded(int level)
 	{
-		_loading = false;
 		// The home level's scene is not written: its root, which builds the home menus, is made here.
 		if (!IsGameScene() && !Home.Exists())
 			new GameObject("Home").AddComponent<Home>();
+		StartCoroutine(Loaded(Application.loadedLevelName));
+	}
+
+	// The listeners hear of the level once its objects have started: the level's mission starts first,
+	// so that the tutorial's menu state hands over to the mission state before that state's level hook.
+	IEnumerator Loaded(string levelName)
+	{
+		yield return null;
+		_loading = false;
 		if (onLevelLoaded != null)
-			onLevelLoaded(Application.loadedLevelName);
+			onLevelLoaded(levelName);
 	}
 }

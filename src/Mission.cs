@@ -141,7 +141,8 @@ public class Mission : MonoBehaviourExt
 			yield break;
 		player.PlayWin(true);
 		yield return new WaitForSeconds(IntroDuration);
-		if (!_finished)
+		// A player who fell meanwhile is no longer posing: ending the pose would end the fall.
+		if (!_finished && player.IsPosing())
 			player.StopWin();
 	}
 

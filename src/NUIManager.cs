@@ -41,7 +41,9 @@ public class NUIManager : MonoBehaviour
 		ui.transform.SetParent(transform, false);
 		Camera camera = ui.AddComponent<Camera>();
 		camera.orthographic = true;
-		camera.orthographicSize = UIUtil.ScreenHeight() / 2f;
+		// As the UI library's root does, the screen's height is two units of the world.
+		ui.transform.localScale = Vector3.one * (2f / UIUtil.ScreenHeight());
+		camera.orthographicSize = 1f;
 		uiCamera = ui.AddComponent<UICamera>();
 		fader = ui.AddComponent<NUIFader>();
 		windowManager = new NUIWindowManager(ui.transform);

@@ -28,12 +28,27 @@ public class NUIWindowManager
 	public event Action<NUIWindow> onWindowClose;
 
 	/// <summary>
-	/// Opens a new window of the type on top (a cached one if there is). Opening a screen first
-	/// closes the screen that is open, so reopening the same screen activates it again.
+	/// Opens a window of the type on top (a cached one if there is). A popup of the type that is
+	/// open already is brought to the top and handed back, as App's purchase callback expects when
+	/// it opens the waiting popup to close it. Opening a screen first closes the screen that is open,
+	/// so reopening the same screen activates it again.
 	/// </summary>
 	public T Open<T>(string prefab) where T : NUIWindow
 	{
-		if (typeof(NUIScreen).IsAssignableFrom(typeof(T)) && screen != null) Close(screen);
+		if (typeof(NUIScreen).IsAssignableFrom(typeof(T)))
+		{
+			if (screen != null) Close(screen);
+		}
+		else
+		{
+			T open = (T)activeWindows.LastOrDefault(w => w.GetType() == typeof(T));
+			if (open != null)
+			{
+				activeWindows.Remove(open);
+				activeWindows.Add(open);
+				return open;
+			}
+		}
 
 		T window;
 		NUIWindow cached;

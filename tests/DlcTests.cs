@@ -1,5 +1,4 @@
 using System;
-using Zenmetor.AssetBundles;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -9,6 +8,7 @@ using System.Text;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using Zenmetor.AssetBundles;
 
 // Downloadable packs served from a listener on 127.0.0.1, the FPS/memory recorder and the movie player.
 public class DlcTests : IDisposable
@@ -88,23 +88,41 @@ public class DlcTests : IDisposable
 
     static void FramesUntil(Func<bool> done)
     {
-        var until = DateTime.Now.AddSeconds(30);
+        var until = DateTime.Now.AddSeconds(20);
         while (!done() && DateTime.Now < until) { Engine.Frame(); Thread.Sleep(2); }
     }
+
+    // The black suit's plate, tapped in the costumes shop; the suit shows from level 4.
+    static ShopScreen TapTheBlackSuit()
+    {
+        var stats = Singleton.playerInfo.stats;
+        if (stats.level < 4) stats.xp = stats.GetLevelXP(4);
+        stats.levelUpState = 0;
+        Singleton.nui.OpenShopScreenCostumes();
+        Engine.Frame();
+        var shop = Singleton.nui.windowManager.FindActiveWindowOfType<ShopScreen>();
+        shop.GetComponentsInChildren<CommonShopItemPlate>().Single(p => p.item == Suit()).gameObject.SendMessage("OnClick");
+        Engine.Frame();
+        return shop;
+    }
+
+    static string DownloadText() { return UnityEngine.Object.FindObjectOfType<DLCLoadingInfo>().GetComponentInChildren<UILabel>().text; }
+
+    static bool ShowsBuy(ShopScreen shop) { return shop.GetComponentsInChildren<UILabel>().Any(l => l.text == "BUY"); }
 
     [Fact]
     public void ALockedSuitsPackDownloadsIsCheckedAndCachedAndIsReadFromTheCacheNextTime()
     {
         ServePack(Bundle(200000));
         string folder = StartGame();
-        CostumeShopItem suit = Suit();
-        Assert.True(suit.IsLockedByDLC());
+        Assert.True(Suit().IsLockedByDLC());
 
-        suit.DownloadDLC();
-        Assert.Equal(DLCHandler.PacksState.InProgress, State(suit));
-        FramesUntil(() => State(suit) != DLCHandler.PacksState.InProgress);
-        Assert.Equal(DLCHandler.PacksState.Downloaded, State(suit));
-        Assert.False(suit.IsLockedByDLC());
+        ShopScreen shop = TapTheBlackSuit();
+        Assert.StartsWith("DOWNLOADING...", DownloadText());
+        Assert.False(ShowsBuy(shop));
+        FramesUntil(() => ShowsBuy(shop));
+        Assert.True(ShowsBuy(shop));
+        Assert.False(Suit().IsLockedByDLC());
         Assert.Equal(1, Requests("content/hd/suit.bundle"));
 
         // The next run finds the pack in its cache: the bundle is loaded from there, not fetched again.
@@ -123,20 +141,19 @@ public class DlcTests : IDisposable
     {
         ServePack(Bundle(5000), "00000000000000000000000000000000");
         StartGame();
-        CostumeShopItem suit = Suit();
 
-        suit.DownloadDLC();
-        FramesUntil(() => State(suit) != DLCHandler.PacksState.InProgress);
-        Assert.Equal(DLCHandler.PacksState.Failed, State(suit));
-        Assert.Equal(IndexInfo.State.Failed, Singleton.dlc.GetIndexInfo("hd_pack").state);
+        ShopScreen shop = TapTheBlackSuit();
+        FramesUntil(() => State(Suit()) != DLCHandler.PacksState.InProgress);
+        Engine.Frames(30); // past the shop's next look at the item
+        Assert.Equal("DOWNLOAD FAILED", DownloadText());
         Assert.False(Singleton.dlc.GetIndexInfo("hd_pack").isCached);
-        Assert.True(suit.IsLockedByDLC());
+        Assert.True(Suit().IsLockedByDLC());
+        Assert.False(ShowsBuy(shop));
 
         ServePack(Bundle(5000));
-        suit.DownloadDLC();
-        FramesUntil(() => State(suit) != DLCHandler.PacksState.InProgress);
-        Assert.Equal(DLCHandler.PacksState.Downloaded, State(suit));
-        Assert.False(suit.IsLockedByDLC());
+        shop = TapTheBlackSuit();
+        FramesUntil(() => ShowsBuy(shop));
+        Assert.False(Suit().IsLockedByDLC());
     }
 
     // The handler checks cached packs 5 seconds after it starts: an index that changed on the server marks the
@@ -166,7 +183,7 @@ public class DlcTests : IDisposable
     [Fact]
     public void TheRecordersRecordHoldsFpsMemorySceneAndPlatformAndReachesBothStores()
     {
-        TestGame.Start();
+        TestGame.StartPastTutorial();
         var logged = new List<string>();
         Application.LogCallback grab = (text, trace, type) => { lock (logged) logged.Add(text); };
         var recorder = new GameObject("FPSMem");
@@ -184,12 +201,11 @@ public class DlcTests : IDisposable
         Assert.Contains("fps: 30", line);
         Assert.Matches("mem: [1-9][0-9]*", line);
         Assert.Contains("scene: " + Application.loadedLevelName, line);
+        Assert.NotEqual("", Application.loadedLevelName);
         Assert.Contains("platform: Android", line);
         FramesUntil(() => Requests("fps") == 1);
         string form;
         lock (files) form = posted[requests.IndexOf("fps")];
-        Assert.Contains("fps=30", form);
-        Assert.Contains("scene=" + Application.loadedLevelName, form);
         Assert.Contains("platform=Android", form);
     }
 

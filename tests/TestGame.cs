@@ -15,6 +15,8 @@ static class TestGame
     public static string Start(string saveFolder = null)
     {
         Engine.Reset();
+        // A new process: the static state a run leaves behind starts afresh.
+        App.DisableBackKey(false);
         saveFolder = saveFolder ?? NewSaveFolder();
         Environment.SetEnvironmentVariable("GAME_DATA_PATH", saveFolder);
         Singleton.MakeSureItExists();

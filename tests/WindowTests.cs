@@ -28,8 +28,8 @@ public class WindowTests
         TestGame.StartPastTutorial();
         var first = InfoPopup.Open();
         first.Init("FIRST", "");
-        var second = InfoPopup.Open();
-        second.Init("SECOND", "");
+        Assert.Same(first, InfoPopup.Open());
+        var second = NotEnoughEnergyPopup.Open();
         Engine.Frame();
 
         Input.Tap(KeyCode.Escape);

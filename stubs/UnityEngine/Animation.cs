@@ -1,5 +1,6 @@
 // Stand-in for the engine's animation: the Animator remembers the parameters set and the state played on each layer
-// (a state lasts one second headless, so its normalized time runs from 0 to 1 in a second); the legacy Animation
+// (a state lasts one second headless, so its normalized time runs from 0 to 1 in a second). There is no controller to
+// move between states or give them tags: a state is played by name, and its tag is its name; the legacy Animation
 // plays named states whose clips have no frames, so a state ends once its time reaches its clip's length.
 using System.Collections;
 using System.Collections.Generic;
@@ -91,7 +92,7 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             if (!layers.TryGetValue(layerIndex, out var p)) return new AnimatorStateInfo();
-            return new AnimatorStateInfo { nameHash = p.hash, normalizedTime = p.from + (Time.time - p.at) * speed };
+            return new AnimatorStateInfo { nameHash = p.hash, tagHash = p.hash, normalizedTime = p.from + (Time.time - p.at) * speed };
         }
 
         public bool IsInTransition(int layerIndex) { return false; }
@@ -179,6 +180,16 @@ namespace UnityEngine
         }
 
         public void Stop() { foreach (var s in states) { s.enabled = false; s.time = 0f; } }
+
+        // The default clip starts when the object becomes active. A prefab brings no clip headless: its default one
+        // is taken to last one second, as the Animator's states do.
+        internal void PlayAutomatically()
+        {
+            if (!playAutomatically || !enabled) return;
+            if (clip == null) clip = new AnimationClip { name = "Default", length = 1f };
+            if (this[clip.name].clip == null) this[clip.name].clip = clip;
+            Play(clip.name);
+        }
 
         public IEnumerator GetEnumerator() { return states.ToList().GetEnumerator(); }
     }

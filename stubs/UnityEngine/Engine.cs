@@ -43,6 +43,7 @@ namespace UnityEngine
 
         internal static void ComponentAdded(Component c)
         {
+            if (c is Animation a && c.gameObject.inScene && c.gameObject.activeInHierarchy) a.PlayAutomatically();
             if (!c.gameObject.inScene || !(c is MonoBehaviour b)) return;
             behaviours.Add(b);
             if (c.gameObject.activeInHierarchy) Wake(b);
@@ -61,6 +62,7 @@ namespace UnityEngine
             foreach (var o in SelfAndChildren(g))
             {
                 if (!o.activeSelf) continue;
+                if (active) foreach (var a in o.components.OfType<Animation>().ToList()) a.PlayAutomatically();
                 foreach (var b in o.components.OfType<MonoBehaviour>().ToList())
                 {
                     if (b.isDestroyed) continue;

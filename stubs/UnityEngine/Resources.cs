@@ -2,8 +2,11 @@
 // any other asset (a prefab, a texture, a sound) is not here and comes back as a blank placeholder:
 // a GameObject named after it, outside the scene, carrying the component type asked for.
 // A prefab whose parts a job needs is described in a "<name>.prefab" text file: one GameObject a line,
-// "name: Component, Component", children indented by two spaces under their parent; a script's empty field
-// of an object type is pointed at the descendant of the same name, as the prefab's saved references would be.
+// "name: Component, Component(field=value; field=value)", children indented by two spaces under their parent
+// (a component's public fields or properties of a plain type take the values given in brackets, a vector
+// written "x y z"; "GameObject(layer=10)" and "Transform(localPosition=0 1 0)" give the object's own values);
+// a script's empty field of an object type is pointed at the descendant of the same name, as the prefab's
+// saved references would be.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -73,8 +76,8 @@ namespace UnityEngine
                 chain.RemoveRange(depth, chain.Count - depth);
                 chain.Add(go);
                 if (parts.Length > 1)
-                    foreach (var typeName in parts[1].Split(',').Select(t => t.Trim()).Where(t => t.Length > 0))
-                        go.AddComponent(TypeNamed(typeName));
+                    foreach (var entry in parts[1].Split(',').Select(t => t.Trim()).Where(t => t.Length > 0))
+                        AddSaved(go, entry);
             }
             var all = chain[0].GetComponentsInChildren<Transform>(true);
             foreach (var c in chain[0].GetComponentsInChildren<MonoBehaviour>(true))
@@ -85,6 +88,32 @@ namespace UnityEngine
                     f.SetValue(c, f.FieldType == typeof(GameObject) ? part.gameObject : (object)part.GetComponent(f.FieldType));
                 }
             return chain[0];
+        }
+
+        // "Type" or "Type(field=value; field=value)": the component with the values its prefab saved.
+        static void AddSaved(GameObject go, string entry)
+        {
+            int open = entry.IndexOf('(');
+            string typeName = open < 0 ? entry : entry.Substring(0, open).Trim();
+            object c = typeName == "GameObject" ? go : typeName == "Transform" ? go.transform : (object)go.AddComponent(TypeNamed(typeName));
+            if (open < 0) return;
+            foreach (var pair in entry.Substring(open + 1).TrimEnd(')').Split(';').Where(p => p.Contains('=')))
+            {
+                var kv = pair.Split(new[] { '=' }, 2);
+                var f = c.GetType().GetField(kv[0].Trim());
+                var p = f == null ? c.GetType().GetProperty(kv[0].Trim()) : null;
+                var type = f?.FieldType ?? p?.PropertyType ?? throw new ArgumentException("No field " + kv[0] + " in " + entry);
+                var v = kv[1].Trim();
+                object value = type.IsEnum ? Enum.Parse(type, v) : type == typeof(Vector3) ? Vector(v)
+                    : Convert.ChangeType(v, type, System.Globalization.CultureInfo.InvariantCulture);
+                if (f != null) f.SetValue(c, value); else p.SetValue(c, value);
+            }
+        }
+
+        static Vector3 Vector(string text)
+        {
+            var n = text.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            return new Vector3(n[0], n[1], n[2]);
         }
 
         static Type TypeNamed(string name)

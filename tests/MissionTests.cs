@@ -1,0 +1,246 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// A mission's level is a scene, which is not written: each test chooses the mission on the missions
+// screen, then builds what its level would hold (the player's start cover, enemy covers facing it, a
+// spawn behind them, and the mission, which makes the player from the equipped suit's model) and
+// runs frames. Hits reach the characters as the weapons deliver them, through OnDamage.
+public class MissionTests
+{
+    static Player player { get { return Scene.Player; } }
+
+    static Transform Child(GameObject parent, string name, Vector3 local)
+    {
+        var g = new GameObject(name);
+        g.transform.SetParent(parent.transform, false);
+        g.transform.localPosition = local;
+        return g.transform;
+    }
+
+    static T Cover<T>(Vector3 position, Vector3 forward) where T : Cover
+    {
+        var g = new GameObject(typeof(T).Name);
+        g.transform.position = position;
+        g.transform.rotation = Quaternion.LookRotation(forward);
+        var cover = g.AddComponent<T>();
+        cover.inside = Child(g, "inside", Vector3.zero);
+        cover.outside = Child(g, "outside", new Vector3(0.5f, 0f, 0.3f));
+        return cover;
+    }
+
+    // A player past the tutorial (prepared by before) taps the mission's Play, and its level starts.
+    static string Play(string missionId, Action before = null)
+    {
+        string save = TestGame.StartPastTutorial();
+        before?.Invoke();
+        Singleton.nui.OpenMissionsScreen();
+        Engine.Frame();
+        Tap("MissionsScreen(Clone)/Missions/" + missionId + "/Play");
+        Engine.Frames(2);
+        if (Application.loadedLevelName == Loader.HomeLevel)
+            return save;
+
+        Cover<PlayerCover>(Vector3.zero, Vector3.forward).missionStartsHere = true;
+        for (int i = 0; i < 4; i++)
+            Cover<EnemyCover>(new Vector3(3 * i - 4, 0, 10), -Vector3.forward);
+        new GameObject("Spawn").AddComponent<Spawn>().transform.position = new Vector3(0, 0, 20);
+        new GameObject("Mission").AddComponent<Mission>();
+        Engine.Frames(2);
+        return save;
+    }
+
+    // The intro is over: the player sits in the start cover and the HUD shows it.
+    static void InCover()
+    {
+        Run(() => player.IsCoveredIn());
+        Engine.Frame();
+    }
+
+    static void Run(Func<bool> until)
+    {
+        for (int i = 0; i < 30 * 60 && !until(); i++)
+            Engine.Frame();
+        Assert.True(until());
+    }
+
+    static T Window<T>() where T : NUIWindow
+    {
+        return Singleton.nui.windowManager.FindActiveWindowOfType<T>();
+    }
+
+    static void Tap(string path)
+    {
+        GameObject.Find("Singleton/UI/" + path).SendMessage("OnClick");
+        Engine.Frame();
+    }
+
+    static HitInfo Shot(float damage, Character from, Character to)
+    {
+        return new HitInfo(damage, DamageInfo.Type.Bullet, WeaponData.AmmoType.Jacketed, from, Vector3.forward, 0, 0, 0, 1,
+            to.transform.position, to.gameObject, 0, 0.09f);
+    }
+
+    static int[] Earned()
+    {
+        var stats = Singleton.playerInfo.stats;
+        return new[] { stats.xp, stats.softCurrency, stats.rp };
+    }
+
+    [Fact]
+    public void StoryMissionRunsFromItsChoiceToItsRewardPaidAndSaved()
+    {
+        float energy = 0;
+        int[] before = null;
+        MissionData started = null;
+        string save = Play("story1", () =>
+        {
+            energy = Singleton.playerInfo.stats.energy;
+            before = Earned();
+            Singleton.events.onMissionStarted += m => started = m;
+        });
+        var story1 = Singleton.data.missions["story1"];
+        Assert.Equal(story1.scene, Application.loadedLevelName);
+        Assert.Equal(energy - story1.energy, Singleton.playerInfo.stats.energy, 2);
+        Assert.Same(story1, started);
+
+        // The level has one task: it plays the first stage, whose waves the hive spawns.
+        var spawned = new List<string>();
+        Run(() =>
+        {
+            foreach (var enemy in Scene.Enemies)
+            {
+                spawned.Add(enemy.data.id);
+                enemy.OnDamage(Shot(10000, player, enemy));
+            }
+            return Window<MissionResultPopup>();
+        });
+        var stage = Scene.Mission.waves.Where(w => w.stage == 1).SelectMany(w => w.SpawnWhom())
+            .SelectMany(p => Enumerable.Repeat(p.Key, p.Value));
+        Assert.Equal(stage.OrderBy(id => id), spawned.OrderBy(id => id));
+        Assert.Equal("COMPLETE", Window<MissionResultPopup>().label2.text);
+        int[] paid = { before[0] + 150, before[1] + 600, before[2] + 10 };
+        Assert.Equal(paid, Earned());
+
+        // The summary's first OK brings its rewards on, the second leads home.
+        Run(() => Window<MissionFinalPopup>());
+        Tap("MissionFinalPopup(Clone)/All/OkButton");
+        var reward = GameObject.Find("Singleton/UI/MissionFinalPopup(Clone)/All/RewardsBlock/Reward1Label").GetComponent<UILabel>();
+        Run(() => reward.text == UIUtil.FormatScCurrencyString(600));
+        Tap("MissionFinalPopup(Clone)/All/OkButton");
+        Run(() => Application.loadedLevelName == Loader.HomeLevel);
+        TestGame.Start(save);
+        Assert.Equal(paid, Earned());
+        Assert.True(Singleton.playerInfo.missions.IsMissionCompleted("story1"));
+    }
+
+    // The first commit's MissionReward pays a failure a third of the tier's cheapest training soft
+    // currency reward (training1: 300), and no XP nor research points.
+    [Theory]
+    [InlineData(Mission.ExitReason.FailurePlayerKilled)]
+    [InlineData(Mission.ExitReason.FailureOutOfTime)]
+    public void FailedMissionPaysOnlyTheConsolation(Mission.ExitReason reason)
+    {
+        int[] before = null;
+        Play("story1", () =>
+        {
+            before = Earned();
+            if (reason == Mission.ExitReason.FailureOutOfTime)
+                Singleton.data.waves["story1-1-1"].timeLimit = 5;
+        });
+
+        if (reason == Mission.ExitReason.FailurePlayerKilled)
+            player.OnDamage(Shot(10000, null, player));
+        Run(() => Window<MissionResultPopup>());
+
+        Assert.Equal(reason, Singleton.game.lastMissionResult);
+        Assert.Equal("FAILED", Window<MissionResultPopup>().label2.text);
+        Assert.Equal(new[] { before[0], before[1] + 100, before[2] }, Earned());
+        Assert.False(Singleton.playerInfo.missions.IsMissionCompleted("story1"));
+    }
+
+    [Fact]
+    public void ReviveBringsTheFallenPlayerBack()
+    {
+        Play("story1", () => Singleton.playerInfo.consumables.SetConsumableCount("revive", 1));
+        InCover();
+
+        player.OnDamage(Shot(10000, null, player));
+        Engine.Frame();
+        Assert.False(player.IsAlive());
+        Run(() => player.IsAlive());
+
+        Assert.Equal(player.healthTotal, player.health);
+        Assert.Equal(0, Singleton.playerInfo.consumables.GetConsumableCount("revive"));
+        Assert.False(Scene.Mission.IsFinished());
+    }
+
+    [Fact]
+    public void MedkitHealsOverTime()
+    {
+        Play("story1");
+        InCover();
+        int medkits = Singleton.playerInfo.consumables.GetConsumableCount("medkit");
+        player.OnDamage(Shot(100, null, player));
+        float hurt = player.health;
+        Engine.Frame();
+
+        // The enemies fall as they come, so that only the medkit changes the player's health.
+        Action frames = () => { foreach (var e in Scene.Enemies) e.OnDamage(Shot(10000, player, e)); Engine.Frame(); };
+        Tap("HudScreen(Clone)/Buttons/Repair");
+        for (int i = 0; i < 45; i++) frames();
+        Assert.InRange(player.health, hurt + 1, hurt + 59);
+        for (int i = 0; i < 60; i++) frames();
+        Assert.Equal(hurt + 60, player.health, 1);
+        Assert.Equal(medkits - 1, Singleton.playerInfo.consumables.GetConsumableCount("medkit"));
+    }
+
+    // The white suit's defense field node gives a field of 200 hit points.
+    [Fact]
+    public void DefenseFieldHoldsDamageOffInCover()
+    {
+        Play("story1", () =>
+        {
+            var field = Singleton.data.upgradeTrees["costume1_tree"].GetAllNodes().First(n => n.nodeId == "field1");
+            Singleton.playerInfo.upgrades.InitUpgrade("suit_white", field, false).Complete();
+            Singleton.playerInfo.upgrades.Update(true);
+            Singleton.playerInfo.costumes.GetEquippedCostumeData().RefreshUpgrades();
+        });
+        InCover();
+
+        Tap("HudScreen(Clone)/Buttons/Ability");
+        Assert.True(player.IsDefenseFieldActive());
+        float health = player.health;
+        player.OnDamage(Shot(150, null, player));
+        Assert.Equal(health, player.health);
+        player.OnDamage(Shot(100, null, player));
+        Assert.Equal(health - 50, player.health);
+    }
+
+    [Fact]
+    public void ScanSlowsTimeAndMarksTheEnemies()
+    {
+        Play("story1");
+        InCover();
+        Run(() => Scene.Enemies.Count >= 2);
+        var enemies = Scene.Enemies;
+
+        Tap("HudScreen(Clone)/Buttons/Scan");
+        Run(() => enemies.All(e => e.IsScanned()));
+        Assert.Equal(0.3f, Time.timeScale, 2);
+        Run(() => Time.timeScale == 1f);
+    }
+
+    [Fact]
+    public void NotEnoughEnergyKeepsTheMissionFromStarting()
+    {
+        Play("story1", () => Singleton.playerInfo.stats.energy = 1);
+
+        Assert.NotNull(Window<NotEnoughEnergyPopup>());
+        Assert.Equal(Loader.HomeLevel, Application.loadedLevelName);
+        Assert.Equal(1f, Singleton.playerInfo.stats.energy, 2);
+        Assert.Null(Singleton.game.lastMission);
+    }
+}
