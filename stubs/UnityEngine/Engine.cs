@@ -35,6 +35,7 @@ namespace UnityEngine
             objects.Clear(); kept.Clear(); behaviours.Clear(); coroutines.Clear(); doomed.Clear(); invocations.Clear();
             pendingLoad = null; pendingLevel = null;
             Time.Reset();
+            Random.seed = Random.DefaultSeed;
             Application.ResetLevel();
         }
 

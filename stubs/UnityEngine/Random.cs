@@ -6,8 +6,9 @@ namespace UnityEngine
     public static class Random
     {
         private static readonly object _lock = new object();
-        private static int _seed = 12345;
-        private static System.Random _rng = new System.Random(_seed);
+        internal const int DefaultSeed = 12345;
+        private static int _seed = DefaultSeed;
+        private static System.Random _rng = new System.Random(DefaultSeed);
 
         public static int seed
         {
