@@ -2,14 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 public class HomeTests
 {
-    static T Window<T>() where T : NUIWindow
-    {
-        return Singleton.nui.windowManager.FindActiveWindowOfType<T>();
-    }
-
     static List<string> Labels(Component root)
     {
         return root.GetComponentsInChildren<UILabel>().Select(l => l.text).ToList();

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 // A mission's level is a scene, which is not written: each test chooses the mission on the missions
 // screen, then builds what its level would hold (the player's start cover, enemy covers facing it, a
@@ -64,11 +65,6 @@ public class MissionTests
         for (int i = 0; i < 30 * 60 && !until(); i++)
             Engine.Frame();
         Assert.True(until());
-    }
-
-    static T Window<T>() where T : NUIWindow
-    {
-        return Singleton.nui.windowManager.FindActiveWindowOfType<T>();
     }
 
     static void Tap(string path)

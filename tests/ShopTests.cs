@@ -4,20 +4,10 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 public class ShopTests
 {
-    static T Window<T>() where T : NUIWindow
-    {
-        return Singleton.nui.windowManager.FindActiveWindowOfType<T>();
-    }
-
-    static void Tap(Component c)
-    {
-        c.gameObject.SendMessage("OnClick");
-        Engine.Frame();
-    }
-
     static void TapPlate(string itemId)
     {
         Tap(Window<ShopScreen>().GetComponentsInChildren<CommonShopItemPlate>().Single(p => p.item.id == itemId));

@@ -33,4 +33,16 @@ static class TestGame
         Singleton.playerInfo.Save();
         return Start(folder);
     }
+
+    public static T Window<T>() where T : NUIWindow
+    {
+        return Singleton.nui.windowManager.FindActiveWindowOfType<T>();
+    }
+
+    // A tap as the UI library delivers it, then the frames it takes to show.
+    public static void Tap(Component c, int frames = 1)
+    {
+        c.gameObject.SendMessage("OnClick");
+        Engine.Frames(frames);
+    }
 }

@@ -1,22 +1,12 @@
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 public class TutorialTests
 {
-    static T Window<T>() where T : NUIWindow
-    {
-        return Singleton.nui.windowManager.FindActiveWindowOfType<T>();
-    }
-
     static string State()
     {
         return Singleton.tutorial.state.name;
-    }
-
-    static void Tap(Component button, int frames = 1)
-    {
-        button.gameObject.SendMessage("OnClick");
-        Engine.Frames(frames);
     }
 
     // What a mission's level holds: the player and the mission.

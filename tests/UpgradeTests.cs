@@ -4,6 +4,7 @@ using System.Linq;
 using System.Xml.Linq;
 using UnityEngine;
 using Xunit;
+using static TestGame;
 
 // Upgrade trees, reached as a player does: home's weapon plate "UPGRADE", a node tapped, its price button tapped.
 // The hornet's tree (Upgrades_Weapons): dmg1 800 SC or 8 HC, 300 s, instant 4 HC, power +2; bt1 a breakthrough
@@ -11,17 +12,6 @@ using Xunit;
 public class UpgradeTests
 {
     const string Weapon = "smg_hornet";
-
-    static T Window<T>() where T : NUIWindow
-    {
-        return Singleton.nui.windowManager.FindActiveWindowOfType<T>();
-    }
-
-    static void Tap(Component c)
-    {
-        c.gameObject.SendMessage("OnClick");
-        Engine.Frame();
-    }
 
     static UpgradeScreen OpenWeaponTree()
     {
