@@ -1,5 +1,5 @@
-// Stand-in for the UI library's UICamera: the UI's event source. Notify delivers an event message as the library
-// does, to the object and to the generic handler that sees every event; currentTouch is the touch being handled.
+// Stand-in for the UI library's UICamera: the UI's event source, with the generic handler that sees every event and
+// the touch being handled.
 using UnityEngine;
 
 public class UICamera : MonoBehaviour
@@ -15,11 +15,4 @@ public class UICamera : MonoBehaviour
     public static GameObject genericEventHandler;
     public static MouseOrTouch currentTouch = new MouseOrTouch();
     public bool useTouch = true;
-
-    public static void Notify(GameObject go, string funcName, object obj)
-    {
-        if (genericEventHandler != null && genericEventHandler != go)
-            genericEventHandler.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
-        if (go != null) go.SendMessage(funcName, obj, SendMessageOptions.DontRequireReceiver);
-    }
 }

@@ -8,12 +8,4 @@ public class UISprite : UIWidget
     public float fillAmount = 1f;
 
     public UIAtlas.Sprite GetAtlasSprite() { return atlas != null ? atlas.GetSprite(spriteName) : null; }
-
-    // A sprite's pixel-perfect size is its size in the atlas.
-    public override void MakePixelPerfect()
-    {
-        UIAtlas.Sprite sp = GetAtlasSprite();
-        if (sp != null) cachedTransform.localScale = new Vector3(sp.outer.width, sp.outer.height, 1f);
-        base.MakePixelPerfect();
-    }
 }

@@ -35,17 +35,6 @@ public class UIWidget : MonoBehaviour, IMGUILayoutElement
         }
     }
 
-    // Nothing is drawn, so there is nothing to rebuild.
-    public virtual void MarkAsChanged() { }
-
-    // Puts the widget on whole pixels: position and scale are rounded.
-    public virtual void MakePixelPerfect()
-    {
-        Vector3 p = cachedTransform.localPosition, s = cachedTransform.localScale;
-        cachedTransform.localPosition = new Vector3(Mathf.Round(p.x), Mathf.Round(p.y), p.z);
-        cachedTransform.localScale = new Vector3(Mathf.Round(s.x), Mathf.Round(s.y), 1f);
-    }
-
     // The bounds of the active widgets under root, in root's local space.
     internal static Bounds RelativeBounds(Transform root)
     {
