@@ -1,7 +1,9 @@
 using System.Xml.Serialization;
 
-// A shop entry the player can buy, shown on a plate made from its prefab. Reloading the config
-// marks the old entries obsolete, so anything still holding one stops showing it.
+/// <summary>
+/// A shop entry the player can buy, shown on a plate made from its prefab. Reloading the config
+/// marks the old entries obsolete, so anything still holding one stops showing it.
+/// </summary>
 public abstract class BaseShopItem : ShopConfigItem
 {
 	[XmlAttribute("image")]

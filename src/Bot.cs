@@ -2,10 +2,12 @@ using System;
 using System.Linq;
 using UnityEngine;
 
-// A soldier the Hive runs: it walks to the cover it is given, waits in it, and when the Hive's
-// quotas let it, leans out to attack (before-shoot, pre-shoot aiming, shooting, post-shoot, timed
-// by its data), throws a grenade, or moves to another cover. Its shots hit by plan (see
-// Character.PlanShooting). Without a Hive nothing limits it.
+/// <summary>
+/// A soldier the Hive runs: it walks to the cover it is given, waits in it, and when the Hive's
+/// quotas let it, leans out to attack (before-shoot, pre-shoot aiming, shooting, post-shoot, timed
+/// by its data), throws a grenade, or moves to another cover. Its shots hit by plan (see
+/// Character.PlanShooting). Without a Hive nothing limits it.
+/// </summary>
 public class Bot : Human
 {
     enum Phase { Covered, BeforeShoot, PreShoot, Shoot, PostShoot }

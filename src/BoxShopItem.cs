@@ -1,7 +1,9 @@
 using System.Xml.Serialization;
 
-// A mystery box, its id naming the box's rows in the boxes table. The shop pays for a spin itself
-// before Purchase, which only opens the box's popup; the popup spins while spins are queued.
+/// <summary>
+/// A mystery box, its id naming the box's rows in the boxes table. The shop pays for a spin itself
+/// before Purchase, which only opens the box's popup; the popup spins while spins are queued.
+/// </summary>
 [XmlType("boxItem")]
 public class BoxShopItem : ConsumableShopItem
 {

@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-// Base of everything that fights: health, damage and death, the side it is on, its body sizes and
-// movement, and a state machine whose current state says what it does. Subclasses react to the
-// states through OnEnter, OnUpdate and OnLeave, and to the animator's layers through the
-// OnBaseLayer.../OnSecondLayer... callbacks.
+/// <summary>
+/// Base of everything that fights: health, damage and death, the side it is on, its body sizes and
+/// movement, and a state machine whose current state says what it does. Subclasses react to the
+/// states through OnEnter, OnUpdate and OnLeave, and to the animator's layers through the
+/// OnBaseLayer.../OnSecondLayer... callbacks.
+/// </summary>
 public class Character : MonoBehaviourExt
 {
     #region States
@@ -17,7 +19,9 @@ public class Character : MonoBehaviourExt
     public class Dying : NotAlive { }
     public class Dead : NotAlive { }
 
-    // Alive and fully under its own control: standing or walking, not jumping.
+    /// <summary>
+    /// Alive and fully under its own control: standing or walking, not jumping.
+    /// </summary>
     public class FullState : Alive { }
     public class Staying : FullState { }
     public class Moving : FullState
@@ -26,8 +30,10 @@ public class Character : MonoBehaviourExt
         public Moving(Vector3 to) { this.to = to; }
     }
 
-    // A ballistic jump to a point: the subclass starts the flight (move, velocity, gravity) once
-    // the take-off animation has played, and Character moves the body while move is set.
+    /// <summary>
+    /// A ballistic jump to a point: the subclass starts the flight (move, velocity, gravity) once
+    /// the take-off animation has played, and Character moves the body while move is set.
+    /// </summary>
     public class Jumping : Alive
     {
         public enum State { WaitForStart, Middle, End }
@@ -39,14 +45,18 @@ public class Character : MonoBehaviourExt
         public Jumping(Vector3 to) { this.to = to; }
     }
 
-    // States of the upper body (shooting, reloading, throwing), run by a second machine beside the
-    // main one.
+    /// <summary>
+    /// States of the upper body (shooting, reloading, throwing), run by a second machine beside the
+    /// main one.
+    /// </summary>
     public class UpperState : CharState { }
     #endregion
 
     #region Animator helper
-    // Watches the animator's base and second layers and tells the character when a layer enters a
-    // new state or starts a transition.
+    /// <summary>
+    /// Watches the animator's base and second layers and tells the character when a layer enters a
+    /// new state or starts a transition.
+    /// </summary>
     public class AnimatorHelper
     {
         readonly Character _character;

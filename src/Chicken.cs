@@ -1,9 +1,11 @@
 using System.Linq;
 using UnityEngine;
 
-// A walking robot: it strides between the level's chicken places, and when the Hive lets it, stops
-// to aim at its target and fire its weapon (its shots hit by plan, see Character.PlanShooting). A
-// scan finds its weak spot, which takes more damage.
+/// <summary>
+/// A walking robot: it strides between the level's chicken places, and when the Hive lets it, stops
+/// to aim at its target and fire its weapon (its shots hit by plan, see Character.PlanShooting). A
+/// scan finds its weak spot, which takes more damage.
+/// </summary>
 public class Chicken : Character, IShooter
 {
     protected class Waiting : Staying { }

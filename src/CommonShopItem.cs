@@ -3,9 +3,11 @@ using System.Xml.Serialization;
 using UnityEngine;
 using Zenmetor.Localization;
 
-// An item bought with the game's currencies: a price in one currency and optionally a second
-// price in another. A sale discount lowers the first price; a sale set by a timed store override
-// ends with its window. Items show from their unlock level on.
+/// <summary>
+/// An item bought with the game's currencies: a price in one currency and optionally a second
+/// price in another. A sale discount lowers the first price; a sale set by a timed store override
+/// ends with its window. Items show from their unlock level on.
+/// </summary>
 public abstract class CommonShopItem : BaseShopItem
 {
 	[XmlAttribute("currency")]

@@ -1,9 +1,11 @@
 using System;
 using UnityEngine;
 
-// The shop's plate for a currency item: its picture, name, prices, a status line and the blocks
-// the item's SetupShopPlate fills in. It follows its item: when the item's state changes (bought,
-// equipped) the plate is set up again and tells its own listeners. A tap selects it.
+/// <summary>
+/// The shop's plate for a currency item: its picture, name, prices, a status line and the blocks
+/// the item's SetupShopPlate fills in. It follows its item: when the item's state changes (bought,
+/// equipped) the plate is set up again and tells its own listeners. A tap selects it.
+/// </summary>
 public class CommonShopItemPlate : BaseShopItemPlate
 {
 	public UITexture icon;

@@ -1,5 +1,7 @@
-// The game's layer numbers and masks, and fixed names and sizes shared by several classes.
-// Layers 0 and 1 are the engine's own; the game's layers follow from 8.
+/// <summary>
+/// The game's layer numbers and masks, and fixed names and sizes shared by several classes.
+/// Layers 0 and 1 are the engine's own; the game's layers follow from 8.
+/// </summary>
 public static class Const
 {
 	public const int LayerDefault = 0;

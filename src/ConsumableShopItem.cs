@@ -1,8 +1,10 @@
 using System.Xml.Serialization;
 using Zenmetor.Localization;
 
-// A consumable offer keyed by the consumable id; each one given adds one to the player's stock.
-// The model fields place its 3D model in the shop and in pack views.
+/// <summary>
+/// A consumable offer keyed by the consumable id; each one given adds one to the player's stock.
+/// The model fields place its 3D model in the shop and in pack views.
+/// </summary>
 [XmlType("consumableItem")]
 public class ConsumableShopItem : CommonShopItem
 {

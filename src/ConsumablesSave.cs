@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 
-// How many of each consumable (medkit, drone, revive...) the player holds, by consumable id.
+/// <summary>
+/// How many of each consumable (medkit, drone, revive...) the player holds, by consumable id.
+/// </summary>
 public class ConsumablesSave : BaseSave<ConsumablesSave, ConsumablesSave.Controller>
 {
 	public XmlDictionary<string, int> consumables = new XmlDictionary<string, int>();

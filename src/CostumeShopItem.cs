@@ -2,7 +2,9 @@ using System.Xml.Serialization;
 using UnityEngine;
 using Zenmetor.Localization;
 
-// A suit offer keyed by the costume id; buying it adds the suit and puts it on.
+/// <summary>
+/// A suit offer keyed by the costume id; buying it adds the suit and puts it on.
+/// </summary>
 [XmlType("costumeItem")]
 public class CostumeShopItem : CommonShopItem
 {

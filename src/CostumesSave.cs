@@ -1,7 +1,9 @@
 using System.Linq;
 
-// The costumes the player owns and the one worn. As in WeaponsSave, the key's presence means
-// ownership; the stored value is always 1.
+/// <summary>
+/// The costumes the player owns and the one worn. As in WeaponsSave, the key's presence means
+/// ownership; the stored value is always 1.
+/// </summary>
 public class CostumesSave : BaseSave<CostumesSave, CostumesSave.Controller>
 {
 	public string equippedCostume = null;

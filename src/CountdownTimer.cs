@@ -1,5 +1,7 @@
-// Counts down a span of seconds of real time that holds while the game is paused (TimeControl),
-// so bullet time does not stretch it. Not running until Run, or built with a duration.
+/// <summary>
+/// Counts down a span of seconds of real time that holds while the game is paused (TimeControl),
+/// so bullet time does not stretch it. Not running until Run, or built with a duration.
+/// </summary>
 public class CountdownTimer
 {
 	float _start, _duration;

@@ -2,14 +2,20 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-// A place to take cover at: the character stands at inside and aims from outside. A cover protects
-// while it is covered and its destructible parts (if it has any) are not all destroyed.
+/// <summary>
+/// A place to take cover at: the character stands at inside and aims from outside. A cover protects
+/// while it is covered and its destructible parts (if it has any) are not all destroyed.
+/// </summary>
 public class Cover : MonoBehaviourExt
 {
-    // The side of the cover the character leans out to.
+    /// <summary>
+    /// The side of the cover the character leans out to.
+    /// </summary>
     public enum Side { Left, Right }
 
-    // What happened to a cover, as the Hive tells the character in it.
+    /// <summary>
+    /// What happened to a cover, as the Hive tells the character in it.
+    /// </summary>
     public enum Change { Damaged, Destroyed }
 
     public Transform inside;

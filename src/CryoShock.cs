@@ -1,4 +1,6 @@
-// A cold shock; all behaviour comes from the base class.
+/// <summary>
+/// A cold shock; all behaviour comes from the base class.
+/// </summary>
 public class CryoShock : DestructibleElementalShock
 {
 }

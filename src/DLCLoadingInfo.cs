@@ -1,7 +1,9 @@
 using Zenmetor.Localization;
 
-// Shown while an item's downloadable content loads: how much of it has come, or that the download
-// failed. The shop removes it when the item is ready or another item is selected.
+/// <summary>
+/// Shown while an item's downloadable content loads: how much of it has come, or that the download
+/// failed. The shop removes it when the item is ready or another item is selected.
+/// </summary>
 public class DLCLoadingInfo : NUIElement
 {
 	UILabel _label;

@@ -1,12 +1,16 @@
 using System.Linq;
 using UnityEngine;
 
-// Something shooting takes apart: it has hit points, and at zero it is destroyed: its colliders and
-// renderers go, the cover it is part of is told, and it blows up if it has an explosion. The level's
-// cover tier data (by object name and mission tier) may replace the hit points and the explosion.
+/// <summary>
+/// Something shooting takes apart: it has hit points, and at zero it is destroyed: its colliders and
+/// renderers go, the cover it is part of is told, and it blows up if it has an explosion. The level's
+/// cover tier data (by object name and mission tier) may replace the hit points and the explosion.
+/// </summary>
 public class Destructible : MonoBehaviourExt
 {
-    // Whether a bullet's damage lands before its hit effect is played or after.
+    /// <summary>
+    /// Whether a bullet's damage lands before its hit effect is played or after.
+    /// </summary>
     public enum Priority { BeforeEffects, AfterEffects }
 
     public float maxHitPoints = 100f;

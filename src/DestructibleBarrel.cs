@@ -1,4 +1,6 @@
-// An explosive barrel: it blows up when destroyed and hurts those near it.
+/// <summary>
+/// An explosive barrel: it blows up when destroyed and hurts those near it.
+/// </summary>
 public class DestructibleBarrel : Destructible
 {
     public DestructibleBarrel()

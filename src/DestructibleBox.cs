@@ -1,4 +1,6 @@
-// A crate: it breaks as the bullet lands, before the hit effect.
+/// <summary>
+/// A crate: it breaks as the bullet lands, before the hit effect.
+/// </summary>
 public class DestructibleBox : Destructible
 {
     public DestructibleBox()

@@ -1,4 +1,6 @@
-// A car: it takes much to destroy and blows up wide.
+/// <summary>
+/// A car: it takes much to destroy and blows up wide.
+/// </summary>
 public class DestructibleCar : Destructible
 {
     public DestructibleCar()

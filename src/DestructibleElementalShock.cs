@@ -1,8 +1,10 @@
 using UnityEngine;
 
-// Damage over time from an elemental hit (fire, electricity, cold) on the character or
-// destructible it is put on: each second it takes the damage per second its kind takes (robots and
-// other machines take the robot rate), until the duration has passed.
+/// <summary>
+/// Damage over time from an elemental hit (fire, electricity, cold) on the character or
+/// destructible it is put on: each second it takes the damage per second its kind takes (robots and
+/// other machines take the robot rate), until the duration has passed.
+/// </summary>
 public class DestructibleElementalShock : MonoBehaviourExt
 {
     Vector3 _position;

@@ -1,4 +1,6 @@
-// A destructible part of a cover, such as a wall or a sandbag pile.
+/// <summary>
+/// A destructible part of a cover, such as a wall or a sandbag pile.
+/// </summary>
 public class DestructibleObject : Destructible
 {
     public DestructibleObject()

@@ -1,7 +1,9 @@
 using UnityEngine;
 
-// A part of a bigger destructible (a car's door or wheel): what hits it hits the target, the
-// destructible above it unless set.
+/// <summary>
+/// A part of a bigger destructible (a car's door or wheel): what hits it hits the target, the
+/// destructible above it unless set.
+/// </summary>
 public class DestructibleProxy : Destructible
 {
     public Destructible target;

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 
-// Where a drone comes in; its DronePlace children are the places the drone flies between.
+/// <summary>
+/// Where a drone comes in; its DronePlace children are the places the drone flies between.
+/// </summary>
 public class DroneSpawn : Spawn
 {
 	public List<DronePlace> GetAllDronePlacesCopy()

@@ -2,9 +2,11 @@ using System.Collections.Generic;
 using UnityEngine;
 using Zenmetor.SoundManager;
 
-// The level's hit effects and one-shot sounds (Scene.EffectsManager). Sounds are looked up once by
-// name and kept for the level; an effect is its prefab placed at the hit and removed when it has
-// played.
+/// <summary>
+/// The level's hit effects and one-shot sounds (Scene.EffectsManager). Sounds are looked up once by
+/// name and kept for the level; an effect is its prefab placed at the hit and removed when it has
+/// played.
+/// </summary>
 public class EffectsManager : MonoBehaviourExt
 {
 	const float EffectLifetime = 1f;

@@ -1,4 +1,6 @@
-// An electric shock; all behaviour comes from the base class.
+/// <summary>
+/// An electric shock; all behaviour comes from the base class.
+/// </summary>
 public class ElectroShock : DestructibleElementalShock
 {
 }

@@ -1,9 +1,11 @@
 using System;
 using UnityEngine;
 
-// A cover the Hive gives enemies: its range from the player and the kinds of enemy it is meant for
-// decide who takes it. A cover may also say where a robot stands at it (robots are too big to hide):
-// a copy of it so changed is made for the stages that bring robots.
+/// <summary>
+/// A cover the Hive gives enemies: its range from the player and the kinds of enemy it is meant for
+/// decide who takes it. A cover may also say where a robot stands at it (robots are too big to hide):
+/// a copy of it so changed is made for the stages that bring robots.
+/// </summary>
 public class EnemyCover : Cover
 {
     public enum Range { Close, Medium, Far }

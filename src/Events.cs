@@ -1,10 +1,14 @@
 using System;
 
-// The game's event hub (Singleton.events). Each event is a delegate field that anyone may raise
-// by calling it; it starts with an empty handler, so raising it with no listener is safe.
+/// <summary>
+/// The game's event hub (Singleton.events). Each event is a delegate field that anyone may raise
+/// by calling it; it starts with an empty handler, so raising it with no listener is safe.
+/// </summary>
 public class Events
 {
-	// Parts of the game that get a short introduction the first time the player meets them.
+	/// <summary>
+	/// Parts of the game that get a short introduction the first time the player meets them.
+	/// </summary>
 	public enum GameFeature
 	{
 		BreakthroughPopup,

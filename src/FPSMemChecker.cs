@@ -2,11 +2,13 @@ using System;
 using System.Text;
 using UnityEngine;
 
-// Measures the frame rate and the managed memory in use. Every interval (seconds of real time)
-// it takes the frames per second over that span and the memory, then collects one record with
-// each data component of its GameObject and hands it to each store component there. Other
-// parts add lines about their own state to debugInfo; with show on, the numbers and those lines
-// are drawn on screen.
+/// <summary>
+/// Measures the frame rate and the managed memory in use. Every interval (seconds of real time)
+/// it takes the frames per second over that span and the memory, then collects one record with
+/// each data component of its GameObject and hands it to each store component there. Other
+/// parts add lines about their own state to debugInfo; with show on, the numbers and those lines
+/// are drawn on screen.
+/// </summary>
 public class FPSMemChecker : MonoBehaviour
 {
 	public float interval = 5f;

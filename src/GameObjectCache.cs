@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// Where the game makes its spawned characters from their prefabs.
+/// <summary>
+/// Where the game makes its spawned characters from their prefabs.
+/// </summary>
 public static class GameObjectCache
 {
 	public static GameObject Instantiate(GameObject prefab, Vector3 position, Quaternion rotation)

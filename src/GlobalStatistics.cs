@@ -1,6 +1,8 @@
-// Counters kept over the player's whole career, saved with StatisticsSave. Analytics and offers
-// read them; some callers (session id, tutorial step, daily weapon pick) set fields directly and
-// rely on the next PlayerInfo.Save to write them.
+/// <summary>
+/// Counters kept over the player's whole career, saved with StatisticsSave. Analytics and offers
+/// read them; some callers (session id, tutorial step, daily weapon pick) set fields directly and
+/// rely on the next PlayerInfo.Save to write them.
+/// </summary>
 public class GlobalStatistics
 {
 	public int sessionId;

@@ -1,7 +1,9 @@
 using UnityEngine;
 
-// The marker that floats above a mission's objective (see Task), bobbing up and down so that it
-// catches the eye.
+/// <summary>
+/// The marker that floats above a mission's objective (see Task), bobbing up and down so that it
+/// catches the eye.
+/// </summary>
 public class HintArrow : MonoBehaviour
 {
 	public float height = 2f;

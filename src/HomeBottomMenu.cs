@@ -1,7 +1,9 @@
 using UnityEngine;
 
-// The strip along the bottom edge of the home screens, behind their main buttons. It is placed at
-// the bottom edge by its screen and stretched across the screen's width.
+/// <summary>
+/// The strip along the bottom edge of the home screens, behind their main buttons. It is placed at
+/// the bottom edge by its screen and stretched across the screen's width.
+/// </summary>
 public class HomeBottomMenu : NUIElement
 {
 	const float HiddenOffset = -300f;

@@ -1,8 +1,10 @@
 using UnityEngine;
 
-// The base of the home screen's plates for the equipped items: a back, the item's picture and name,
-// one stat with its value and up to two buttons. The plates fill them in; this plays their appear
-// animation, which a plate may add its own parts to.
+/// <summary>
+/// The base of the home screen's plates for the equipped items: a back, the item's picture and name,
+/// one stat with its value and up to two buttons. The plates fill them in; this plays their appear
+/// animation, which a plate may add its own parts to.
+/// </summary>
 public class HomeItemPlate : MonoBehaviour
 {
 	public UISprite back;

@@ -1,5 +1,7 @@
-// A hostage on the player's side: it stays where it was put, enemy fire can kill it, and when the
-// stage is won it is rescued, which scores, and nothing hurts it any more.
+/// <summary>
+/// A hostage on the player's side: it stays where it was put, enemy fire can kill it, and when the
+/// stage is won it is rescued, which scores, and nothing hurts it any more.
+/// </summary>
 public class Hostage : Character
 {
     bool _rescued;

@@ -1,5 +1,7 @@
-// A part of the HUD that follows the player: HudScreen registers the player with each of its parts
-// when the player starts and unregisters it when the player goes.
+/// <summary>
+/// A part of the HUD that follows the player: HudScreen registers the player with each of its parts
+/// when the player starts and unregisters it when the player goes.
+/// </summary>
 public class HudComponent : NUIElement
 {
 	protected Player _player;

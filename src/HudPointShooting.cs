@@ -3,12 +3,14 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-// Point shooting (the focus mode): time slows down and the player puts a round into each shooting
-// point in turn, one per tap of the ability. The points go on the living enemies, nearest first
-// (again from the nearest when there are more taps than enemies). Each point is aimed at for an
-// equal share of the duration, in real time, and then hit for the weapon's damage times the
-// modifier (the boss modifier on a boss). The player's own bullets do no damage meanwhile
-// (Firearm), so the kills are the mode's.
+/// <summary>
+/// Point shooting (the focus mode): time slows down and the player puts a round into each shooting
+/// point in turn, one per tap of the ability. The points go on the living enemies, nearest first
+/// (again from the nearest when there are more taps than enemies). Each point is aimed at for an
+/// equal share of the duration, in real time, and then hit for the weapon's damage times the
+/// modifier (the boss modifier on a boss). The player's own bullets do no damage meanwhile
+/// (Firearm), so the kills are the mode's.
+/// </summary>
 public class HudPointShooting : HudComponent
 {
 	public class ShootingPoint

@@ -1,11 +1,13 @@
 using UnityEngine;
 
-// The in-mission screen (Singleton.nui.hud), opened when a mission's level loads. It shows the
-// player's health, the task, the time left, scores and tips, and holds the controls: fire, the
-// touch zones (HudTouch), cover change left and right, the consumables and abilities (drone, repair
-// kit, focus mode, scan, the suit's ability) and pause. A button shows only while its flag is on
-// (the tutorial turns them off and on) and the player has what it uses, and it is disabled while
-// that is not ready. Scan (HudScan) and focus mode (HudPointShooting) run in parts of their own.
+/// <summary>
+/// The in-mission screen (Singleton.nui.hud), opened when a mission's level loads. It shows the
+/// player's health, the task, the time left, scores and tips, and holds the controls: fire, the
+/// touch zones (HudTouch), cover change left and right, the consumables and abilities (drone, repair
+/// kit, focus mode, scan, the suit's ability) and pause. A button shows only while its flag is on
+/// (the tutorial turns them off and on) and the player has what it uses, and it is disabled while
+/// that is not ready. Scan (HudScan) and focus mode (HudPointShooting) run in parts of their own.
+/// </summary>
 public class HudScreen : NUIScreen
 {
 	const float MessageDuration = 2f;

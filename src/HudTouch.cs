@@ -1,11 +1,15 @@
 using UnityEngine;
 
-// The HUD's two touch zones, as the UI library reports touches on them (OnPress, OnDrag): dragging
-// on the left one looks around, holding the right one aims (and dragging it moves the aim). The
-// camera takes the drags summed since it last asked. The tutorial switches the zones off and on.
+/// <summary>
+/// The HUD's two touch zones, as the UI library reports touches on them (OnPress, OnDrag): dragging
+/// on the left one looks around, holding the right one aims (and dragging it moves the aim). The
+/// camera takes the drags summed since it last asked. The tutorial switches the zones off and on.
+/// </summary>
 public class HudTouch : HudComponent
 {
-	// A zone's object: passes its touches on to the HudTouch above it.
+	/// <summary>
+	/// A zone's object: passes its touches on to the HudTouch above it.
+	/// </summary>
 	public class Zone : MonoBehaviour
 	{
 		public bool isLeft;

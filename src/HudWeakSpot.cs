@@ -1,7 +1,9 @@
 using UnityEngine;
 
-// The mark a scan puts on a character's weak spot: it follows the spot's collider on screen and
-// goes when the collider does.
+/// <summary>
+/// The mark a scan puts on a character's weak spot: it follows the spot's collider on screen and
+/// goes when the collider does.
+/// </summary>
 public class HudWeakSpot : MonoBehaviour
 {
 	public UISprite sprite;

@@ -1,9 +1,11 @@
 using System;
 using System.Xml.Serialization;
 
-// A pack of currency sold for real money through the store channel's billing. The channel sells
-// at the configured price, so a current item is available at once. The billing answers through
-// App's purchase callback, which delivers the item or reports the failure.
+/// <summary>
+/// A pack of currency sold for real money through the store channel's billing. The channel sells
+/// at the configured price, so a current item is available at once. The billing answers through
+/// App's purchase callback, which delivers the item or reports the failure.
+/// </summary>
 [XmlType("iapItem")]
 public class IAPShopItem : BaseShopItem
 {

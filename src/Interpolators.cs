@@ -1,7 +1,9 @@
 using UnityEngine;
 
-// Easing curves. Ease maps progress 0..1 to eased progress; the named functions take Penner's
-// arguments: time, start value, change and duration.
+/// <summary>
+/// Easing curves. Ease maps progress 0..1 to eased progress; the named functions take Penner's
+/// arguments: time, start value, change and duration.
+/// </summary>
 public static class Interpolators
 {
 	public enum EasingType

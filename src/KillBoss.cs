@@ -1,5 +1,7 @@
-// Marks the boss of a task on the boss character itself. When it appears it tells the task above it
-// (OnSpawnedKillBoss); when it falls, a task that is about killing the boss is completed.
+/// <summary>
+/// Marks the boss of a task on the boss character itself. When it appears it tells the task above it
+/// (OnSpawnedKillBoss); when it falls, a task that is about killing the boss is completed.
+/// </summary>
 public class KillBoss : MonoBehaviourExt
 {
 	Character _character;

@@ -1,8 +1,10 @@
 using System;
 
-// A named log channel shared by a whole class: T's constructor names it (and may set its level)
-// and is run once, on the first message. Levels: Debug 10, Info 20, Warning 30, Error 40;
-// messages below the channel's level are dropped.
+/// <summary>
+/// A named log channel shared by a whole class: T's constructor names it (and may set its level)
+/// and is run once, on the first message. Levels: Debug 10, Info 20, Warning 30, Error 40;
+/// messages below the channel's level are dropped.
+/// </summary>
 public class LoggerSingleton<T> where T : LoggerSingleton<T>
 {
 	public const int LevelDebug = 10, LevelInfo = 20, LevelWarning = 30, LevelError = 40;

@@ -1,8 +1,10 @@
 using UnityEngine;
 
-// The company logo of the shop's welcome block: a small model seen by its own camera, with smoke
-// behind it. PlayRotation spins it rotatesCount full turns at rotateAnimSpeed turns a second, easing
-// out at the end, and starts over while rotaionLoop is set.
+/// <summary>
+/// The company logo of the shop's welcome block: a small model seen by its own camera, with smoke
+/// behind it. PlayRotation spins it rotatesCount full turns at rotateAnimSpeed turns a second, easing
+/// out at the end, and starts over while rotaionLoop is set.
+/// </summary>
 public class LogoOCP : MonoBehaviour
 {
 	public Camera logoCamera;

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 
-// The promotion codes the player has redeemed, so each one pays out once.
+/// <summary>
+/// The promotion codes the player has redeemed, so each one pays out once.
+/// </summary>
 public class MGMCodesSave : BaseSave<MGMCodesSave, MGMCodesSave.Controller>
 {
 	public List<string> codes = new List<string>();

@@ -1,4 +1,6 @@
-// A mission's mark on the home map: the icon of its class with the badge of its tier.
+/// <summary>
+/// A mission's mark on the home map: the icon of its class with the badge of its tier.
+/// </summary>
 public class MapIcon : NUIElement
 {
 	UISprite _icon;

@@ -1,9 +1,11 @@
 using System;
 using UnityEngine;
 
-// A one-off timed script put on an object: Charge(time, ...) calls onStart at once, onUpdate
-// every frame, and onFinish when the time has run out, after which the script removes itself.
-// If the object goes away before that, onInterrupt is called instead. Runs on game time.
+/// <summary>
+/// A one-off timed script put on an object: Charge(time, ...) calls onStart at once, onUpdate
+/// every frame, and onFinish when the time has run out, after which the script removes itself.
+/// If the object goes away before that, onInterrupt is called instead. Runs on game time.
+/// </summary>
 public class MiniScript : MonoBehaviour
 {
 	float _left;

@@ -3,10 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-// The running mission: the MissionData the player chose (Singleton.game.lastMission) played on the
-// level's tasks one after the other. A task reports OnTaskCompleted or OnTaskFailed(reason) upwards;
-// the mission also fails when the player dies (unless a revive is left) or a hostage is killed.
-// At the end it pays the reward and shows the result popups, then goes home.
+/// <summary>
+/// The running mission: the MissionData the player chose (Singleton.game.lastMission) played on the
+/// level's tasks one after the other. A task reports OnTaskCompleted or OnTaskFailed(reason) upwards;
+/// the mission also fails when the player dies (unless a revive is left) or a hostage is killed.
+/// At the end it pays the reward and shows the result popups, then goes home.
+/// </summary>
 public class Mission : MonoBehaviourExt
 {
 	public enum Difficulty { Easy, Normal, Hard }

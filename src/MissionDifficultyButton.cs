@@ -1,8 +1,10 @@
 using UnityEngine;
 
-// One of the missions screen's difficulty buttons (the challenge missions' Easy, Normal and Hard):
-// it carries its difficulty's name and shows whether it is the one chosen. A difficulty not yet
-// reached is disabled.
+/// <summary>
+/// One of the missions screen's difficulty buttons (the challenge missions' Easy, Normal and Hard):
+/// it carries its difficulty's name and shows whether it is the one chosen. A difficulty not yet
+/// reached is disabled.
+/// </summary>
 public class MissionDifficultyButton : UIBaseButton
 {
 	UISprite _background;

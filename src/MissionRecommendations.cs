@@ -1,12 +1,14 @@
 using System.Linq;
 using UnityEngine;
 
-// How hard a mission is for the player's gear at a difficulty. A mission recommends a weapon power
-// and a suit level (MissionData.power, suit), raised at the harder difficulties as the enemies get
-// tougher (Missions_Options healthMods). The power is compared by ratio: the borders of
-// Missions_Options powerRatios at or above 1 split the missions that ask more than the player's
-// weapon has (up to the first: Easy, then Normal, Hard, VeryHard). The suit is compared by levels:
-// each level short is one grade harder. Above Normal the player is advised to upgrade.
+/// <summary>
+/// How hard a mission is for the player's gear at a difficulty. A mission recommends a weapon power
+/// and a suit level (MissionData.power, suit), raised at the harder difficulties as the enemies get
+/// tougher (Missions_Options healthMods). The power is compared by ratio: the borders of
+/// Missions_Options powerRatios at or above 1 split the missions that ask more than the player's
+/// weapon has (up to the first: Easy, then Normal, Hard, VeryHard). The suit is compared by levels:
+/// each level short is one grade harder. Above Normal the player is advised to upgrade.
+/// </summary>
 public class MissionRecommendations
 {
 	public enum Difficulty { Easy, Normal, Hard, VeryHard }

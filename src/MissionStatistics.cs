@@ -1,7 +1,9 @@
 using System.Collections.Generic;
 
-// What the player did in the running mission, for the summary screen, the mission log and the
-// mission's mastery conditions. Not saved: a new one starts with each mission.
+/// <summary>
+/// What the player did in the running mission, for the summary screen, the mission log and the
+/// mission's mastery conditions. Not saved: a new one starts with each mission.
+/// </summary>
 public class MissionStatistics
 {
 	public int totalEnemyKills;

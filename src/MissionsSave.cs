@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-// The player's mission progress: completed missions, the mastery conditions met in each, the
-// time of the last daily mission and the daily boost. Missions of a class are taken in the data's
-// order (Data.MissionsOfClass).
+/// <summary>
+/// The player's mission progress: completed missions, the mastery conditions met in each, the
+/// time of the last daily mission and the daily boost. Missions of a class are taken in the data's
+/// order (Data.MissionsOfClass).
+/// </summary>
 public class MissionsSave : BaseSave<MissionsSave, MissionsSave.Controller>
 {
 	public List<string> completed = new List<string>();

@@ -3,14 +3,16 @@ using System.Linq;
 using UnityEngine;
 using Zenmetor.Localization;
 
-// The choice of a mission (Singleton.nui.OpenMissionsScreen). A tab for each class of missions
-// (a class none of whose missions is playable yet is disabled) lists the class's missions: name,
-// description, energy, the rewards of a success and whether it is locked or done, with a button to
-// play it. The challenge missions (training) are played at a difficulty chosen with the difficulty
-// buttons; every other mission at Normal. A mission harder than the player's gear (see
-// MissionRecommendations) first opens the restriction popup; otherwise Game.TryGoToGameLevel spends
-// the energy and loads its level. On opening, a class (or challenge difficulty) that has just
-// become available is announced once (Events.onGameFeatureAppeared, shown by SideTutorial).
+/// <summary>
+/// The choice of a mission (Singleton.nui.OpenMissionsScreen). A tab for each class of missions
+/// (a class none of whose missions is playable yet is disabled) lists the class's missions: name,
+/// description, energy, the rewards of a success and whether it is locked or done, with a button to
+/// play it. The challenge missions (training) are played at a difficulty chosen with the difficulty
+/// buttons; every other mission at Normal. A mission harder than the player's gear (see
+/// MissionRecommendations) first opens the restriction popup; otherwise Game.TryGoToGameLevel spends
+/// the energy and loads its level. On opening, a class (or challenge difficulty) that has just
+/// become available is announced once (Events.onGameFeatureAppeared, shown by SideTutorial).
+/// </summary>
 public class MissionsScreen : BaseHomeScreen
 {
 	const float RowHeight = 150f;

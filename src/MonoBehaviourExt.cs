@@ -1,11 +1,15 @@
 using UnityEngine;
 
-// The base of the game's behaviours: a log channel named after the part of the game it belongs
-// to (LogTo("Char.Human")) and small helpers.
+/// <summary>
+/// The base of the game's behaviours: a log channel named after the part of the game it belongs
+/// to (LogTo("Char.Human")) and small helpers.
+/// </summary>
 public class MonoBehaviourExt : MonoBehaviour
 {
-	// A behaviour's log channel. Messages name the object they concern and are formatted with
-	// string.Format; debug messages are left out unless the level is lowered.
+	/// <summary>
+	/// A behaviour's log channel. Messages name the object they concern and are formatted with
+	/// string.Format; debug messages are left out unless the level is lowered.
+	/// </summary>
 	public class LogChannel
 	{
 		public const int LevelDebug = 10, LevelInfo = 20, LevelWarning = 30;

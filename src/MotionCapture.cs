@@ -1,7 +1,9 @@
 using UnityEngine;
 
-// Measures how its object moved over the last frame, so a hand-held thing can be let go with the
-// speed and spin the animation gave it.
+/// <summary>
+/// Measures how its object moved over the last frame, so a hand-held thing can be let go with the
+/// speed and spin the animation gave it.
+/// </summary>
 public class MotionCapture : MonoBehaviour
 {
     Vector3 _lastPosition;

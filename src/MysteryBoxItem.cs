@@ -1,8 +1,10 @@
 using UnityEngine;
 
-// One prize on the mystery box's spinning strip: a row of the box's table, shown by its name and
-// picture. Receiving it gives the prize once: currencies and experience to the player's stats,
-// anything else as that many of the shop item.
+/// <summary>
+/// One prize on the mystery box's spinning strip: a row of the box's table, shown by its name and
+/// picture. Receiving it gives the prize once: currencies and experience to the player's stats,
+/// anything else as that many of the shop item.
+/// </summary>
 public class MysteryBoxItem : NUIElement
 {
 	UILabel _nameLabel;

@@ -1,9 +1,11 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// Feeds a character's shadow the bones that darken it: each occluder's position and radius go to
-// the shadow's material every frame, as _Occluder0, _Occluder1, ..., and the adaptive mode as
-// _Adaptive.
+/// <summary>
+/// Feeds a character's shadow the bones that darken it: each occluder's position and radius go to
+/// the shadow's material every frame, as _Occluder0, _Occluder1, ..., and the adaptive mode as
+/// _Adaptive.
+/// </summary>
 public class OcclusionController : MonoBehaviour
 {
     class Occluder

@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using UnityEngine;
 using Zenmetor.Localization;
 
-// The settings popup of the home screen, which is the pause popup in a mission. Its tabs are the
-// settings (sound and music volume, camera sensitivity, inverted camera, notifications, the language,
-// and the promo code entry while the codes are on) and the help, about and credits texts. A setting
-// takes effect and is saved at once. In a mission the game stays paused while the popup is open, and
-// the popup offers to continue or, past the tutorial, to quit the mission.
+/// <summary>
+/// The settings popup of the home screen, which is the pause popup in a mission. Its tabs are the
+/// settings (sound and music volume, camera sensitivity, inverted camera, notifications, the language,
+/// and the promo code entry while the codes are on) and the help, about and credits texts. A setting
+/// takes effect and is saved at once. In a mission the game stays paused while the popup is open, and
+/// the popup offers to continue or, past the tutorial, to quit the mission.
+/// </summary>
 public class PausePopup : BasePopup
 {
 	const float Width = 1400f;

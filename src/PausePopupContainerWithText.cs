@@ -1,7 +1,9 @@
 using UnityEngine;
 
-// A page of the pause popup that shows one text (help, about, credits). The text runs down from the
-// top of the page's area and can be dragged when it is longer than the area, which clips it.
+/// <summary>
+/// A page of the pause popup that shows one text (help, about, credits). The text runs down from the
+/// top of the page's area and can be dragged when it is longer than the area, which clips it.
+/// </summary>
 public class PausePopupContainerWithText : NUIElement
 {
 	UILabel _label;

@@ -1,7 +1,9 @@
 using UnityEngine;
 
-// A cover of the player: the camera looks along its constraint direction and may turn only between
-// the yaw limits around it.
+/// <summary>
+/// A cover of the player: the camera looks along its constraint direction and may turn only between
+/// the yaw limits around it.
+/// </summary>
 public class PlayerCover : Cover
 {
     public bool missionStartsHere;

@@ -1,4 +1,6 @@
-// Where the player's drones come in (the drone consumable and friendly drones of a wave).
+/// <summary>
+/// Where the player's drones come in (the drone consumable and friendly drones of a wave).
+/// </summary>
 public class PlayerDroneSpawn : DroneSpawn
 {
 }

@@ -2,12 +2,14 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-// Fires the level's firearms and flies their bullets (Scene.ProjectileManager). A firearm registers
-// on Init. While its owner pulls the trigger it shoots at its rate of fire (a burst at the burst
-// rate), each barrel's shot spending a round (Firearm.OnCreateProjectile) and sending its pellets
-// from the muzzle towards the aim point, spread by the weapon's spread angle. A bullet flies at the
-// muzzle velocity and hits the first thing in its way that is not its shooter
-// (Firearm.OnCollideProjectile), or is dropped past its range.
+/// <summary>
+/// Fires the level's firearms and flies their bullets (Scene.ProjectileManager). A firearm registers
+/// on Init. While its owner pulls the trigger it shoots at its rate of fire (a burst at the burst
+/// rate), each barrel's shot spending a round (Firearm.OnCreateProjectile) and sending its pellets
+/// from the muzzle towards the aim point, spread by the weapon's spread angle. A bullet flies at the
+/// muzzle velocity and hits the first thing in its way that is not its shooter
+/// (Firearm.OnCollideProjectile), or is dropped past its range.
+/// </summary>
 public class ProjectileManager : MonoBehaviourExt
 {
 	const float Range = 300f;

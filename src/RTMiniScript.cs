@@ -1,6 +1,8 @@
 using UnityEngine;
 
-// A MiniScript on real time, for scripts that must run at their pace during slow motion or pause.
+/// <summary>
+/// A MiniScript on real time, for scripts that must run at their pace during slow motion or pause.
+/// </summary>
 public class RTMiniScript : MiniScript
 {
 	protected override float DeltaTime() { return Time.unscaledDeltaTime; }

@@ -3,13 +3,15 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 
-// The level's registry: the running mission and its services (the hive, the score, the log, the
-// effects and the bullets), the cameras, and the characters and destructibles of the level. The
-// running Mission makes one on its own object; everything reaches it through the static members,
-// which give nothing before a mission's level runs.
-// Characters and destructibles are gathered from the level once a frame, when first asked for;
-// OnCharacterAdded and OnDestructibleAdded tell of each newcomer (e.g. a spawned reinforcement) in
-// the frame it is first seen.
+/// <summary>
+/// The level's registry: the running mission and its services (the hive, the score, the log, the
+/// effects and the bullets), the cameras, and the characters and destructibles of the level. The
+/// running Mission makes one on its own object; everything reaches it through the static members,
+/// which give nothing before a mission's level runs.
+/// Characters and destructibles are gathered from the level once a frame, when first asked for;
+/// OnCharacterAdded and OnDestructibleAdded tell of each newcomer (e.g. a spawned reinforcement) in
+/// the frame it is first seen.
+/// </summary>
 public class Scene : MonoBehaviourExt
 {
 	public class ObjectGroups

@@ -9,14 +9,16 @@ using System.Xml.Linq;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 
-// The shop's items and groups, read from XML (Stores.xml, or the payload of a store override):
-// <ShopConfig>
-//   <items> <weaponItem id=".." nameId=".." image=".." currency="soft" price="1000" weapon=".."/> ... </items>
-//   <groups> <group id="Smg" order="0"> <item id=".."/> ... </group> ... </groups>
-// </ShopConfig>
-// An item's element is its type's XmlType name, its values the attributes its XmlAttribute fields
-// name. The config reads itself, since the serializer cannot read nullable attributes, which
-// leave the values an override does not set apart.
+/// <summary>
+/// The shop's items and groups, read from XML (Stores.xml, or the payload of a store override):
+/// &lt;ShopConfig&gt;
+///   &lt;items&gt; &lt;weaponItem id=".." nameId=".." image=".." currency="soft" price="1000" weapon=".."/&gt; ... &lt;/items&gt;
+///   &lt;groups&gt; &lt;group id="Smg" order="0"&gt; &lt;item id=".."/&gt; ... &lt;/group&gt; ... &lt;/groups&gt;
+/// &lt;/ShopConfig&gt;
+/// An item's element is its type's XmlType name, its values the attributes its XmlAttribute fields
+/// name. The config reads itself, since the serializer cannot read nullable attributes, which
+/// leave the values an override does not set apart.
+/// </summary>
 public class ShopConfig : IXmlSerializable
 {
 	public static readonly Type[] shopConfigItemTypes =

@@ -2,8 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
 
-// A shop page: an ordered list of references to items by id. The references are bound to the
-// items once the config is complete; an id no item has leaves its reference's item null.
+/// <summary>
+/// A shop page: an ordered list of references to items by id. The references are bound to the
+/// items once the config is complete; an id no item has leaves its reference's item null.
+/// </summary>
 public class ShopConfigGroup
 {
 	[XmlAttribute("id")]

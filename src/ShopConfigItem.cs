@@ -1,8 +1,10 @@
 using System;
 using System.Xml.Serialization;
 
-// One entry of the shop config, read from the XML element named by its type's XmlType. Fields
-// left out of an override's XML stay null, so Override copies only what the override sets.
+/// <summary>
+/// One entry of the shop config, read from the XML element named by its type's XmlType. Fields
+/// left out of an override's XML stay null, so Override copies only what the override sets.
+/// </summary>
 public abstract class ShopConfigItem
 {
 	[XmlAttribute("id")]

@@ -1,8 +1,10 @@
 using System;
 using Zenmetor.Shortcuts;
 
-// The player's statistics: the career counters (saved) and the running mission's (not saved).
-// The controller keeps both up to date from the game's events.
+/// <summary>
+/// The player's statistics: the career counters (saved) and the running mission's (not saved).
+/// The controller keeps both up to date from the game's events.
+/// </summary>
 public class StatisticsSave : BaseSave<StatisticsSave, StatisticsSave.Controller>
 {
 	public GlobalStatistics globalStatistics = new GlobalStatistics();

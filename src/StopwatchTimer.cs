@@ -1,4 +1,6 @@
-// Measures the seconds since Start, on game time (the default) or real time.
+/// <summary>
+/// Measures the seconds since Start, on game time (the default) or real time.
+/// </summary>
 public class StopwatchTimer
 {
 	public enum TimeType { GameTime, RealTime }

@@ -3,7 +3,9 @@ using System.IO;
 using System.Xml.Serialization;
 using UnityEngine;
 
-// Files of the game's own in the persistent data folder, written and read as XML.
+/// <summary>
+/// Files of the game's own in the persistent data folder, written and read as XML.
+/// </summary>
 public static class StorageManager
 {
 	public static string PersistentDataPath { get { return Application.persistentDataPath; } }

@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// The game's clocks and the engine's time scale. Pauses of any kind stop game time (time scale 0);
-// bullet time slows it for a while, easing in and out over real seconds. Real time keeps running
-// through both; "unpaused" real time holds while the game is paused.
+/// <summary>
+/// The game's clocks and the engine's time scale. Pauses of any kind stop game time (time scale 0);
+/// bullet time slows it for a while, easing in and out over real seconds. Real time keeps running
+/// through both; "unpaused" real time holds while the game is paused.
+/// </summary>
 public class TimeControl : MonoBehaviour
 {
 	public enum PauseTypes { Dialog, Misc }

@@ -1,6 +1,8 @@
 using System;
 
-// A span of time from start, span long; ranges that overlap or touch intersect.
+/// <summary>
+/// A span of time from start, span long; ranges that overlap or touch intersect.
+/// </summary>
 public class TimeRange
 {
 	public DateTime start { get; private set; }

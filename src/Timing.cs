@@ -1,7 +1,9 @@
 using System;
 using System.Xml.Serialization;
 
-// A time window of an override, read from XML: <timing start="2015-06-01T00:00:00" end="2015-06-08T00:00:00"/>.
+/// <summary>
+/// A time window of an override, read from XML: &lt;timing start="2015-06-01T00:00:00" end="2015-06-08T00:00:00"/&gt;.
+/// </summary>
 public class Timing
 {
 	[XmlAttribute("start")]

@@ -1,7 +1,9 @@
 using System;
 
-// A tutorial message from one of the game's speakers: their portrait and name, a title, the text and
-// one or two buttons. A button closes the popup, then runs its action.
+/// <summary>
+/// A tutorial message from one of the game's speakers: their portrait and name, a title, the text and
+/// one or two buttons. A button closes the popup, then runs its action.
+/// </summary>
 public class TutorialInfoPopup : NUIPopup
 {
 	public UIPopupTitle Title;

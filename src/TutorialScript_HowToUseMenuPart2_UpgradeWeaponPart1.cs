@@ -1,8 +1,10 @@
 using UnityEngine;
 using Zenmetor.Localization;
 
-// Points the tip at the upgrade button of the home screen's weapon plate, keeping a window over the
-// plate, and ends when the weapon's upgrade screen opens.
+/// <summary>
+/// Points the tip at the upgrade button of the home screen's weapon plate, keeping a window over the
+/// plate, and ends when the weapon's upgrade screen opens.
+/// </summary>
 public class TutorialScript_HowToUseMenuPart2_UpgradeWeaponPart1 : TutorialScript
 {
     bool _tipShown = false;

@@ -1,8 +1,10 @@
 using UnityEngine;
 using Zenmetor.Localization;
 
-// Congratulates the player on the home screen, pays the tutorial's soft-currency reward once and
-// ends the tutorial.
+/// <summary>
+/// Congratulates the player on the home screen, pays the tutorial's soft-currency reward once and
+/// ends the tutorial.
+/// </summary>
 public class TutorialScript_HowToUseMenuPart3_Congratulations : TutorialScript
 {
     bool _messageWasShown = false;

@@ -1,8 +1,10 @@
 using UnityEngine;
 using Zenmetor.Localization;
 
-// Points the tip at the level-up popup's claim button; once the reward is claimed, at the missions
-// button of the home screen, and ends when the missions screen opens.
+/// <summary>
+/// Points the tip at the level-up popup's claim button; once the reward is claimed, at the missions
+/// button of the home screen, and ends when the missions screen opens.
+/// </summary>
 public class TutorialScript_HowToUseMenu_LevelUpPart1 : TutorialScript
 {
     bool _levelUpClaimed = false;

@@ -1,10 +1,12 @@
 using System;
 using UnityEngine;
 
-// The tutorial's pointer: an arrow at a side of a target on screen with a speaker's line beyond it,
-// and, if asked, a dark veil over the screen except a window that the player should look at. It is a
-// window in front of the others that lets taps through, and it follows its target every frame. Hide
-// closes it; Singleton.tutorial.tip then opens it again.
+/// <summary>
+/// The tutorial's pointer: an arrow at a side of a target on screen with a speaker's line beyond it,
+/// and, if asked, a dark veil over the screen except a window that the player should look at. It is a
+/// window in front of the others that lets taps through, and it follows its target every frame. Hide
+/// closes it; Singleton.tutorial.tip then opens it again.
+/// </summary>
 public class TutorialTip : NUIWindow
 {
 	public enum Side

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using UpgradeType = UpgradeTreeData.UpgradeType;
 
-// How the upgrade trees look, set on the upgrade screen and handed to each node plate: the colour,
-// size and icon of a node by its upgrade type, and the colours of the breakthrough nodes.
+/// <summary>
+/// How the upgrade trees look, set on the upgrade screen and handed to each node plate: the colour,
+/// size and icon of a node by its upgrade type, and the colours of the breakthrough nodes.
+/// </summary>
 [Serializable]
 public class UpgradeNodesSettings
 {

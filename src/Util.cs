@@ -8,11 +8,15 @@ using System.Runtime.CompilerServices;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
-// The game's toolbox: hierarchy and transform helpers, resource loading, the "human" text formats
-// of the data tables, randomness, and a few maths helpers. Many are also extension methods.
+/// <summary>
+/// The game's toolbox: hierarchy and transform helpers, resource loading, the "human" text formats
+/// of the data tables, randomness, and a few maths helpers. Many are also extension methods.
+/// </summary>
 public static class Util
 {
-	// Orders strings with their digit runs compared as numbers, so "m2" comes before "m10".
+	/// <summary>
+	/// Orders strings with their digit runs compared as numbers, so "m2" comes before "m10".
+	/// </summary>
 	public class NaturalComparer : IComparer<string>
 	{
 		public int Compare(string a, string b)

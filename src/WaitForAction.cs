@@ -1,5 +1,7 @@
-// A mission task's goal to do something (the task finds it among its children): when the player
-// does the action of this type (with this argument, if one is set), the task is completed.
+/// <summary>
+/// A mission task's goal to do something (the task finds it among its children): when the player
+/// does the action of this type (with this argument, if one is set), the task is completed.
+/// </summary>
 public class WaitForAction : MonoBehaviourExt
 {
 	public enum Type { ChangeWeapon }

@@ -4,10 +4,12 @@ using System.Linq;
 using UnityEngine;
 using Zenmetor.SoundManager;
 
-// Base of firearms and launchers: the stats of its WeaponData as the attached modifiers change
-// them, the ammunition in the clip and in the backpack, heat, sounds, and the model shown in the
-// owner's hands. A negative clip size means the clip never runs out; a max ammo of -1 means the
-// backpack never does.
+/// <summary>
+/// Base of firearms and launchers: the stats of its WeaponData as the attached modifiers change
+/// them, the ammunition in the clip and in the backpack, heat, sounds, and the model shown in the
+/// owner's hands. A negative clip size means the clip never runs out; a max ammo of -1 means the
+/// backpack never does.
+/// </summary>
 public class Weapon : MonoBehaviourExt
 {
     List<WeaponModifier> _modifiers = new List<WeaponModifier>();

@@ -3,8 +3,10 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 
-// A Dictionary that XmlSerializer can write and read: <item><key>..</key><value>..</value></item>
-// for each pair, keys and values in their own XML form.
+/// <summary>
+/// A Dictionary that XmlSerializer can write and read: &lt;item&gt;&lt;key&gt;..&lt;/key&gt;&lt;value&gt;..&lt;/value&gt;&lt;/item&gt;
+/// for each pair, keys and values in their own XML form.
+/// </summary>
 public class XmlDictionary<TKey, TValue> : Dictionary<TKey, TValue>, IXmlSerializable
 {
 	static readonly XmlSerializer _keys = new XmlSerializer(typeof(TKey));

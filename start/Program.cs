@@ -1,10 +1,12 @@
-// The start: plays the engine's part. It creates what the first scene would hold, runs the frame loop,
-// and reads typed commands from standard input, one a line (see README.md).
 using System;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
+/// <summary>
+/// The start: plays the engine's part. It creates what the first scene would hold, runs the frame loop,
+/// and reads typed commands from standard input, one a line (see README.md).
+/// </summary>
 static class Program
 {
     static void Main()

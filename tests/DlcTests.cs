@@ -10,7 +10,9 @@ using UnityEngine;
 using Xunit;
 using Zenmetor.AssetBundles;
 
-// Downloadable packs served from a listener on 127.0.0.1, the FPS/memory recorder and the movie player.
+/// <summary>
+/// Downloadable packs served from a listener on 127.0.0.1, the FPS/memory recorder and the movie player.
+/// </summary>
 public class DlcTests : IDisposable
 {
     readonly HttpListener listener = new HttpListener();

@@ -3,11 +3,13 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The fight: a level is a scene, which is not written, so each test builds the few objects a level
-// would hold (the player's cover, an enemy cover, a spawn, the mission) and the rigs of the models
-// (bones, hand dummies, colliders) that a scene's prefabs would bring. The animator has no
-// controller here: where the game waits for an animation, the test plays the state as the
-// controller would.
+/// <summary>
+/// The fight: a level is a scene, which is not written, so each test builds the few objects a level
+/// would hold (the player's cover, an enemy cover, a spawn, the mission) and the rigs of the models
+/// (bones, hand dummies, colliders) that a scene's prefabs would bring. The animator has no
+/// controller here: where the game waits for an animation, the test plays the state as the
+/// controller would.
+/// </summary>
 public class FightTests
 {
     static GameObject Child(GameObject parent, string name, Vector3 local)

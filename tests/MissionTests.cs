@@ -5,10 +5,12 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-// A mission's level is a scene, which is not written: each test chooses the mission on the missions
-// screen, then builds what its level would hold (the player's start cover, enemy covers facing it, a
-// spawn behind them, and the mission, which makes the player from the equipped suit's model) and
-// runs frames. Hits reach the characters as the weapons deliver them, through OnDamage.
+/// <summary>
+/// A mission's level is a scene, which is not written: each test chooses the mission on the missions
+/// screen, then builds what its level would hold (the player's start cover, enemy covers facing it, a
+/// spawn behind them, and the mission, which makes the player from the equipped suit's model) and
+/// runs frames. Hits reach the characters as the weapons deliver them, through OnDamage.
+/// </summary>
 public class MissionTests
 {
     static Player player { get { return Scene.Player; } }

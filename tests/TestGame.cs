@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using UnityEngine;
 
-// Starts the game as the start program does, on a save folder of the test's own.
+/// <summary>
+/// Starts the game as the start program does, on a save folder of the test's own.
+/// </summary>
 static class TestGame
 {
     public static string NewSaveFolder()

@@ -6,9 +6,11 @@ using UnityEngine;
 using Xunit;
 using static TestGame;
 
-// Upgrade trees, reached as a player does: home's weapon plate "UPGRADE", a node tapped, its price button tapped.
-// The hornet's tree (Upgrades_Weapons): dmg1 800 SC or 8 HC, 300 s, instant 4 HC, power +2; bt1 a breakthrough
-// after dmg1, 1600 SC, chance 40% to 90% with up to 50 RP.
+/// <summary>
+/// Upgrade trees, reached as a player does: home's weapon plate "UPGRADE", a node tapped, its price button tapped.
+/// The hornet's tree (Upgrades_Weapons): dmg1 800 SC or 8 HC, 300 s, instant 4 HC, power +2; bt1 a breakthrough
+/// after dmg1, 1600 SC, chance 40% to 90% with up to 50 RP.
+/// </summary>
 public class UpgradeTests
 {
     const string Weapon = "smg_hornet";

@@ -2,7 +2,9 @@ using System.Collections.Generic;
 
 namespace Zenmetor.ABTesting
 {
-    // The A/B variant this player was given, with the values (URLs by key) that come with it.
+    /// <summary>
+    /// The A/B variant this player was given, with the values (URLs by key) that come with it.
+    /// </summary>
     public class ABTestingResolution
     {
         public string VariantId { get; private set; }

@@ -2,8 +2,10 @@ namespace Zenmetor.AssetBundles
 {
     using System.Collections.Generic;
 
-    // The package's entry point: one IndexInfo for each index URL, kept for the whole run, so
-    // every caller asking for the same URL shares its state and its downloads.
+    /// <summary>
+    /// The package's entry point: one IndexInfo for each index URL, kept for the whole run, so
+    /// every caller asking for the same URL shares its state and its downloads.
+    /// </summary>
     public static class AssetBundles
     {
         private static readonly Dictionary<string, IndexInfo> indexes = new Dictionary<string, IndexInfo>();

@@ -5,8 +5,10 @@ namespace Zenmetor.AssetBundles
     using UnityEngine;
     using Zenmetor.AssetBundles.Internal;
 
-    // An asset on its way out of a bundle. The handlers get it once it is loaded: at once for an
-    // asset already at hand, or on the frame the engine's request is done.
+    /// <summary>
+    /// An asset on its way out of a bundle. The handlers get it once it is loaded: at once for an
+    /// asset already at hand, or on the frame the engine's request is done.
+    /// </summary>
     public class AssetBundlesOperation<T> where T : UnityEngine.Object
     {
         private readonly Action<T>[] handlers;

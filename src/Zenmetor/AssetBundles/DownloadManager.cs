@@ -4,9 +4,11 @@ namespace Zenmetor.AssetBundles
     using System.IO;
     using Zenmetor.AssetBundles.Internal;
 
-    // Starts downloads of single files over HTTP. Each runs on its own background threads as a
-    // PrefetchedFile, in a temporary folder of its own, so two downloads of the same URL never
-    // share a file; its Info is polled from the main thread.
+    /// <summary>
+    /// Starts downloads of single files over HTTP. Each runs on its own background threads as a
+    /// PrefetchedFile, in a temporary folder of its own, so two downloads of the same URL never
+    /// share a file; its Info is polled from the main thread.
+    /// </summary>
     public static class DownloadManager
     {
         private const int TIMEOUT = 30000; // milliseconds without a byte received

@@ -10,12 +10,14 @@ namespace Zenmetor.AssetBundles
     using UnityEngine;
     using Zenmetor.AssetBundles.Internal;
 
-    // One pack: an index file at a URL that lists its asset bundles one a line, "name size md5"
-    // (size in bytes, md5 in hex), each bundle at its name relative to the index. The pack is
-    // cached under temporaryCachePath/buildTag: the bundles in a folder named after the hash of
-    // the URL, and beside it, as the ".version" file, the index they came with. A cached pack is
-    // read from there; a download replaces it only when every bundle came whole and matches its
-    // MD5 in the index.
+    /// <summary>
+    /// One pack: an index file at a URL that lists its asset bundles one a line, "name size md5"
+    /// (size in bytes, md5 in hex), each bundle at its name relative to the index. The pack is
+    /// cached under temporaryCachePath/buildTag: the bundles in a folder named after the hash of
+    /// the URL, and beside it, as the ".version" file, the index they came with. A cached pack is
+    /// read from there; a download replaces it only when every bundle came whole and matches its
+    /// MD5 in the index.
+    /// </summary>
     public class IndexInfo
     {
         public enum State

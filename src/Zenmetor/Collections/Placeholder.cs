@@ -1,6 +1,8 @@
 namespace Zenmetor.Collections
 {
-    // Files import this namespace but use nothing from it.
+    /// <summary>
+    /// Files import this namespace but use nothing from it.
+    /// </summary>
     internal static class Placeholder
     {
     }

@@ -4,9 +4,11 @@ namespace Zenmetor.DynamicContentPipeline
     using System.Net.Http;
     using UnityEngine;
 
-    // The game's own config files on the content server, fetched by name over HTTP. The
-    // environment variable GAME_CONTENT_URL holds the server's base URL; while it is empty there
-    // is no server and nothing is fetched.
+    /// <summary>
+    /// The game's own config files on the content server, fetched by name over HTTP. The
+    /// environment variable GAME_CONTENT_URL holds the server's base URL; while it is empty there
+    /// is no server and nothing is fetched.
+    /// </summary>
     public static class CustomConfigs
     {
         private const string URL_VARIABLE = "GAME_CONTENT_URL";
@@ -30,8 +32,10 @@ namespace Zenmetor.DynamicContentPipeline
             }
         }
 
-        // The component a scene carries for the configs; they need no frame calls, so it adds
-        // nothing.
+        /// <summary>
+        /// The component a scene carries for the configs; they need no frame calls, so it adds
+        /// nothing.
+        /// </summary>
         public class Impl : MonoBehaviour
         {
         }

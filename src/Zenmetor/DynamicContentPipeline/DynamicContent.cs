@@ -7,13 +7,15 @@ namespace Zenmetor.DynamicContentPipeline
     using UnityEngine;
     using Zenmetor.ABTesting;
 
-    // The remote config: the A/B variant this player is given and, with it, the address of each
-    // pack, read from the config "dlc.xml" on the content server (see CustomConfigs):
-    //   <dlc variant="A"><pack id="hd_pack" url="hd_pack/index.txt" /></dlc>
-    // each url relative to the config. The first read for a server waits for its config;
-    // CheckForUpdates fetches it again in the background, and the answer replaces it on a later
-    // read. Without a server, or while no fetch has succeeded, there is no resolution (every pack
-    // reads as not supported); a failed fetch keeps the last one.
+    /// <summary>
+    /// The remote config: the A/B variant this player is given and, with it, the address of each
+    /// pack, read from the config "dlc.xml" on the content server (see CustomConfigs):
+    ///   &lt;dlc variant="A"&gt;&lt;pack id="hd_pack" url="hd_pack/index.txt" /&gt;&lt;/dlc&gt;
+    /// each url relative to the config. The first read for a server waits for its config;
+    /// CheckForUpdates fetches it again in the background, and the answer replaces it on a later
+    /// read. Without a server, or while no fetch has succeeded, there is no resolution (every pack
+    /// reads as not supported); a failed fetch keeps the last one.
+    /// </summary>
     public static class DynamicContent
     {
         private const string CONFIG = "dlc.xml";
@@ -87,8 +89,10 @@ namespace Zenmetor.DynamicContentPipeline
             Debug.LogWarning("[DynamicContent] " + CONFIG + " not fetched: " + exception.Message);
         }
 
-        // The component a scene carries for the pipeline; reads and checks need no frame calls,
-        // so it adds nothing.
+        /// <summary>
+        /// The component a scene carries for the pipeline; reads and checks need no frame calls,
+        /// so it adds nothing.
+        /// </summary>
         public class Impl : MonoBehaviour
         {
         }

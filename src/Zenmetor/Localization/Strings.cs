@@ -4,8 +4,10 @@ using UnityEngine;
 
 namespace Zenmetor.Localization
 {
-    // The English text is the key. Translations of the current locale come from the gettext catalogue
-    // Resources/Localization/<locale>.po; a text it lacks comes back unchanged.
+    /// <summary>
+    /// The English text is the key. Translations of the current locale come from the gettext catalogue
+    /// Resources/Localization/&lt;locale&gt;.po; a text it lacks comes back unchanged.
+    /// </summary>
     public static class Strings
     {
         // gettext joins a context and its text with EOT.

@@ -1,7 +1,9 @@
 namespace Zenmetor.RuntimeDataProtection
 {
-    // A protected value that reads and writes as a plain T. Here it simply holds the value; in a save
-    // it is written as its Value element.
+    /// <summary>
+    /// A protected value that reads and writes as a plain T. It simply holds the value; in a save
+    /// it is written as its Value element.
+    /// </summary>
     public struct Encrypted<T>
     {
         T _value;

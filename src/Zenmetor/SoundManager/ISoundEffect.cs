@@ -3,9 +3,11 @@ using UnityEngine;
 
 namespace Zenmetor.SoundManager
 {
-    // A named effect. Play sounds it once (at a point in the world, if given); SpawnInstance gives a
-    // sound of its own that keeps playing until stopped. Disposing the effect lets sounds already
-    // started play on.
+    /// <summary>
+    /// A named effect. Play sounds it once (at a point in the world, if given); SpawnInstance gives a
+    /// sound of its own that keeps playing until stopped. Disposing the effect lets sounds already
+    /// started play on.
+    /// </summary>
     public interface ISoundEffect : IDisposable
     {
         void Play();

@@ -3,7 +3,9 @@ using UnityEngine;
 
 namespace Zenmetor.SoundManager
 {
-    // One playing sound of an effect; it holds its audio source until disposed.
+    /// <summary>
+    /// One playing sound of an effect; it holds its audio source until disposed.
+    /// </summary>
     public interface ISoundEffectInstance : IDisposable
     {
         void Play();

@@ -3,8 +3,10 @@ using Zenmetor.SoundManager.Internals;
 
 namespace Zenmetor.SoundManager
 {
-    // Effects by name, played through the engine's audio sources at the music or the sounds volume.
-    // An effect's clip is the audio asset Sounds/<name>; a change of volume reaches sounds already playing.
+    /// <summary>
+    /// Effects by name, played through the engine's audio sources at the music or the sounds volume.
+    /// An effect's clip is the audio asset Sounds/&lt;name&gt;; a change of volume reaches sounds already playing.
+    /// </summary>
     public class SoundManager
     {
         static SoundManager _instance;

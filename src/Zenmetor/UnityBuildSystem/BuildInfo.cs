@@ -2,7 +2,9 @@ using UnityEngine;
 
 namespace Zenmetor.UnityBuildSystem
 {
-    // What the build system stamps into a build: the store version and the tag of this build.
+    /// <summary>
+    /// What the build system stamps into a build: the store version and the tag of this build.
+    /// </summary>
     public static class BuildInfo
     {
         public static string bundleVersion

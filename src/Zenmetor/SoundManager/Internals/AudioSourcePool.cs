@@ -4,9 +4,11 @@ using UnityEngine;
 
 namespace Zenmetor.SoundManager.Internals
 {
-    // Audio sources on children of one object that lives through level loads. There are at most as
-    // many as the engine plays at once; when all are taken, the released source lent the longest ago
-    // is cut short and lent again.
+    /// <summary>
+    /// Audio sources on children of one object that lives through level loads. There are at most as
+    /// many as the engine plays at once; when all are taken, the released source lent the longest ago
+    /// is cut short and lent again.
+    /// </summary>
     public class AudioSourcePool : IAudioSourceProvider
     {
         const int MaxSources = 32;

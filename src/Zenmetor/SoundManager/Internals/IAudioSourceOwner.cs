@@ -1,6 +1,8 @@
 namespace Zenmetor.SoundManager.Internals
 {
-    // Whoever plays through a source; its sounds follow the music volume or the sounds volume.
+    /// <summary>
+    /// Whoever plays through a source; its sounds follow the music volume or the sounds volume.
+    /// </summary>
     public interface IAudioSourceOwner
     {
         bool isMusic { get; }

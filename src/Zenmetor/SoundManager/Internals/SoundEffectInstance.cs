@@ -2,7 +2,9 @@ using UnityEngine;
 
 namespace Zenmetor.SoundManager.Internals
 {
-    // Loops from Play until Stop; without a free source it stays silent.
+    /// <summary>
+    /// Loops from Play until Stop; without a free source it stays silent.
+    /// </summary>
     public class SoundEffectInstance : ISoundEffectInstance, IAudioSourceOwner
     {
         IAudioSourceWrapper _wrapper;
