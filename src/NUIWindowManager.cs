@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 
@@ -56,8 +55,6 @@ public class NUIWindowManager
 		{
 			_cached.Remove(typeof(T));
 			window = (T)cached;
-			// A caller may have renamed the window it had, e.g. the exit prompt.
-			window.name = prefab == null ? typeof(T).Name : Path.GetFileName(prefab) + "(Clone)";
 			window.gameObject.SetActive(true);
 		}
 		else

@@ -15,7 +15,6 @@ public class PausePopup : BasePopup
 	const float PageWidth = 1200f;
 	const float PageHeight = 560f;
 	const float RowHeight = 80f;
-	const float StepsPerSlider = 10f;
 	// Sensitivity runs from 0 to 2 around its default of 1; the slider shows half of it.
 	const float MaxSensitivity = 2f;
 
@@ -132,8 +131,7 @@ public class PausePopup : BasePopup
 		return _settingsPage.gameObject;
 	}
 
-	// A slider with a minus and a plus button beside it, each moving it by a tenth, and its value in
-	// percent after them.
+	// A slider with its value in percent after it.
 	void AddSlider(string name, string title, float value, Action<float> set)
 	{
 		float y = AddRowTitle(title);
@@ -153,26 +151,6 @@ public class PausePopup : BasePopup
 			percent.text = Mathf.RoundToInt(v * 100f) + "%";
 		};
 		slider.transform.localPosition = new Vector3(150f, y, 0f);
-
-		AddStepButton(name + "Minus", "-", y, -150f, () => Step(slider, -1));
-		AddStepButton(name + "Plus", "+", y, 450f, () => Step(slider, 1));
-	}
-
-	// Moves to the next tenth in the direction, from wherever a drag left the slider.
-	static void Step(UISimpleSlider slider, int direction)
-	{
-		float steps = slider.progressValue * StepsPerSlider;
-		steps = direction > 0 ? Mathf.Floor(steps + 0.01f) + 1f : Mathf.Ceil(steps - 0.01f) - 1f;
-		slider.progressValue = steps / StepsPerSlider;
-	}
-
-	void AddStepButton(string name, string text, float y, float x, Action onClick)
-	{
-		UISimpleButton button = AttachPrefab<UISimpleButton>("SimpleButton", _settingsPage);
-		button.name = name;
-		button.SetText(text);
-		button.onClick = onClick;
-		button.transform.localPosition = new Vector3(x, y, 0f);
 	}
 
 	void AddSwitch(string name, string title, Func<bool> get, Action<bool> set)

@@ -79,11 +79,16 @@ public class HomeTests
         Assert.NotNull(popup);
         float volume = Singleton.settings.SoundVolume;
 
-        Click(popup, "Settings/SoundMinus");
-        Assert.Equal(volume - 0.1f, Singleton.settings.SoundVolume, 3);
+        // A finger drags the slider to the left (in screen pixels; the placeholder's track is one unit wide).
+        UISimpleSlider slider = popup.transform.Find("Settings/SoundSlider").GetComponent<UISimpleSlider>();
+        slider.SendMessage("OnDrag", new Vector2(-0.1f, 0f));
+        Engine.Frame();
+        float dragged = slider.progressValue;
+        Assert.True(dragged < volume);
+        Assert.Equal(dragged, Singleton.settings.SoundVolume);
 
         TestGame.Start(folder);
-        Assert.Equal(volume - 0.1f, Singleton.settings.SoundVolume, 3);
+        Assert.Equal(dragged, Singleton.settings.SoundVolume, 3);
     }
 
     [Fact]
@@ -100,7 +105,7 @@ public class HomeTests
 
         System.Func<string, string> enter = text =>
         {
-            popup.GetComponentInChildren<UIInput>().text = text;
+            popup.GetComponentInChildren<UIInput>().Type(text);
             Click(popup, "PopupButton(Clone)");
             InfoPopup info = Window<InfoPopup>();
             string shown = string.Join(" ", Labels(info));

@@ -52,7 +52,7 @@ namespace UnityEngine
 
         public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
 
-        public static event Action quitting;
-        public static void Quit() { Debug.Log("Application.Quit"); quitting?.Invoke(); }
+        // The game ends at the end of the frame, as the engine ends it.
+        public static void Quit() { Debug.Log("Application.Quit"); Engine.QuitAtEndOfFrame(); }
     }
 }

@@ -18,6 +18,7 @@ namespace UnityEngine
         static readonly List<(Object obj, float at)> doomed = new List<(Object, float)>();
         static readonly List<Invocation> invocations = new List<Invocation>();
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+        static bool quitAtEndOfFrame;
         static AsyncOperation pendingLoad;
         static string pendingLevel;
         static int pendingIndex;
@@ -34,6 +35,7 @@ namespace UnityEngine
             foreach (var g in objects.ToList()) if (!g.isDestroyed && g.transform.parent == null) DestroyNow(g);
             objects.Clear(); kept.Clear(); behaviours.Clear(); coroutines.Clear(); doomed.Clear(); invocations.Clear();
             pendingLoad = null; pendingLevel = null;
+            quitAtEndOfFrame = false; HasQuit = false;
             Time.Reset();
             Random.seed = Random.DefaultSeed;
             Application.ResetLevel();
@@ -414,6 +416,7 @@ namespace UnityEngine
         /// <summary>Runs one frame: Start, FixedUpdate, Update, coroutines and Invoke, LateUpdate, end of frame, destruction, level load.</summary>
         public static void Frame()
         {
+            if (HasQuit) return;
             Time.Advance();
             foreach (var b in behaviours.ToList())
                 if (!b.isDestroyed && !b.started && b.awoken && b.enabled && b.gameObject.activeInHierarchy) { b.started = true; Call(b, "Start"); }
@@ -427,13 +430,21 @@ namespace UnityEngine
             RunDestroys(false);
             Input.EndFrame();
             FinishLoad();
+            if (quitAtEndOfFrame) Quit();
         }
 
         public static void Frames(int count) { for (int i = 0; i < count; i++) Frame(); }
 
+        /// <summary>True once the game has ended; no frame runs after.</summary>
+        public static bool HasQuit { get; private set; }
+
+        internal static void QuitAtEndOfFrame() { quitAtEndOfFrame = true; }
+
         /// <summary>Ends the game as the engine does: OnApplicationQuit to every behaviour, then PlayerPrefs saved.</summary>
         public static void Quit()
         {
+            if (HasQuit) return;
+            HasQuit = true;
             SendToAll("OnApplicationQuit");
             PlayerPrefs.Save();
         }
