@@ -1,6 +1,4 @@
 using System.IO;
-using System.Xml.Serialization;
-using UnityEngine;
 
 /// <summary>
 /// One part of the player's progress, kept as XML in its own file of the persistent data folder. Its
@@ -16,8 +14,6 @@ public abstract class BaseSave<TSave, TController>
 
 		public bool flush { get; set; }
 
-		public TSave save { get { return _save; } }
-
 		internal void Attach(TSave save)
 		{
 			_save = save;
@@ -29,21 +25,19 @@ public abstract class BaseSave<TSave, TController>
 		public void Write(bool force)
 		{
 			if (!flush && !force) return;
-			Directory.CreateDirectory(Application.persistentDataPath);
-			using (var stream = File.Create(FilePath))
-				new XmlSerializer(typeof(TSave)).Serialize(stream, _save);
+			StorageManager.WriteXml(FileName, _save);
 			flush = false;
 		}
 	}
 
-	public static string FilePath
+	static string FileName
 	{
-		get { return Path.Combine(Application.persistentDataPath, typeof(TSave).Name + ".xml"); }
+		get { return typeof(TSave).Name + ".xml"; }
 	}
 
 	public static bool Exists()
 	{
-		return File.Exists(FilePath);
+		return File.Exists(Path.Combine(StorageManager.PersistentDataPath, FileName));
 	}
 
 	/// <summary>
@@ -53,10 +47,7 @@ public abstract class BaseSave<TSave, TController>
 	{
 		var controller = new TController();
 		if (Exists())
-		{
-			using (var stream = File.OpenRead(FilePath))
-				controller.Attach((TSave)new XmlSerializer(typeof(TSave)).Deserialize(stream));
-		}
+			controller.Attach((TSave)StorageManager.ReadXml(FileName, typeof(TSave)));
 		else
 		{
 			controller.Attach(fresh ?? new TSave());

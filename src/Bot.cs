@@ -336,11 +336,6 @@ public class Bot : Human
         return !hive || question(hive);
     }
 
-    static Hive SceneHive()
-    {
-        return Scene.Exists() ? Scene.Hive : null;
-    }
-
     static float PreShootTimeMod()
     {
         return Scene.Exists() && Scene.Mission ? Scene.Mission.PreShootTimeMod() : 0;

@@ -716,7 +716,7 @@ public class Character : MonoBehaviourExt
         return string.Join(" ", parts.Where(s => !string.IsNullOrEmpty(s)).ToArray());
     }
 
-    static Hive SceneHive()
+    protected static Hive SceneHive()
     {
         return Scene.Exists() ? Scene.Hive : null;
     }

@@ -46,7 +46,7 @@ public class CostumeShopItem : CommonShopItem
 
 	public override void Equip() { Singleton.playerInfo.costumes.EquipCostume(costume); }
 
-	public override bool IsEquipped() { return Singleton.playerInfo.costumes.GetEquippedCostume() == costume; }
+	public override bool IsEquipped() { return Singleton.playerInfo.costumes.IsEquipped(costume); }
 
 	public override bool IsBought() { return Singleton.playerInfo.costumes.HasCostume(costume); }
 

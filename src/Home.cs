@@ -1,9 +1,10 @@
 using UnityEngine;
 
-// The home level's root. Levels are not written as scenes, so the loader adds it once the home level
-// has loaded; it then builds what the level holds (the character view: its camera, anchors, back
-// panel, smoke and boss documentation) and opens the home screen, which brings the overlay with it.
-// Screens pick what the 3D view behind them shows through SwitchView.
+/// <summary>
+/// The home level's root, which the loader adds once the home level has loaded. It builds the character
+/// view (its camera, anchors, back panel, smoke and boss documentation) and opens the home screen, which
+/// brings the overlay with it. Screens pick what the 3D view behind them shows through SwitchView.
+/// </summary>
 public class Home : MonoBehaviourExt
 {
 	public enum Views

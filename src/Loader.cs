@@ -5,8 +5,8 @@ using UnityEngine;
 /// <summary>
 /// Loads the home level and the missions' levels through the engine, and tells its listeners the name
 /// of each level once it has loaded. At the start it sends a player still in the tutorial's first state
-/// to the tutorial's mission, and everyone else home. Scenes are not written, so a level loads empty
-/// but for the home level's root, which Loader makes.
+/// to the tutorial's mission, and everyone else home. Once the home level has loaded, Loader makes its
+/// root, which builds the home menus.
 /// </summary>
 public class Loader : MonoBehaviourExt
 {
@@ -53,7 +53,6 @@ public class Loader : MonoBehaviourExt
 
 	void OnLevelWasLoaded(int level)
 	{
-		// The home level's scene is not written: its root, which builds the home menus, is made here.
 		if (!IsGameScene() && !Home.Exists())
 			new GameObject("Home").AddComponent<Home>();
 		StartCoroutine(Loaded(Application.loadedLevelName));

@@ -1,11 +1,13 @@
 using System;
 
-// A named log channel shared by a whole class: T's constructor names it (and may set its level)
-// and is run once, on the first message. Levels: Debug 10, Info 20, Warning 30, Error 40;
-// messages below the channel's level are dropped.
+/// <summary>
+/// A named log channel shared by a whole class: T's constructor names it (and may set its level)
+/// and is run once, on the first message. Debug messages (level 10) are dropped while the channel's
+/// level is higher (Info, 20, by default).
+/// </summary>
 public class LoggerSingleton<T> where T : LoggerSingleton<T>
 {
-	public const int LevelDebug = 10, LevelInfo = 20, LevelWarning = 30, LevelError = 40;
+	const int LevelDebug = 10, LevelInfo = 20;
 
 	static T _instance;
 	static string _name = typeof(T).Name;
@@ -15,18 +17,9 @@ public class LoggerSingleton<T> where T : LoggerSingleton<T>
 
 	public static void SetLevel(int level) { _level = level; }
 
-	static void Write(int level, string message)
+	public static void Debug(string message)
 	{
 		if (_instance == null) _instance = (T)Activator.CreateInstance(typeof(T), true);
-		if (level < _level) return;
-		string text = "[" + _name + "] " + message;
-		if (level >= LevelError) UnityEngine.Debug.LogError(text);
-		else if (level >= LevelWarning) UnityEngine.Debug.LogWarning(text);
-		else UnityEngine.Debug.Log(text);
+		if (LevelDebug >= _level) UnityEngine.Debug.Log("[" + _name + "] " + message);
 	}
-
-	public static void Debug(string message) { Write(LevelDebug, message); }
-	public static void Info(string message) { Write(LevelInfo, message); }
-	public static void Warning(string message) { Write(LevelWarning, message); }
-	public static void Error(string message) { Write(LevelError, message); }
 }

@@ -5,19 +5,18 @@ using UnityEngine;
 public class MonoBehaviourExt : MonoBehaviour
 {
 	// A behaviour's log channel. Messages name the object they concern and are formatted with
-	// string.Format; debug messages are left out unless the level is lowered.
+	// string.Format; debug messages are left out.
 	public class LogChannel
 	{
 		public const int LevelDebug = 10, LevelInfo = 20, LevelWarning = 30;
 
 		public readonly string name;
-		public int level = LevelInfo;
 
 		public LogChannel(string name) { this.name = name; }
 
 		void Write(int messageLevel, Object context, string format, object[] args)
 		{
-			if (messageLevel < level) return;
+			if (messageLevel < LevelInfo) return;
 			string text = "[" + name + "] " + (context != null ? context.name + ": " : "") + string.Format(format, args);
 			if (messageLevel >= LevelWarning) UnityEngine.Debug.LogWarning(text, context);
 			else UnityEngine.Debug.Log(text, context);

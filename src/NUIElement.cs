@@ -7,8 +7,7 @@ using UnityEngine;
 /// Base of every piece of the window framework. An element is made from a prefab loaded by name,
 /// finds its parts by child path, and attaches further prefabs, elements and labels that it owns:
 /// they are removed again when the element is deactivated or removed.
-/// A prefab that is not there comes as a blank placeholder; the element then gets the children and
-/// components its code asks for, so that it runs the same.
+/// On a blank placeholder prefab the element makes the children and components its code asks for.
 /// </summary>
 public class NUIElement : MonoBehaviour, IMGUILayoutElement
 {

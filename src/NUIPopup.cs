@@ -7,9 +7,4 @@ public class NUIPopup : NUIWindow
 	{
 		return DepthOrderPriority.Popup;
 	}
-
-	public override float GetFadeAlpha()
-	{
-		return 0.7f;
-	}
 }

@@ -40,7 +40,7 @@ public class NotEnoughEnergyPopup : InfoPopup
 	}
 	
 	/// <summary>
-	/// Without enough hard currency this opens the bank on the HC tab and keeps the popup open.
+	/// Without enough hard currency this opens the bank for the refill's price and keeps the popup open.
 	/// </summary>
 	private void OnButtonClick()
 	{

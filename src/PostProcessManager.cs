@@ -1,7 +1,8 @@
 using UnityEngine;
 
-// The camera's post effects, switched on and off with the component (the quality settings decide);
-// nothing is drawn here.
+/// <summary>
+/// The camera's post effects, switched on and off with the component (the quality settings decide).
+/// </summary>
 public class PostProcessManager : MonoBehaviour
 {
 }

@@ -1,7 +1,9 @@
 using System;
 
-// The game's notion of now. There is no time server here, so the device clock is always known
-// (DateTime.MinValue, "not known yet", is never returned).
+/// <summary>
+/// The game's notion of now: the device clock. It never returns DateTime.MinValue, which callers read
+/// as "not known yet".
+/// </summary>
 public static class ServerTime
 {
 	public static DateTime GetCurrentUTCTime() { return DateTime.UtcNow; }

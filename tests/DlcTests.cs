@@ -11,15 +11,17 @@ using Xunit;
 using Zenmetor.AssetBundles;
 
 // Downloadable packs served from a listener on 127.0.0.1, the FPS/memory recorder and the movie player.
+// One content server serves the whole run; each test names a pack folder of its own in dlc.xml.
 public class DlcTests : IDisposable
 {
-    readonly HttpListener listener = new HttpListener();
-    readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
-    readonly List<string> requests = new List<string>();
-    readonly List<string> posted = new List<string>();
-    readonly string url;
+    static readonly HttpListener listener = new HttpListener();
+    static readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
+    static readonly List<string> requests = new List<string>();
+    static readonly List<string> posted = new List<string>();
+    static readonly string url;
+    readonly string pack = Guid.NewGuid().ToString("N") + "/";
 
-    public DlcTests()
+    static DlcTests()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
@@ -33,11 +35,10 @@ public class DlcTests : IDisposable
 
     public void Dispose()
     {
-        listener.Stop();
         Environment.SetEnvironmentVariable("GAME_CONTENT_URL", null);
     }
 
-    void Serve()
+    static void Serve()
     {
         while (listener.IsListening)
         {
@@ -53,7 +54,9 @@ public class DlcTests : IDisposable
         }
     }
 
-    int Requests(string path) { lock (files) return requests.Count(r => r == path); }
+    static int Requests(string path) { lock (files) return requests.Count(r => r == path); }
+
+    int BundleRequests() { return Requests("content/" + pack + "suit.bundle"); }
 
     // The remote config names the pack hd_pack that the black suit's data row requires; its index lists one
     // bundle with its size and MD5.
@@ -61,20 +64,22 @@ public class DlcTests : IDisposable
     {
         lock (files)
         {
-            files["content/dlc.xml"] = Encoding.UTF8.GetBytes("<dlc variant=\"A\"><pack id=\"hd_pack\" url=\"hd/index.txt\" /></dlc>");
-            files["content/hd/suit.bundle"] = bundle;
+            files["content/dlc.xml"] = Encoding.UTF8.GetBytes("<dlc variant=\"A\"><pack id=\"hd_pack\" url=\"" + pack + "index.txt\" /></dlc>");
+            files["content/" + pack + "suit.bundle"] = bundle;
             md5 = md5 ?? Convert.ToHexString(MD5.HashData(bundle)).ToLowerInvariant();
-            files["content/hd/index.txt"] = Encoding.UTF8.GetBytes("suit.bundle " + bundle.Length + " " + md5 + "\n");
+            files["content/" + pack + "index.txt"] = Encoding.UTF8.GetBytes("suit.bundle " + bundle.Length + " " + md5 + "\n");
         }
     }
 
     static byte[] Bundle(int size) { return Enumerable.Range(0, size).Select(i => (byte)(i * 7)).ToArray(); }
 
+    // A game that started on an earlier test's config takes this test's at its 30-second config check.
     string StartGame(string folder = null)
     {
         Environment.SetEnvironmentVariable("GAME_CONTENT_URL", url + "content");
         if (folder != null) TestGame.Start(folder);
         else folder = TestGame.StartPastTutorial();
+        FramesUntil(() => Singleton.dlc.GetIndexInfo("hd_pack")?.url == url + "content/" + pack + "index.txt");
         return folder;
     }
 
@@ -123,7 +128,7 @@ public class DlcTests : IDisposable
         FramesUntil(() => ShowsBuy(shop));
         Assert.True(ShowsBuy(shop));
         Assert.False(Suit().IsLockedByDLC());
-        Assert.Equal(1, Requests("content/hd/suit.bundle"));
+        Assert.Equal(1, BundleRequests());
 
         // The next run finds the pack in its cache: the bundle is loaded from there, not fetched again.
         StartGame(folder);
@@ -131,7 +136,7 @@ public class DlcTests : IDisposable
         IndexInfo.AssetBundleInfo bundle = Singleton.dlc.GetIndexInfo("hd_pack").assetBundleInfo.Single();
         Assert.NotNull(bundle.assetBundle);
         Assert.Null(bundle.downloadInfo);
-        Assert.Equal(1, Requests("content/hd/suit.bundle"));
+        Assert.Equal(1, BundleRequests());
     }
 
     // A bundle that does not match the MD5 in its index fails the download: nothing is cached and the item stays
@@ -176,7 +181,7 @@ public class DlcTests : IDisposable
         Suit().DownloadDLC();
         FramesUntil(() => State(Suit()) != DLCHandler.PacksState.InProgress);
         Assert.False(Suit().IsLockedByDLC());
-        Assert.Equal(2, Requests("content/hd/suit.bundle"));
+        Assert.Equal(2, BundleRequests());
     }
 
     // A recorder as a scene holds it: the checker (which the base data requires), its data and both stores.

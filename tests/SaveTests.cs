@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using Xunit;
 
@@ -36,14 +37,22 @@ public class SaveTests
         Assert.Equal("shotgun_mauler", info.weapons.GetEquippedWeapon());
     }
 
+    // Edits a part of the saved progress in its file between two runs, as a person would.
+    static void EditSave<T>(Action<T> edit)
+    {
+        string file = typeof(T).Name + ".xml";
+        var save = (T)StorageManager.ReadXml(file, typeof(T));
+        edit(save);
+        StorageManager.WriteXml(file, save);
+    }
+
     [Fact]
     public void CheckPersistenceGivesBackTheStartWeapon()
     {
-        TestGame.Start();
+        string folder = TestGame.Start();
+        EditSave<WeaponsSave>(save => { save.weapons.Clear(); save.equippedWeapon = "no_such_weapon"; });
+        TestGame.Start(folder);
         var weapons = Singleton.playerInfo.weapons;
-        weapons.save.weapons.Clear();
-        weapons.save.equippedWeapon = "no_such_weapon";
-        weapons.CheckPersistence();
         Assert.True(weapons.HasWeapon(Singleton.data.common.startWeapon));
         Assert.Equal(Singleton.data.common.startWeapon, weapons.GetEquippedWeapon());
     }
@@ -51,16 +60,17 @@ public class SaveTests
     [Fact]
     public void EnergyGrowsPerMinuteUpToTheMaximum()
     {
-        TestGame.StartPastTutorial();
+        string folder = TestGame.StartPastTutorial();
+        // Empty ten minutes ago, as if the game had been closed since.
+        EditSave<StatsSave>(save => { save.energy = 0f; save.lastEnergyUpdateTime = DateTime.UtcNow.AddMinutes(-10).Ticks; });
+        TestGame.Start(folder);
         var stats = Singleton.playerInfo.stats;
-        stats.energy = 0f;
-        // Ten minutes ago, as if the game had been closed since.
-        stats.save.lastEnergyUpdateTime -= System.TimeSpan.FromMinutes(10).Ticks;
         Engine.Frames(70);
         Assert.Equal(10 * stats.energyIncreasePerMin, stats.energy, 2);
-        stats.save.lastEnergyUpdateTime -= System.TimeSpan.FromDays(1).Ticks;
+        EditSave<StatsSave>(save => save.lastEnergyUpdateTime = DateTime.UtcNow.AddDays(-1).Ticks);
+        TestGame.Start(folder);
         Engine.Frames(70);
-        Assert.Equal(stats.maxEnergy, stats.energy);
+        Assert.Equal(stats.maxEnergy, Singleton.playerInfo.stats.energy);
     }
 
     // Rewrites the streak's file as it would stand after a last visit `lastSeen` days ago, rewarded `lastRewarded` days ago.

@@ -4,9 +4,10 @@ namespace Zenmetor.DynamicContentPipeline
     using System.Net.Http;
     using UnityEngine;
 
-    // The game's own config files on the content server, fetched by name over HTTP. The
-    // environment variable GAME_CONTENT_URL holds the server's base URL; while it is empty there
-    // is no server and nothing is fetched.
+    /// <summary>
+    /// Fetches the game's own config files by name over HTTP from the content server whose base URL
+    /// the environment variable GAME_CONTENT_URL holds; without it nothing is fetched.
+    /// </summary>
     public static class CustomConfigs
     {
         private const string URL_VARIABLE = "GAME_CONTENT_URL";

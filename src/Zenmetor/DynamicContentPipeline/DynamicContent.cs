@@ -10,7 +10,7 @@ namespace Zenmetor.DynamicContentPipeline
     // The remote config: the A/B variant this player is given and, with it, the address of each
     // pack, read from the config "dlc.xml" on the content server (see CustomConfigs):
     //   <dlc variant="A"><pack id="hd_pack" url="hd_pack/index.txt" /></dlc>
-    // each url relative to the config. The first read for a server waits for its config;
+    // each url relative to the config. The first read waits for the config;
     // CheckForUpdates fetches it again in the background, and the answer replaces it on a later
     // read. Without a server, or while no fetch has succeeded, there is no resolution (every pack
     // reads as not supported); a failed fetch keeps the last one.
@@ -19,20 +19,17 @@ namespace Zenmetor.DynamicContentPipeline
         private const string CONFIG = "dlc.xml";
 
         private static ABTestingResolution resolution;
-        private static string fetchedFrom;
+        private static bool fetched;
         private static Task<ABTestingResolution> update;
 
         public static ABTestingResolution ABTestingResolution
         {
             get
             {
-                var url = CustomConfigs.GetUrl(CONFIG);
-                if (url != fetchedFrom)
+                if (!fetched)
                 {
-                    fetchedFrom = url;
-                    resolution = null;
-                    update = null;
-                    if (url != null)
+                    fetched = true;
+                    if (CustomConfigs.GetUrl(CONFIG) != null)
                     {
                         try
                         {

@@ -13,7 +13,7 @@ namespace Zenmetor.Localization
 
         static Dictionary<string, string> _catalog;
 
-        // The device's language; this build runs on no device and reports English.
+        // The locale of the texts: always English.
         public static string Locale
         {
             get { return "en"; }

@@ -1,7 +1,8 @@
 namespace Zenmetor.RuntimeDataProtection
 {
-    // A protected value that reads and writes as a plain T. Here it simply holds the value; in a save
-    // it is written as its Value element.
+    /// <summary>
+    /// A protected value that reads and writes as a plain T; a save writes it as its Value element.
+    /// </summary>
     public struct Encrypted<T>
     {
         T _value;
