@@ -1,10 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// The home level's root. The loader adds it once the home level
-/// has loaded; it then builds what the level holds (the character view: its camera, anchors, back
-/// panel, smoke and boss documentation) and opens the home screen, which brings the overlay with it.
-/// Screens pick what the 3D view behind them shows through SwitchView.
+/// The home level's root, which the loader adds once the home level has loaded. It builds the character
+/// view (its camera, anchors, back panel, smoke and boss documentation) and opens the home screen, which
+/// brings the overlay with it. Screens pick what the 3D view behind them shows through SwitchView.
 /// </summary>
 public class Home : MonoBehaviourExt
 {

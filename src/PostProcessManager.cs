@@ -1,8 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// The camera's post effects, switched on and off with the component (the quality settings decide);
-/// nothing is drawn.
+/// The camera's post effects, switched on and off with the component (the quality settings decide).
 /// </summary>
 public class PostProcessManager : MonoBehaviour
 {

@@ -1,8 +1,8 @@
 using System;
 
 /// <summary>
-/// The game's notion of now. The device clock is always known
-/// (DateTime.MinValue, "not known yet", is never returned).
+/// The game's notion of now: the device clock. It never returns DateTime.MinValue, which callers read
+/// as "not known yet".
 /// </summary>
 public static class ServerTime
 {

@@ -5,9 +5,8 @@ namespace Zenmetor.DynamicContentPipeline
     using UnityEngine;
 
     /// <summary>
-    /// The game's own config files on the content server, fetched by name over HTTP. The
-    /// environment variable GAME_CONTENT_URL holds the server's base URL; while it is empty there
-    /// is no server and nothing is fetched.
+    /// Fetches the game's own config files by name over HTTP from the content server whose base URL
+    /// the environment variable GAME_CONTENT_URL holds; without it nothing is fetched.
     /// </summary>
     public static class CustomConfigs
     {

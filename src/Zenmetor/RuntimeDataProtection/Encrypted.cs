@@ -1,8 +1,7 @@
 namespace Zenmetor.RuntimeDataProtection
 {
     /// <summary>
-    /// A protected value that reads and writes as a plain T. It simply holds the value; in a save
-    /// it is written as its Value element.
+    /// A protected value that reads and writes as a plain T; a save writes it as its Value element.
     /// </summary>
     public struct Encrypted<T>
     {
