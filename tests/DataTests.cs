@@ -98,4 +98,16 @@ public class DataTests
         foreach (var box in inBox)
             Assert.InRange(picks.TryGetValue(box, out int n) ? n / 4000f : 0f, box.weight / total - 0.03f, box.weight / total + 0.03f);
     }
+
+    // The texts that the settings' pages and the mystery box show are looked up by key; each has English text.
+    [Fact]
+    public void TheSettingsPagesAndTheMysteryBoxShowEnglishTextForTheirKeys()
+    {
+        TestGame.StartPastTutorial();
+        Singleton.nui.ShowPausePopup();
+        Engine.Frame();
+        var labels = TestGame.Window<PausePopup>().GetComponentsInChildren<UILabel>(true);
+        Assert.DoesNotContain(labels, l => l.text != null && l.text.StartsWith("IDS_"));
+        Assert.All(Singleton.data.boxes.Values, box => Assert.False(box.GetItemName().StartsWith(box.item)));
+    }
 }
