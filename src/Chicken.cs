@@ -168,6 +168,7 @@ public class Chicken : Character, IShooter
         {
             damage *= _weakSpotDamageModifier;
             _weakSpotHits++;
+            Singleton.statistics.missionStatistics.weakSpotHits += 1;
         }
         return base.ModifyDamage(damage, info);
     }

@@ -7,6 +7,6 @@ public class GameCenter : MonoBehaviour
 {
 	public void ShowAchievements()
 	{
-		Debug.Log("GameCenter.ShowAchievements");
+		Zenmetor.Plugins.ASocial.PlayGameServices.ShowAchievements();
 	}
 }

@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 
-// Point shooting (the focus mode): time slows down and the player puts a round into each shooting
-// point in turn, one per tap of the ability. The points go on the living enemies, nearest first
-// (again from the nearest when there are more taps than enemies). Each point is aimed at for an
-// equal share of the duration, in real time, and then hit for the weapon's damage times the
-// modifier (the boss modifier on a boss). The player's own bullets do no damage meanwhile
-// (Firearm), so the kills are the mode's.
+// Point shooting (the focus mode): time slows down, and each tap on the screen during the mode's
+// duration, up to the ability's taps, marks a shooting point on the enemy under it. The player puts
+// a round into each marked point in turn: a point is aimed at for an equal share of the duration,
+// in real time, and then hit for the weapon's damage times the modifier (the boss modifier on a
+// boss). The mode ends when the last point is hit and no more taps can come. The player's own
+// bullets do no damage meanwhile (Firearm), so the kills are the mode's.
 public class HudPointShooting : HudComponent
 {
 	public class ShootingPoint
@@ -32,7 +31,9 @@ public class HudPointShooting : HudComponent
 
 	readonly List<ShootingPoint> _points = new List<ShootingPoint>();
 	readonly CountdownTimer _pointTimer = new CountdownTimer();
+	readonly CountdownTimer _tapTimer = new CountdownTimer();
 	int _current;
+	int _taps;
 	float _timePerPoint;
 	float _damageModifier;
 	float _damageModifierBoss;
@@ -50,21 +51,13 @@ public class HudPointShooting : HudComponent
 
 	public void Activate(float duration, int taps, float damageModifier, float damageModifierBoss)
 	{
-		if (_isShooting || _player == null)
-			return;
-
-		List<Character> enemies = Scene.Enemies.OrderBy(e => (e.transform.position - _player.transform.position).sqrMagnitude).ToList();
-		if (enemies.Count == 0 || taps <= 0)
+		if (_isShooting || _player == null || taps <= 0)
 			return;
 
 		_points.Clear();
-		for (int i = 0; i < taps; i++)
-		{
-			Character target = enemies[i % enemies.Count];
-			_points.Add(new ShootingPoint(target, target.transform.InverseTransformPoint(target.Center())));
-		}
 		_current = 0;
-		_timePerPoint = duration / _points.Count;
+		_taps = taps;
+		_timePerPoint = duration / taps;
 		_damageModifier = damageModifier;
 		_damageModifierBoss = damageModifierBoss;
 		_isShooting = true;
@@ -72,7 +65,26 @@ public class HudPointShooting : HudComponent
 		foreach (Weapon weapon in _player.inventory.weapons)
 			Util.GetOrAddComponent<PointShootingModifier>(weapon.gameObject);
 		Singleton.timeControl.RunBulletTime(float.MaxValue, 1f / _player.pointShootingTimeSpeedFactor, 0.1f, 0.1f, false);
-		_pointTimer.Run(_timePerPoint);
+		_tapTimer.Run(duration);
+	}
+
+	// A tap on the screen, as the UI library delivers it: the living enemy under it gets a point
+	// where the tap meets it.
+	void OnClick()
+	{
+		if (!_isShooting || !_tapTimer.IsRunning() || _points.Count >= _taps)
+			return;
+
+		RaycastHit hit;
+		if (!Physics.Raycast(Scene.Camera.camera.ScreenPointToRay(UICamera.currentTouch.pos), out hit))
+			return;
+		Character target = Util.FindComponentUpwards<Character>(hit.collider.gameObject);
+		if (!target || !target.IsEnemy() || !target.IsAlive())
+			return;
+
+		if (_current == _points.Count)
+			_pointTimer.Run(_timePerPoint);
+		_points.Add(new ShootingPoint(target, target.transform.InverseTransformPoint(hit.point)));
 	}
 
 	public void Deactivate()
@@ -100,14 +112,18 @@ public class HudPointShooting : HudComponent
 			return;
 
 		// A point whose target has fallen meanwhile is passed over.
-		ShootingPoint point = _points[_current];
-		if (point.target && point.target.IsAlive())
-			Hit(point);
+		if (_current < _points.Count)
+		{
+			ShootingPoint point = _points[_current];
+			if (point.target && point.target.IsAlive())
+				Hit(point);
+			_current++;
+			if (_current < _points.Count)
+				_pointTimer.Run(_timePerPoint);
+		}
 
-		_current++;
-		if (_current < _points.Count && _player != null && _player.IsAlive())
-			_pointTimer.Run(_timePerPoint);
-		else
+		bool tapsOver = _points.Count >= _taps || !_tapTimer.IsRunning();
+		if (_player == null || !_player.IsAlive() || (_current == _points.Count && tapsOver))
 			Deactivate();
 	}
 

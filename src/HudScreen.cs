@@ -207,9 +207,10 @@ public class HudScreen : NUIScreen
 		return _player != null ? _player.consumables.GetConsumable<T>() : null;
 	}
 
+	// The equipped suit's own ability: of the two, the one whose data offers it for that suit.
 	Consumable GetSuitAbility()
 	{
-		return _player != null ? _player.consumables.GetConsumable(c => c is DefenseFieldAbility || c is HostileResponseAbility) : null;
+		return _player != null ? _player.consumables.GetConsumable(c => (c is DefenseFieldAbility || c is HostileResponseAbility) && c.IsAvailable()) : null;
 	}
 
 	void Consume(Consumable consumable)

@@ -204,11 +204,11 @@ public class MissionFinalPopup : NUIPopup
 		AddStat(Strings.GetString("Drone Strike Kill"), mst.killsByDrone, 100);
 		AddStat(Strings.GetString("Cover Destroyed"), Scene.Score.coversDestoyed, 75);
 		AddStat(Strings.GetString("Weakspot Hit"), mst.weakSpotHits, isNotRobotMission ? 65 : 75);
-		// A null multiplier means the row shows no "xN" column and the score is not multiplied.
-		AddStat(Strings.GetString("TOTAL SCORE"), (int?)null, _totalScore, Color.white);
-
 		// The total is recorded here, when the summary is built, and not when the screen closes.
 		Singleton.playerInfo.statistics.AddTotalScore(_totalScore);
+
+		// A null multiplier means the row shows no "xN" column and the score is not multiplied.
+		AddStat(Strings.GetString("TOTAL SCORE"), (int?)null, _totalScore, Color.white);
 
 		AddStat(Strings.GetString("XP GAINED"), (int?)null, mr.xp, Color.white);
 

@@ -348,16 +348,26 @@ public static class Util
 		return asset != null ? asset.bytes : null;
 	}
 
-	// The bundle folder is where the asset is kept when it ships in a bundle; no bundle is loaded
-	// here, so the asset comes from Resources by its path.
+	// An asset that ships in a pack is kept under the bundle folder, and a loaded bundle of the
+	// pack holds it by that folder and its path; the loaded bundles are asked first, then Resources.
 	public static T LoadFromResourcesOrBundles<T>(string bundleFolder, string path) where T : Object
 	{
-		return Resources.Load(path, typeof(T)) as T;
+		return LoadFromResourcesOrBundles(bundleFolder, path, typeof(T)) as T;
 	}
 
 	public static Object LoadFromResourcesOrBundles(string bundleFolder, string path)
 	{
-		return Resources.Load(path);
+		return LoadFromResourcesOrBundles(bundleFolder, path, typeof(Object));
+	}
+
+	static Object LoadFromResourcesOrBundles(string bundleFolder, string path, Type type)
+	{
+		foreach (AssetBundle bundle in Zenmetor.AssetBundles.AssetBundles.loadedBundles)
+		{
+			Object asset = bundle.Load(bundleFolder + "/" + path, type);
+			if (asset != null) return asset;
+		}
+		return Resources.Load(path, type);
 	}
 
 	public static GameObject CreateGameObjectFromResourcesOrBundles(string bundleFolder, string path)

@@ -191,6 +191,26 @@ public class FightTests
         Assert.Equal(target.healthTotal - 10 - 25, target.health);
     }
 
+    // A scan finds a walking robot's weak spot: a hit there takes the scan's modifier and counts for
+    // the mission summary's weak-spot row.
+    [Fact]
+    public void ScannedWeakSpotHitCountsForTheMission()
+    {
+        TestGame.Start();
+        var robot = new GameObject("Chicken");
+        var weakSpot = new GameObject("WeakSpot").AddComponent<BoxCollider>();
+        weakSpot.transform.SetParent(robot.transform, false);
+        var chicken = robot.AddComponent<Chicken>();
+        chicken.Init(null);
+        chicken.Scan(2, false);
+
+        chicken.OnDamage(new HitInfo(10, DamageInfo.Type.Bullet, WeaponData.AmmoType.Jacketed, null, Vector3.forward,
+            0, 0, 0, 1, weakSpot.transform.position, robot, 0, 0.09f));
+
+        Assert.Equal(chicken.healthTotal - 20, chicken.health);
+        Assert.Equal(1, Singleton.statistics.missionStatistics.weakSpotHits);
+    }
+
     [Fact]
     public void ExplosionFallsOffFromTheInnerRadiusToTheEdge()
     {

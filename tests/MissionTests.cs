@@ -120,15 +120,20 @@ public class MissionTests
         int[] paid = { before[0] + 150, before[1] + 600, before[2] + 10 };
         Assert.Equal(paid, Earned());
 
-        // The summary's first OK brings its rewards on, the second leads home.
+        // The summary counts its rows up to their scores (the XP gained last) and brings its rewards
+        // on; OK leads home.
         Run(() => Window<MissionFinalPopup>());
-        Tap("MissionFinalPopup(Clone)/All/OkButton");
+        var block = GameObject.Find("Singleton/UI/MissionFinalPopup(Clone)/All/StatsBlock");
+        Func<List<string>> rows = () => block.GetComponentsInChildren<UILabel>().Select(l => l.text).ToList();
+        Run(() => rows().Last() == "150");
+        string total = rows()[rows().IndexOf("TOTAL SCORE") + 1];
         var reward = GameObject.Find("Singleton/UI/MissionFinalPopup(Clone)/All/RewardsBlock/Reward1Label").GetComponent<UILabel>();
         Run(() => reward.text == UIUtil.FormatScCurrencyString(600));
         Tap("MissionFinalPopup(Clone)/All/OkButton");
         Run(() => Application.loadedLevelName == Loader.HomeLevel);
         TestGame.Start(save);
         Assert.Equal(paid, Earned());
+        Assert.Equal(total, Singleton.playerInfo.statistics.globalStatistics.totalScore.ToString());
         Assert.True(Singleton.playerInfo.missions.IsMissionCompleted("story1"));
     }
 

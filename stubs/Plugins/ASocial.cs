@@ -32,5 +32,7 @@ namespace Zenmetor.Plugins.ASocial
             initialized = true;
             SdkLog.Write("ASocial.PlayGameServices.Initialize", signInOnStart, showErrors, clients);
         }
+
+        public static void ShowAchievements() { SdkLog.Write("ASocial.PlayGameServices.ShowAchievements"); }
     }
 }

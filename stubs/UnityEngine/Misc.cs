@@ -1,6 +1,7 @@
 // Stand-in for the rest of the engine the game touches: particle systems (their settings and a count of particles
-// emitted, nothing shown), navigation paths, the download cache, asset bundles (whose assets are the Resources
-// placeholders), and the script attributes.
+// emitted, nothing shown), navigation paths, the download cache, asset bundles (a bundle file lists the paths of
+// the assets it holds, one a line, and each loads as the Resources placeholder of its path), and the script
+// attributes.
 using System;
 
 namespace UnityEngine
@@ -33,9 +34,15 @@ namespace UnityEngine
 
     public class AssetBundle : Object
     {
-        public static AssetBundle CreateFromFile(string path) { return new AssetBundle { name = System.IO.Path.GetFileNameWithoutExtension(path) }; }
+        string[] assetPaths;
 
-        public Object Load(string name, Type type) { return Resources.Load(name, type); }
+        public static AssetBundle CreateFromFile(string path)
+        {
+            return new AssetBundle { name = System.IO.Path.GetFileNameWithoutExtension(path), assetPaths = System.IO.File.ReadAllLines(path) };
+        }
+
+        // Null for an asset the bundle does not hold.
+        public Object Load(string name, Type type) { return Array.IndexOf(assetPaths, name) >= 0 ? Resources.Load(name, type) : null; }
         public AssetBundleRequest LoadAsync(string name, Type type) { return new AssetBundleRequest(Load(name, type)); }
         public void Unload(bool unloadAllLoadedObjects) { }
     }

@@ -1,6 +1,8 @@
 namespace Zenmetor.AssetBundles
 {
     using System.Collections.Generic;
+    using System.Linq;
+    using UnityEngine;
 
     // The package's entry point: one IndexInfo for each index URL, kept for the whole run, so
     // every caller asking for the same URL shares its state and its downloads.
@@ -17,6 +19,12 @@ namespace Zenmetor.AssetBundles
                 indexes[url] = index;
             }
             return index;
+        }
+
+        // The bundles of every index that are loaded now.
+        public static IEnumerable<AssetBundle> loadedBundles
+        {
+            get { return indexes.Values.SelectMany(i => i.assetBundleInfo).Where(b => b.assetBundle != null).Select(b => b.assetBundle); }
         }
     }
 }

@@ -192,7 +192,9 @@ namespace Zenmetor.AssetBundles
 
             if (failed != null)
             {
-                Debug.LogWarning("[AssetBundles] bundle " + failed.downloadInfo.url + " failed: " + failed.downloadInfo.result);
+                // A bundle that came whole but differs from the index's MD5 fails on its checksum.
+                var reason = failed.downloadInfo.state == DownloadManager.Info.State.Downloaded ? PrefetchedFile.Result.WrongChecksum : failed.downloadInfo.result;
+                Debug.LogWarning("[AssetBundles] bundle " + failed.downloadInfo.url + " failed: " + reason);
                 state = State.Failed;
                 yield break;
             }
