@@ -1,6 +1,8 @@
 namespace Zenmetor.AssetBundles
 {
     using System.Collections.Generic;
+    using System.Linq;
+    using UnityEngine;
 
     /// <summary>
     /// The package's entry point: one IndexInfo for each index URL, kept for the whole run, so
@@ -19,6 +21,12 @@ namespace Zenmetor.AssetBundles
                 indexes[url] = index;
             }
             return index;
+        }
+
+        // The bundles of every index that are loaded now.
+        public static IEnumerable<AssetBundle> loadedBundles
+        {
+            get { return indexes.Values.SelectMany(i => i.assetBundleInfo).Where(b => b.assetBundle != null).Select(b => b.assetBundle); }
         }
     }
 }
