@@ -9,7 +9,7 @@ public class FoundationTests
         TestGame.StartPastTutorial();
         var trigger = new GameObject("trigger").AddComponent<Trigger_>();
         trigger.rechargeDuration = 1f;
-        trigger.SendMessage("OnUse", trigger.gameObject);
+        trigger.gameObject.SendMessage("OnUse", trigger.gameObject);
         Assert.False(trigger.Charged);
 
         TimeControl.Pause(true, TimeControl.PauseTypes.Dialog);

@@ -9,7 +9,6 @@ public class UICamera : MonoBehaviour
     public class MouseOrTouch
     {
         public Vector2 pos;
-        public Vector2 delta;
     }
 
     public static GameObject genericEventHandler;

@@ -1,21 +1,19 @@
-// Stand-in for the UI library's UIWidget: the base of labels, sprites and textures, holding colour, depth and
+// Stand-in for the UI library's UIWidget: the base of labels, sprites and textures, holding colour and
 // pivot; its size is the transform's scale times relativeSize, as in the library's 2.x line. Nothing is drawn.
 using UnityEngine;
 
 public class UIWidget : MonoBehaviour, IMGUILayoutElement
 {
-    public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+    public enum Pivot { Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
 
     public virtual Material material { get; set; }
 
     Color mColor = Color.white;
     Pivot mPivot = Pivot.Center;
-    int mDepth;
 
     public Color color { get { return mColor; } set { mColor = value; } }
     public float alpha { get { return mColor.a; } set { mColor.a = value; } }
     public Pivot pivot { get { return mPivot; } set { mPivot = value; } }
-    public int depth { get { return mDepth; } set { mDepth = value; } }
     public Transform cachedTransform { get { return transform; } }
 
     // Size in units of the transform's scale; one for sprites and textures, the text's extent for labels.

@@ -27,13 +27,6 @@ namespace Zenmetor.Plugins.AAds
 
     public class VideoAdsReward
     {
-        public VideoAdsReward(string network, string currency, int amount)
-        {
-            Network = network;
-            Currency = currency;
-            Amount = amount;
-        }
-
         public string Network { get; private set; }
         public string Currency { get; private set; }
         public int Amount { get; private set; }
@@ -41,12 +34,6 @@ namespace Zenmetor.Plugins.AAds
 
     public class VideoAdsAwardEventArgs : EventArgs
     {
-        public VideoAdsAwardEventArgs(IEnumerable<VideoAdsReward> rewards, int sum)
-        {
-            Rewards = rewards;
-            Sum = sum;
-        }
-
         public IEnumerable<VideoAdsReward> Rewards { get; private set; }
         public int Sum { get; private set; }
     }
@@ -61,22 +48,19 @@ namespace Zenmetor.Plugins.AAds
 
     public static class Gifting
     {
-        public static bool initialized { get; private set; }
         public static bool Supported { get { return false; } }
 
         public static event EventHandler<RewardsReceivedEventArgs> RewardsReceived;
 
-        public static void Init() { initialized = true; SdkLog.Write("AAds.Gifting.Init"); }
+        public static void Init() { SdkLog.Write("AAds.Gifting.Init"); }
         public static void Launch() { SdkLog.Write("AAds.Gifting.Launch", "(not supported)"); }
     }
 
     public static class SponsorPay
     {
-        public static bool initialized { get; private set; }
-
         public static event EventHandler<RewardsReceivedEventArgs> RewardsReceived;
 
-        public static void Init() { initialized = true; SdkLog.Write("AAds.SponsorPay.Init"); }
+        public static void Init() { SdkLog.Write("AAds.SponsorPay.Init"); }
 
         public static void QueryRewards()
         {
@@ -90,10 +74,8 @@ namespace Zenmetor.Plugins.AAds
 
     public static class VideoAds
     {
-        public static bool initialized { get; private set; }
-
         public static event EventHandler<VideoAdsAwardEventArgs> VideoAdsAwarded;
 
-        public static void Init(GameObject owner) { initialized = true; SdkLog.Write("AAds.VideoAds.Init", owner.name); }
+        public static void Init(GameObject owner) { SdkLog.Write("AAds.VideoAds.Init", owner.name); }
     }
 }

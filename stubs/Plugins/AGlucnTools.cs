@@ -20,9 +20,7 @@ public enum GlucnPurchaseResult { Success, Failed, Cancel }
 
 public static class AGlucnTools
 {
-    public static bool initialized { get; private set; }
-
-    public static void Init() { initialized = true; SdkLog.Write("AGlucnTools.Init"); }
+    public static void Init() { SdkLog.Write("AGlucnTools.Init"); }
 
     public static class Settings
     {

@@ -3,9 +3,7 @@ using UnityEngine;
 
 public static class AJavaTools
 {
-    public static bool initialized { get; private set; }
-
-    public static void Init(GameObject owner) { initialized = true; SdkLog.Write("AJavaTools.Init", owner.name); }
+    public static void Init(GameObject owner) { SdkLog.Write("AJavaTools.Init", owner.name); }
 
     public static class DeviceInfo
     {

@@ -1,9 +1,7 @@
 // Stand-in for the analytics SDK wrapper AStats (Flurry, Kontagent, MobileAppTracking, Nanigans): every call is logged, nothing is sent.
 public static class AStats
 {
-    public static bool initialized { get; private set; }
-
-    public static void Init() { initialized = true; SdkLog.Write("AStats.Init"); }
+    public static void Init() { SdkLog.Write("AStats.Init"); }
 
     public static class Flurry
     {
@@ -19,17 +17,13 @@ public static class AStats
 
     public static class MobileAppTracking
     {
-        public static bool initialized { get; private set; }
-
-        public static void Init() { initialized = true; SdkLog.Write("AStats.MobileAppTracking.Init"); }
+        public static void Init() { SdkLog.Write("AStats.MobileAppTracking.Init"); }
         public static void TrackAction(string action) { SdkLog.Write("AStats.MobileAppTracking.TrackAction", action); }
     }
 
     public static class Nanigans
     {
-        public static bool initialized { get; private set; }
-
-        public static void Init(string appId) { initialized = true; SdkLog.Write("AStats.Nanigans.Init", appId); }
+        public static void Init(string appId) { SdkLog.Write("AStats.Nanigans.Init", appId); }
         public static void LogEvent(string name, string data) { SdkLog.Write("AStats.Nanigans.LogEvent", name, data); }
         public static void TrackRevenue(string productId, double price) { SdkLog.Write("AStats.Nanigans.TrackRevenue", productId, (float)price); }
     }

@@ -28,9 +28,7 @@ public static class GWallet
 
 public static class GWalletHelper
 {
-    public static bool initialized { get; private set; }
-
-    public static void Init(GameObject owner) { initialized = true; SdkLog.Write("GWalletHelper.Init", owner.name); }
+    public static void Init(GameObject owner) { SdkLog.Write("GWalletHelper.Init", owner.name); }
 }
 
 public static class Internet

@@ -25,9 +25,7 @@ namespace Zenmetor
 {
     public static class Nanigans
     {
-        public static bool initialized { get; private set; }
-
-        public static void Init(string appId) { initialized = true; SdkLog.Write("Nanigans.Init", appId); }
+        public static void Init(string appId) { SdkLog.Write("Nanigans.Init", appId); }
         public static void TrackPurchase(string productId, uint cents) { SdkLog.Write("Nanigans.TrackPurchase", productId, cents); }
     }
 

@@ -1,20 +1,16 @@
-// Stand-in for the engine's animation: the Animator remembers the parameters set and the state played on each layer
-// (a state lasts one second headless, so its normalized time runs from 0 to 1 in a second). There is no controller to
-// move between states or give them tags: a state is played by name, and its tag is its name; the legacy Animation
-// plays named states whose clips have no frames, so a state ends once its time reaches its clip's length.
+// Stand-in for the engine's animation: the Animator remembers the state played on each layer; the parameters set go
+// nowhere, as there is no controller to move between states or give them tags: a state is played by name, and its tag
+// is its name. The legacy Animation plays named states whose clips have no frames, so a state ends once its time
+// reaches its clip's length.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public enum AvatarTarget { Root, Body, LeftFoot, RightFoot, LeftHand, RightHand }
+    public enum AvatarTarget { Root }
 
-    public enum HumanBodyBones
-    {
-        Hips, LeftUpperLeg, RightUpperLeg, LeftLowerLeg, RightLowerLeg, LeftFoot, RightFoot, Spine, Chest, Neck, Head,
-        LeftShoulder, RightShoulder, LeftUpperArm, RightUpperArm, LeftLowerArm, RightLowerArm, LeftHand, RightHand
-    }
+    public enum HumanBodyBones { Spine, Head, LeftHand, RightHand }
 
     public struct MatchTargetWeightMask
     {
@@ -32,23 +28,19 @@ namespace UnityEngine
     {
         public int nameHash { get; internal set; }
         public int tagHash { get; internal set; }
-        public float normalizedTime { get; internal set; }
     }
 
     public struct AnimatorTransitionInfo
     {
-        public int nameHash { get; internal set; }
         public int userNameHash { get; internal set; }
-        public float normalizedTime { get; internal set; }
     }
 
     public class RuntimeAnimatorController : Object { }
 
     public class Animator : Behaviour
     {
-        class Playing { public int hash; public float from, at; }
+        class Playing { public int hash; }
 
-        [System.NonSerialized] readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
         [System.NonSerialized] readonly Dictionary<int, Playing> layers = new Dictionary<int, Playing>();
         [System.NonSerialized] readonly Dictionary<int, float> weights = new Dictionary<int, float>();
 
@@ -68,31 +60,22 @@ namespace UnityEngine
         public bool applyRootMotion { get; set; } = true;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
-        T Get<T>(int id) { return parameters.TryGetValue(id, out var v) && v is T t ? t : default(T); }
+        public void SetBool(string name, bool value) { }
+        public void SetBool(int id, bool value) { }
+        public void SetFloat(string name, float value) { }
+        public void SetFloat(int id, float value) { }
+        public void SetInteger(string name, int value) { }
+        public void SetInteger(int id, int value) { }
 
-        public void SetBool(string name, bool value) { parameters[StringToHash(name)] = value; }
-        public void SetBool(int id, bool value) { parameters[id] = value; }
-        public bool GetBool(string name) { return Get<bool>(StringToHash(name)); }
-        public bool GetBool(int id) { return Get<bool>(id); }
-        public void SetFloat(string name, float value) { parameters[StringToHash(name)] = value; }
-        public void SetFloat(int id, float value) { parameters[id] = value; }
-        public float GetFloat(string name) { return Get<float>(StringToHash(name)); }
-        public float GetFloat(int id) { return Get<float>(id); }
-        public void SetInteger(string name, int value) { parameters[StringToHash(name)] = value; }
-        public void SetInteger(int id, int value) { parameters[id] = value; }
-        public int GetInteger(string name) { return Get<int>(StringToHash(name)); }
-        public int GetInteger(int id) { return Get<int>(id); }
-
-        public void Play(string stateName, int layer = -1, float normalizedTime = 0f) { Play(StringToHash(stateName), layer, normalizedTime); }
-        public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f)
+        public void Play(string stateName, int layer = -1)
         {
-            layers[Mathf.Max(layer, 0)] = new Playing { hash = stateNameHash, from = normalizedTime, at = Time.time };
+            layers[Mathf.Max(layer, 0)] = new Playing { hash = StringToHash(stateName) };
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             if (!layers.TryGetValue(layerIndex, out var p)) return new AnimatorStateInfo();
-            return new AnimatorStateInfo { nameHash = p.hash, tagHash = p.hash, normalizedTime = p.from + (Time.time - p.at) * speed };
+            return new AnimatorStateInfo { nameHash = p.hash, tagHash = p.hash };
         }
 
         public bool IsInTransition(int layerIndex) { return false; }
@@ -130,7 +113,6 @@ namespace UnityEngine
         public string name { get; internal set; }
         public AnimationClip clip { get; internal set; }
         public float length { get { return clip != null ? clip.length : 0f; } }
-        public float weight { get; set; } = 1f;
 
         // Time runs from the moment it was last set, at the speed then in force.
         public float time
@@ -140,7 +122,6 @@ namespace UnityEngine
         }
 
         public float speed { get { return rate; } set { time = time; rate = value; } }
-        public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
         public bool enabled { get { return on; } set { time = time; on = value; } }
 
         internal bool playing { get { return on && (rate >= 0f ? time < length : time > 0f); } }
@@ -164,12 +145,8 @@ namespace UnityEngine
             }
         }
 
-        public void AddClip(AnimationClip clip, string newName) { this[newName].clip = clip; }
-
         public bool isPlaying { get { return states.Any(s => s.playing); } }
-        public bool IsPlaying(string name) { return states.Any(s => s.name == name && s.playing); }
 
-        public bool Play() { return Play(clip != null ? clip.name : states.Select(s => s.name).FirstOrDefault() ?? ""); }
         public bool Play(string animation)
         {
             var state = this[animation];
@@ -178,8 +155,6 @@ namespace UnityEngine
             state.enabled = true;
             return true;
         }
-
-        public void Stop() { foreach (var s in states) { s.enabled = false; s.time = 0f; } }
 
         // The default clip starts when the object becomes active. A prefab brings no clip headless: its default one
         // is taken to last one second, as the Animator's states do.

@@ -11,11 +11,6 @@ namespace UnityEngine
         public float outTangent;
 
         public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0f; outTangent = 0f; }
-
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        {
-            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
-        }
     }
 
     [System.Serializable]
@@ -23,19 +18,11 @@ namespace UnityEngine
     {
         private Keyframe[] _keys;
 
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
-        public Keyframe[] keys
+        public AnimationCurve(params Keyframe[] keys)
         {
-            get { return (Keyframe[])_keys.Clone(); }
-            set
-            {
-                _keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
-                Array.Sort(_keys, (p, q) => p.time.CompareTo(q.time));
-            }
+            _keys = (Keyframe[])keys.Clone();
+            Array.Sort(_keys, (p, q) => p.time.CompareTo(q.time));
         }
-
-        public int length { get { return _keys.Length; } }
 
         public float Evaluate(float time)
         {

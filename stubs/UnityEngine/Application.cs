@@ -5,9 +5,9 @@ using System.IO;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { Android, IPhonePlayer, LinuxPlayer, WindowsEditor, OSXEditor }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum ThreadPriority { Low, BelowNormal, Normal, High }
+    public enum RuntimePlatform { Android }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
+    public enum ThreadPriority { Low }
 
     public static class Application
     {
@@ -26,29 +26,20 @@ namespace UnityEngine
         }
 
         public static string temporaryCachePath { get { return Path.Combine(persistentDataPath, "cache"); } }
-        public static string dataPath { get { return AppContext.BaseDirectory; } }
         public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-        public static bool isEditor { get { return false; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isMobilePlatform { get { return true; } }
         public static string version { get { return "1.0"; } }
-        public static string unityVersion { get { return "4.6"; } }
         public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
+        public static ThreadPriority backgroundLoadingPriority { get; set; }
         // The phone reports a connection, so the store and the bank open; the SDK stand-ins still send nothing.
         public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
         public static string loadedLevelName { get; private set; } = "";
-        public static int loadedLevel { get; private set; }
-        public static bool isLoadingLevel { get; private set; }
 
-        internal static void SetLevel(string name, int index) { loadedLevelName = name; loadedLevel = index; isLoadingLevel = false; }
-        internal static void ResetLevel() { loadedLevelName = ""; loadedLevel = 0; isLoadingLevel = false; }
+        internal static void SetLevel(string name) { loadedLevelName = name; }
+        internal static void ResetLevel() { loadedLevelName = ""; }
 
-        public static void LoadLevel(string name) { isLoadingLevel = true; Engine.LoadLevel(name, -1); }
-        public static void LoadLevel(int index) { isLoadingLevel = true; Engine.LoadLevel("Level" + index, index); }
-        public static AsyncOperation LoadLevelAsync(string name) { isLoadingLevel = true; return Engine.LoadLevel(name, -1); }
-        public static AsyncOperation LoadLevelAsync(int index) { isLoadingLevel = true; return Engine.LoadLevel("Level" + index, index); }
+        public static void LoadLevel(string name) { Engine.LoadLevel(name, -1); }
+        public static AsyncOperation LoadLevelAsync(string name) { return Engine.LoadLevel(name, -1); }
 
         public static void OpenURL(string url) { Debug.Log("OpenURL " + url); }
 

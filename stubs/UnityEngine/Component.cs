@@ -8,11 +8,9 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform { get { return gameObject.transform; } }
         public override string name { get { return gameObject.name; } set { gameObject.name = value; } }
-        public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
 
         public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
-        public Component GetComponent(string type) { return gameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return gameObject.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return gameObject.GetComponentsInChildren<T>(false); }
@@ -21,13 +19,10 @@ namespace UnityEngine
         public bool CompareTag(string t) { return gameObject.tag == t; }
 
         public void SendMessage(string method) { gameObject.SendMessage(method); }
-        public void SendMessage(string method, object value) { gameObject.SendMessage(method, value); }
-        public void SendMessage(string method, object value, SendMessageOptions options) { gameObject.SendMessage(method, value, options); }
         public void SendMessageUpwards(string method) { gameObject.SendMessageUpwards(method); }
         public void SendMessageUpwards(string method, object value) { gameObject.SendMessageUpwards(method, value); }
         public void SendMessageUpwards(string method, object value, SendMessageOptions options) { gameObject.SendMessageUpwards(method, value, options); }
         public void BroadcastMessage(string method) { gameObject.BroadcastMessage(method); }
-        public void BroadcastMessage(string method, object value) { gameObject.BroadcastMessage(method, value); }
     }
 
     public class Behaviour : Component

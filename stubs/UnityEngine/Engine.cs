@@ -25,7 +25,7 @@ namespace UnityEngine
         // The physics stand-in's step, run once a frame before FixedUpdate.
         internal static event Action OnPhysicsStep;
 
-        class Invocation { public MonoBehaviour owner; public string method; public float at, rate; }
+        class Invocation { public MonoBehaviour owner; public string method; public float at; }
 
         internal static IEnumerable<GameObject> Objects { get { return objects.Where(g => !g.isDestroyed).ToList(); } }
 
@@ -71,7 +71,7 @@ namespace UnityEngine
                     else if (b.awoken)
                     {
                         if (b.enabled) Call(b, "OnDisable");
-                        StopCoroutines(b, c => true);
+                        StopCoroutines(b);
                     }
                 }
             }
@@ -118,7 +118,7 @@ namespace UnityEngine
             object result = null;
             try { result = m.Invoke(b, ps.Length == 0 ? null : new[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) }); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
-            if (result is IEnumerator routine && name != "StartCoroutine") StartCoroutine(b, routine, name);
+            if (result is IEnumerator routine && name != "StartCoroutine") StartCoroutine(b, routine);
             return result;
         }
 
@@ -143,9 +143,9 @@ namespace UnityEngine
         }
 
         // ---- coroutines ----
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string method = null)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            var c = new Coroutine { owner = owner, method = method };
+            var c = new Coroutine { owner = owner };
             if (routine == null) { c.done = true; return c; }
             c.stack.Push(routine);
             Step(c);
@@ -153,9 +153,9 @@ namespace UnityEngine
             return c;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner, Func<Coroutine, bool> which)
+        internal static void StopCoroutines(MonoBehaviour owner)
         {
-            foreach (var c in coroutines.Where(c => c.owner == owner && which(c)).ToList()) { c.done = true; c.stack.Clear(); }
+            foreach (var c in coroutines.Where(c => c.owner == owner).ToList()) { c.done = true; c.stack.Clear(); }
             coroutines.RemoveAll(c => c.done);
         }
 
@@ -197,28 +197,22 @@ namespace UnityEngine
         }
 
         // ---- Invoke ----
-        internal static void Invoke(MonoBehaviour owner, string method, float time, float rate)
+        internal static void Invoke(MonoBehaviour owner, string method, float time)
         {
-            invocations.Add(new Invocation { owner = owner, method = method, at = Time.time + time, rate = rate });
+            invocations.Add(new Invocation { owner = owner, method = method, at = Time.time + time });
         }
 
-        internal static void CancelInvoke(MonoBehaviour owner, string method)
+        internal static void CancelInvoke(MonoBehaviour owner)
         {
-            invocations.RemoveAll(i => i.owner == owner && (method == null || i.method == method));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method)
-        {
-            return invocations.Any(i => i.owner == owner && (method == null || i.method == method));
+            invocations.RemoveAll(i => i.owner == owner);
         }
 
         static void RunInvokes()
         {
             foreach (var i in invocations.Where(i => Time.time >= i.at).ToList())
             {
-                if (i.owner.isDestroyed) { invocations.Remove(i); continue; }
-                if (i.rate < 0f) invocations.Remove(i); else i.at += Math.Max(i.rate, Time.deltaTime);
-                if (i.owner.isActiveAndEnabled) Call(i.owner, i.method);
+                invocations.Remove(i);
+                if (!i.owner.isDestroyed && i.owner.isActiveAndEnabled) Call(i.owner, i.method);
             }
         }
 
@@ -247,8 +241,8 @@ namespace UnityEngine
             {
                 if (b.enabled && c.gameObject.activeInHierarchy) Call(b, "OnDisable");
                 Call(b, "OnDestroy");
-                StopCoroutines(b, x => true);
-                CancelInvoke(b, null);
+                StopCoroutines(b);
+                CancelInvoke(b);
             }
             c.isDestroyed = true;
             if (c is MonoBehaviour m) behaviours.Remove(m);
@@ -398,7 +392,7 @@ namespace UnityEngine
             pendingLevel = null;
             foreach (var g in Roots.Where(g => !kept.Contains(g)).ToList()) DestroyNow(g);
             doomed.RemoveAll(d => d.obj.isDestroyed);
-            Application.SetLevel(name, pendingIndex);
+            Application.SetLevel(name);
             Time.LevelLoaded();
             op.isDone = true;
             SendToAll("OnLevelWasLoaded", pendingIndex);

@@ -16,14 +16,7 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public GameObject gameObject { get { return this; } }
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, true) { }
-
-        public GameObject(string name, params Type[] types) : this(name, true)
-        {
-            foreach (var t in types) AddComponent(t);
-        }
 
         internal GameObject(string name, bool scene)
         {
@@ -40,8 +33,6 @@ namespace UnityEngine
             get { return isActiveSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy); }
         }
 
-        public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-
         public void SetActive(bool value)
         {
             if (isActiveSelf == value) return;
@@ -49,8 +40,6 @@ namespace UnityEngine
             isActiveSelf = value;
             if (was != activeInHierarchy) Engine.ActivationChanged(this);
         }
-
-        public bool CompareTag(string t) { return tag == t; }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
@@ -70,7 +59,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return Live.OfType<T>().FirstOrDefault(); }
         public Component GetComponent(Type type) { return Live.FirstOrDefault(type.IsInstanceOfType); }
-        public Component GetComponent(string type) { return Live.FirstOrDefault(c => c.GetType().Name == type); }
         public T[] GetComponents<T>() { return Live.OfType<T>().ToArray(); }
 
         internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
@@ -123,7 +111,5 @@ namespace UnityEngine
         }
 
         public static GameObject Find(string name) { return Engine.Find(name); }
-        public static GameObject FindWithTag(string tag) { return Engine.Objects.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
-        public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
     }
 }

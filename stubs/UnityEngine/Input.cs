@@ -3,9 +3,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None, Escape, Menu }
-    public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
-    public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation }
+    public enum KeyCode { Escape }
+    public enum DeviceOrientation { LandscapeLeft, LandscapeRight }
+    public enum ScreenOrientation { LandscapeLeft, LandscapeRight }
 
     public static class Input
     {
@@ -17,8 +17,6 @@ namespace UnityEngine
         internal static void EndFrame() { released.Clear(); }
 
         public static bool GetKeyUp(KeyCode key) { return released.Contains(key); }
-        public static bool GetKeyDown(KeyCode key) { return released.Contains(key); }
-        public static bool GetKey(KeyCode key) { return false; }
         public static DeviceOrientation deviceOrientation { get { return DeviceOrientation.LandscapeLeft; } }
     }
 
@@ -27,7 +25,5 @@ namespace UnityEngine
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static int width { get { return 1280; } }
         public static int height { get { return 720; } }
-        public static float dpi { get { return 320f; } }
-        public static int sleepTimeout { get; set; }
     }
 }

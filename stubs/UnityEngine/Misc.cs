@@ -1,6 +1,6 @@
 // Stand-in for the rest of the engine the game touches: particle systems (their settings and a count of particles
-// emitted, nothing shown), navigation paths, the download cache, asset bundles (whose assets are the Resources
-// placeholders), and the script attributes.
+// emitted, nothing shown), navigation paths, the download cache, asset bundles (opened, nothing loaded from them),
+// and the script attributes.
 using System;
 
 namespace UnityEngine
@@ -10,10 +10,7 @@ namespace UnityEngine
         public float startLifetime { get; set; } = 5f;
         public float startSpeed { get; set; } = 5f;
         public int particleCount { get; private set; }
-        public bool isPlaying { get; private set; }
 
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
         public void Clear() { particleCount = 0; }
         public void Emit(int count) { particleCount += count; }
     }
@@ -34,25 +31,18 @@ namespace UnityEngine
     public class AssetBundle : Object
     {
         public static AssetBundle CreateFromFile(string path) { return new AssetBundle { name = System.IO.Path.GetFileNameWithoutExtension(path) }; }
-
-        public Object Load(string name, Type type) { return Resources.Load(name, type); }
-        public AssetBundleRequest LoadAsync(string name, Type type) { return new AssetBundleRequest(Load(name, type)); }
         public void Unload(bool unloadAllLoadedObjects) { }
     }
 
-    // Loaded at once.
     public class AssetBundleRequest : AsyncOperation
     {
-        internal AssetBundleRequest(Object asset) { this.asset = asset; isDone = true; }
-
         public Object asset { get; private set; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class AddComponentMenu : Attribute
     {
-        public AddComponentMenu(string menuName) { componentMenu = menuName; }
-        public string componentMenu { get; private set; }
+        public AddComponentMenu(string menuName) { }
     }
 
     // GameObject.AddComponent adds the required components first, as the engine does.
@@ -68,9 +58,6 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteInEditMode : Attribute { }
 }
 
 // The game imports this namespace (MissionOption.cs) without using a name from it; the type lets the namespace exist.

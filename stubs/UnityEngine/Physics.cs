@@ -1,15 +1,15 @@
 // Stand-in for the engine's physics. Each frame, before FixedUpdate, rigidbodies that are not kinematic move by their
 // velocity under gravity and drag; then colliders of rigidbodies that start or stop overlapping another collider's world
 // bounds get OnTriggerEnter/Exit (when one is a trigger) or OnCollisionEnter/Exit (when a moving body is involved).
-// There is no collision response. Ray, sphere, line and overlap queries test the enabled colliders' world bounds.
+// There is no collision response. Ray, capsule and overlap queries test the enabled colliders' world bounds.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
-    public enum PhysicMaterialCombine { Average = 0, Multiply = 1, Minimum = 2, Maximum = 3 }
+    public enum RigidbodyInterpolation { Interpolate }
+    public enum PhysicMaterialCombine { Multiply = 1, Minimum = 2, Maximum = 3 }
     [Flags] public enum CollisionFlags { None = 0, Sides = 1, Above = 2, Below = 4 }
 
     public class PhysicMaterial : Object
@@ -149,7 +149,6 @@ namespace UnityEngine
     {
         public CharacterController controller { get; internal set; }
         public Collider collider { get; internal set; }
-        public GameObject gameObject { get { return collider.gameObject; } }
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
     }
@@ -158,8 +157,6 @@ namespace UnityEngine
     {
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
-        public Collider thisCollider { get; internal set; }
-        public Collider otherCollider { get; internal set; }
     }
 
     public class Collision
@@ -170,16 +167,11 @@ namespace UnityEngine
             var a = self.bounds;
             var p = other.bounds.ClosestPoint(a.center);
             var n = (a.center - p).normalized;
-            contacts = new[] { new ContactPoint { point = p, normal = n == Vector3.zero ? Vector3.up : n, thisCollider = self, otherCollider = other } };
-            Rigidbody mine = self.attachedRigidbody, theirs = other.attachedRigidbody;
-            relativeVelocity = (mine != null ? mine.velocity : Vector3.zero) - (theirs != null ? theirs.velocity : Vector3.zero);
+            contacts = new[] { new ContactPoint { point = p, normal = n == Vector3.zero ? Vector3.up : n } };
         }
 
         public Collider collider { get; private set; }
         public ContactPoint[] contacts { get; private set; }
-        public Vector3 relativeVelocity { get; private set; }
-        public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
-        public Transform transform { get { return collider.transform; } }
         public GameObject gameObject { get { return collider.gameObject; } }
     }
 
@@ -189,8 +181,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; internal set; }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }
 
     public static class Physics
@@ -270,27 +260,6 @@ namespace UnityEngine
         {
             return Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask);
         }
-        public static bool Raycast(Ray ray, float maxDistance = Far, int layerMask = DefaultRaycastLayers) { return Raycast(ray, out _, maxDistance, layerMask); }
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Far, int layerMask = DefaultRaycastLayers)
-        {
-            return Raycast(new Ray(origin, direction), out _, maxDistance, layerMask);
-        }
-
-        public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers) { return Linecast(start, end, out _, layerMask); }
-        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers)
-        {
-            return Raycast(new Ray(start, end - start), out hitInfo, (end - start).magnitude, layerMask);
-        }
-
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Far, int layerMask = DefaultRaycastLayers)
-        {
-            return Closest(Cast(ray, radius, maxDistance, layerMask), out hitInfo);
-        }
-        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Far, int layerMask = DefaultRaycastLayers)
-        {
-            return SphereCast(new Ray(origin, direction), radius, out hitInfo, maxDistance, layerMask);
-        }
-
         public static bool CheckCapsule(Vector3 start, Vector3 end, float radius, int layerMask = DefaultRaycastLayers)
         {
             return Cast(new Ray(start, end - start), radius, (end - start).magnitude, layerMask).Length > 0;
