@@ -46,7 +46,7 @@ static class Program
     {
         var target = Touch<Transform>(path);
         if (target == null) return;
-        target.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
+        target.gameObject.SendMessage("OnClick", null, SendMessageOptions.DontRequireReceiver);
         Engine.Frame();
     }
 
@@ -72,9 +72,9 @@ static class Program
         if (slider == null) return;
         float track = slider.GetComponentsInChildren<UIWidget>().Max(w => w.GetWidth());
         var delta = new Vector2((value - slider.progressValue) * track / UIUtil.PixelsToLocal(), 0f);
-        slider.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
-        slider.SendMessage("OnDrag", delta, SendMessageOptions.DontRequireReceiver);
-        slider.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+        slider.gameObject.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+        slider.gameObject.SendMessage("OnDrag", delta, SendMessageOptions.DontRequireReceiver);
+        slider.gameObject.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
         Engine.Frame();
     }
 

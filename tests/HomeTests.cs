@@ -81,7 +81,7 @@ public class HomeTests
 
         // A finger drags the slider to the left (in screen pixels; the placeholder's track is one unit wide).
         UISimpleSlider slider = popup.transform.Find("Settings/SoundSlider").GetComponent<UISimpleSlider>();
-        slider.SendMessage("OnDrag", new Vector2(-0.1f, 0f));
+        slider.gameObject.SendMessage("OnDrag", new Vector2(-0.1f, 0f));
         Engine.Frame();
         float dragged = slider.progressValue;
         Assert.True(dragged < volume);

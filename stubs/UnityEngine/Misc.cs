@@ -11,10 +11,7 @@ namespace UnityEngine
         public float startLifetime { get; set; } = 5f;
         public float startSpeed { get; set; } = 5f;
         public int particleCount { get; private set; }
-        public bool isPlaying { get; private set; }
 
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
         public void Clear() { particleCount = 0; }
         public void Emit(int count) { particleCount += count; }
     }
@@ -47,7 +44,6 @@ namespace UnityEngine
         public void Unload(bool unloadAllLoadedObjects) { }
     }
 
-    // Loaded at once.
     public class AssetBundleRequest : AsyncOperation
     {
         internal AssetBundleRequest(Object asset) { this.asset = asset; isDone = true; }
@@ -58,8 +54,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class AddComponentMenu : Attribute
     {
-        public AddComponentMenu(string menuName) { componentMenu = menuName; }
-        public string componentMenu { get; private set; }
+        public AddComponentMenu(string menuName) { }
     }
 
     // GameObject.AddComponent adds the required components first, as the engine does.
@@ -75,9 +70,6 @@ namespace UnityEngine
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class SerializeField : Attribute { }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ExecuteInEditMode : Attribute { }
 }
 
 // The game imports this namespace (MissionOption.cs) without using a name from it; the type lets the namespace exist.
