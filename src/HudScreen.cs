@@ -9,7 +9,6 @@ using UnityEngine;
 public class HudScreen : NUIScreen
 {
 	const float MessageDuration = 2f;
-	const float FireTapDuration = 0.5f;
 
 	UIProgressBarWithBack _healthBar;
 	HudTouch _hudTouch;
@@ -39,7 +38,6 @@ public class HudScreen : NUIScreen
 
 	readonly CountdownTimer _scoreTimer = new CountdownTimer();
 	readonly CountdownTimer _infoTimer = new CountdownTimer();
-	readonly CountdownTimer _fireTapTimer = new CountdownTimer();
 
 	Player _player;
 
@@ -115,8 +113,6 @@ public class HudScreen : NUIScreen
 		GetComponent(ref _abilityButton, "Buttons/Ability");
 		GetComponent(ref _pauseButton, "Buttons/Pause");
 
-		// A tap on fire holds it for a moment: enough to come out of cover and shoot a burst.
-		_fireButton.onClick = () => _fireTapTimer.Run(FireTapDuration);
 		_changeCoverLeftButton.onClick = () => { if (_player != null && _player.CanCoverLeft()) _player.CoverLeft(); };
 		_changeCoverRightButton.onClick = () => { if (_player != null && _player.CanCoverRight()) _player.CoverRight(); };
 		_droneButton.onClick = () => Consume(GetConsumable<DroneConsumable>());
@@ -288,7 +284,7 @@ public class HudScreen : NUIScreen
 
 	public bool IsFireButtonPressed()
 	{
-		return _fireButton.gameObject.activeInHierarchy && (_fireButton.isPressed || _fireTapTimer.IsRunning());
+		return _fireButton.gameObject.activeInHierarchy && _fireButton.isPressed;
 	}
 
 	public bool IsPlayerAiming()
