@@ -98,35 +98,12 @@ public class Mission : MonoBehaviourExt
 	}
 
 	// The level's tasks in hierarchy order; each is switched on when it starts and off when it is
-	// done, so only the running task's waves and triggers live. A level built without a task gets
-	// one for the mission's waves, holding the covers and spawns placed under the mission or at the
-	// level's root.
+	// done, so only the running task's waves and triggers live.
 	void FindTasks()
 	{
 		_tasks = GetComponentsInChildren<Task>(true).ToList();
-		if (_tasks.Count == 0)
-			_tasks.Add(CreateTask());
 		foreach (Task task in _tasks)
 			task.gameObject.SetActive(false);
-	}
-
-	Task CreateTask()
-	{
-		GameObject obj = new GameObject("Task");
-		obj.transform.SetParent(transform, false);
-		var parts = FindObjectsOfType<Cover>().Select(c => c.transform)
-			.Concat(FindObjectsOfType<Spawn>().Select(s => s.transform))
-			.Concat(FindObjectsOfType<SpawnHostage>().Select(s => s.transform))
-			.Where(t => t.parent == null || t.parent == transform)
-			.Distinct().ToList();
-		foreach (Transform part in parts)
-			part.SetParent(obj.transform, true);
-		Task task = obj.AddComponent<Task>();
-
-		GameObject killEnemies = new GameObject("KillEnemies");
-		killEnemies.transform.SetParent(obj.transform, false);
-		task.killEnemies = killEnemies.AddComponent<KillEnemies>();
-		return task;
 	}
 
 	// The first task starts at once, so the player knows its covers; the player poses in the start

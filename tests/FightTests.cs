@@ -3,114 +3,32 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// The fight: a level is a scene, which is not written, so each test builds the few objects a level
-// would hold (the player's cover, an enemy cover, a spawn, the mission) and the rigs of the models
-// (bones, hand dummies, colliders) that a scene's prefabs would bring. The animator has no
-// controller here: where the game waits for an animation, the test plays the state as the
-// controller would.
+// The fight: a level is a scene, which is not written, so each test builds what a level would
+// hold (TestLevel) and the mission makes the player from the suit's model; the enemies come from
+// the models the game loads. The animator has no controller here: where the game waits for an
+// animation, the test plays the state as the controller would.
 public class FightTests
 {
-    static GameObject Child(GameObject parent, string name, Vector3 local)
-    {
-        var g = new GameObject(name);
-        g.transform.SetParent(parent.transform, false);
-        g.transform.localPosition = local;
-        return g;
-    }
-
-    // A humanoid's rig: body capsule, a head above it, the bones and dummies the scripts look for.
-    // The aim dummies point their up axis along the aim, as the model's do.
-    static T Rig<T>(GameObject g) where T : Character
-    {
-        g.layer = Const.LayerHitable;
-        var body = g.AddComponent<CapsuleCollider>();
-        body.center = Vector3.up * 0.8f;
-        body.height = 1.6f;
-        g.AddComponent<Animator>();
-        foreach (var bone in new[] { "spine_Bone", "chest_Bone", "weapon1", "magazine1", "R_hand_Bone" })
-            Child(g, bone, Vector3.up * 1.4f);
-        foreach (var dummy in new[] { "aim1", "aim2" })
-            Child(g, dummy, Vector3.up * 1.4f).transform.localRotation = Quaternion.Euler(90, 0, 0);
-        var head = Child(g, "head", Vector3.up * 1.75f);
-        head.layer = Const.LayerHitable;
-        head.AddComponent<SphereCollider>().radius = 0.15f;
-        var character = g.AddComponent<T>();
-        character.headBone = head.transform;
-        return character;
-    }
-
-    // Built switched off, so that the rig is complete when the scripts wake.
-    static T Build<T>(string name, Vector3 position) where T : Character
-    {
-        var g = new GameObject(name);
-        g.SetActive(false);
-        g.transform.position = position;
-        var character = Rig<T>(g);
-        g.SetActive(true);
-        return character;
-    }
-
-    static T MakeCover<T>(Vector3 position, Vector3 forward) where T : Cover
-    {
-        var g = new GameObject(typeof(T).Name);
-        g.transform.position = position;
-        g.transform.rotation = Quaternion.LookRotation(forward);
-        var cover = g.AddComponent<T>();
-        cover.inside = Child(g, "inside", Vector3.zero).transform;
-        cover.outside = Child(g, "outside", new Vector3(0.5f, 0f, 0.3f)).transform;
-        return cover;
-    }
-
-    // The prefabs the game loads itself get what its scripts look for: the weapon models their
-    // hand, magazine and barrel dummies, the rocket its nozzle and flight curves, the trooper and
-    // the rocketeer their rigs.
-    static void DressPrefabs()
-    {
-        foreach (var weapon in Singleton.data.weapons.Values)
-        {
-            var model = (GameObject)Resources.Load(weapon.modelPath);
-            if (model.transform.Find("weapon1"))
-                continue;
-            Child(Child(model, "weapon1", Vector3.zero), "barrel1", Vector3.forward * 0.5f);
-            Child(model, "magazine1", Vector3.zero);
-        }
-
-        var rocket = (GameObject)Resources.Load("Weapons/Rocket");
-        if (!rocket.GetComponent<Rocket>())
-        {
-            Child(rocket, "Nozzle", Vector3.zero);
-            var script = rocket.AddComponent<Rocket>();
-            script.randomRatioFromTime = new AnimationCurve(new Keyframe(0, 0));
-            script.rotationSpeedFromTime = new AnimationCurve(new Keyframe(0, 360));
-        }
-
-        foreach (var path in new[] { "Enemies/Trooper", "Enemies/Rocketeer" })
-        {
-            var enemy = (GameObject)Resources.Load(path);
-            if (!enemy.GetComponent<Bot>())
-                Rig<Bot>(enemy);
-        }
-    }
-
     Player player;
-    Cover enemyCover;
 
-    // The level: the player's cover facing the enemy cover ten meters away, a spawn behind it, the
-    // mission (which makes the task of these and runs its waves), and the player. Nothing has
-    // started yet; what is placed before the mission takes its cover first.
-    void Level(string missionId, Action place = null)
+    // A trooper as the hive makes one from its model, standing at the position.
+    static Bot Trooper(Vector3 position)
+    {
+        var model = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("Enemies/Trooper"), position, Quaternion.identity);
+        var trooper = model.GetComponent<Bot>();
+        trooper.Init(new Hive.EnemyInfo { data = Singleton.data.enemies["grunt1"] });
+        return trooper;
+    }
+
+    // The mission's level, loaded and started, with the player in it.
+    void Level(string missionId)
     {
         TestGame.StartPastTutorial();
-        DressPrefabs();
         Assert.True(Singleton.game.TryGoToGameLevel(Singleton.data.missions[missionId], Mission.Difficulty.Normal));
         Engine.Frames(3);
-
-        MakeCover<PlayerCover>(Vector3.zero, Vector3.forward).missionStartsHere = true;
-        enemyCover = MakeCover<EnemyCover>(new Vector3(0, 0, 10), -Vector3.forward);
-        new GameObject("Spawn").AddComponent<Spawn>().transform.position = new Vector3(3, 0, 16);
-        place?.Invoke();
-        new GameObject("Mission").AddComponent<Mission>();
-        player = Build<Player>("Player", Vector3.zero);
+        TestLevel.Build();
+        Engine.Frame();
+        player = Scene.Player;
     }
 
     // Frames until the condition holds, the camera (the player's sight) kept on the point.
@@ -175,8 +93,7 @@ public class FightTests
     public void HeadHitTakesTheCriticalMultiplier()
     {
         TestGame.Start();
-        var target = Build<Character>("Target", Vector3.zero);
-        target.Init(null);
+        var target = Trooper(Vector3.zero);
         Func<GameObject, HitInfo> hit = part => new HitInfo(10, DamageInfo.Type.Bullet, WeaponData.AmmoType.Jacketed, null, Vector3.forward,
             0, 0, 0, 2.5f, part.transform.position, part, 0, 0.09f);
 
@@ -195,19 +112,20 @@ public class FightTests
     public void ExplosionFallsOffFromTheInnerRadiusToTheEdge()
     {
         Level("training1");
-        // Centers at 0.5, 3 and 6 meters from the blast.
+        // Centers at about 0.5, 3 and 6 meters from the blast (the troopers are on their way to
+        // cover), the middle one's damage going down from 80 at 1 meter to 20 at 5.
         var blast = new Vector3(50, 0.8f, 0);
-        var near = Build<Character>("Near", blast + new Vector3(0, -0.8f, 0.5f));
-        var middle = Build<Character>("Middle", blast + new Vector3(0, -0.8f, 3f));
-        var far = Build<Character>("Far", blast + new Vector3(0, -0.8f, 6f));
-        foreach (var c in new[] { near, middle, far })
-            c.Init(null);
+        var near = Trooper(blast + new Vector3(0, -0.8f, 0.5f));
+        var middle = Trooper(blast + new Vector3(0, -0.8f, 3f));
+        var far = Trooper(blast + new Vector3(0, -0.8f, 6f));
         Engine.Frame();
+        float distance = (middle.Center() - blast).magnitude;
+        Assert.InRange(distance, 2.8f, 3.2f);
 
         Util.ExplosionDealsDamage(80, 20, 0, blast, 5, 1, null, null, 10, c => true);
 
         Assert.Equal(near.healthTotal - 80, near.health);
-        Assert.Equal(middle.healthTotal - 50, middle.health, 3);
+        Assert.Equal(middle.healthTotal - (80 - 60 * (distance - 1) / 4), middle.health, 3);
         Assert.Equal(far.healthTotal, far.health);
         Assert.IsType<ExplosionInfo>(middle.lastDamageInfo);
     }
@@ -239,17 +157,13 @@ public class FightTests
     [Fact]
     public void LaunchersRocketsFlyToTheAimedPointAndExplode()
     {
-        Bot rocketeer = null;
-        Level("story1", () =>
-        {
-            rocketeer = Build<Bot>("Rocketeer", new Vector3(0, 0, 12));
-            rocketeer.Init(new Hive.EnemyInfo { data = Singleton.data.enemies["rocketeer2"], firstCover = (EnemyCover)enemyCover });
-        });
+        Level("story1");
+        var rocketeer = Scene.Hive.Spawn("rocketeer2", null, null, null).GetComponent<Bot>();
         Run(() => player.IsCoveredIn());
         Vector3 aimed = player.Center();
 
-        Run(() => player.health < player.healthTotal);
-        var blast = Assert.IsType<ExplosionInfo>(player.lastDamageInfo);
+        Run(() => player.lastDamageInfo is ExplosionInfo);
+        var blast = (ExplosionInfo)player.lastDamageInfo;
         Assert.Same(rocketeer, blast.source);
         Assert.True((blast.epicenter - aimed).magnitude < 1f);
     }
@@ -271,6 +185,6 @@ public class FightTests
         Assert.IsType<ExplosionInfo>(enemy.lastDamageInfo);
         Assert.Same(player, enemy.lastDamageInfo.source);
         Assert.True(enemy.health < enemy.healthTotal);
-        Assert.Equal(player.healthTotal, player.health);
+        Assert.False(player.lastDamageInfo is ExplosionInfo);
     }
 }

@@ -6,31 +6,11 @@ using Xunit;
 using static TestGame;
 
 // A mission's level is a scene, which is not written: each test chooses the mission on the missions
-// screen, then builds what its level would hold (the player's start cover, enemy covers facing it, a
-// spawn behind them, and the mission, which makes the player from the equipped suit's model) and
+// screen, then builds what its level would hold (TestLevel: story1's two stages, a task each) and
 // runs frames. Hits reach the characters as the weapons deliver them, through OnDamage.
 public class MissionTests
 {
     static Player player { get { return Scene.Player; } }
-
-    static Transform Child(GameObject parent, string name, Vector3 local)
-    {
-        var g = new GameObject(name);
-        g.transform.SetParent(parent.transform, false);
-        g.transform.localPosition = local;
-        return g.transform;
-    }
-
-    static T Cover<T>(Vector3 position, Vector3 forward) where T : Cover
-    {
-        var g = new GameObject(typeof(T).Name);
-        g.transform.position = position;
-        g.transform.rotation = Quaternion.LookRotation(forward);
-        var cover = g.AddComponent<T>();
-        cover.inside = Child(g, "inside", Vector3.zero);
-        cover.outside = Child(g, "outside", new Vector3(0.5f, 0f, 0.3f));
-        return cover;
-    }
 
     // A player past the tutorial (prepared by before) taps the mission's Play, and its level starts.
     static string Play(string missionId, Action before = null)
@@ -44,11 +24,7 @@ public class MissionTests
         if (Application.loadedLevelName == Loader.HomeLevel)
             return save;
 
-        Cover<PlayerCover>(Vector3.zero, Vector3.forward).missionStartsHere = true;
-        for (int i = 0; i < 4; i++)
-            Cover<EnemyCover>(new Vector3(3 * i - 4, 0, 10), -Vector3.forward);
-        new GameObject("Spawn").AddComponent<Spawn>().transform.position = new Vector3(0, 0, 20);
-        new GameObject("Mission").AddComponent<Mission>();
+        TestLevel.Build(2);
         Engine.Frames(2);
         return save;
     }
@@ -102,7 +78,7 @@ public class MissionTests
         Assert.Equal(energy - story1.energy, Singleton.playerInfo.stats.energy, 2);
         Assert.Same(story1, started);
 
-        // The level has one task: it plays the first stage, whose waves the hive spawns.
+        // The level has a task a stage: the hive spawns the waves of both, the razor among them.
         var spawned = new List<string>();
         Run(() =>
         {
@@ -113,9 +89,9 @@ public class MissionTests
             }
             return Window<MissionResultPopup>();
         });
-        var stage = Scene.Mission.waves.Where(w => w.stage == 1).SelectMany(w => w.SpawnWhom())
-            .SelectMany(p => Enumerable.Repeat(p.Key, p.Value));
-        Assert.Equal(stage.OrderBy(id => id), spawned.OrderBy(id => id));
+        var waves = Scene.Mission.waves.SelectMany(w => w.SpawnWhom()).SelectMany(p => Enumerable.Repeat(p.Key, p.Value));
+        Assert.Equal(waves.OrderBy(id => id), spawned.OrderBy(id => id));
+        Assert.Contains("razor1", spawned);
         Assert.Equal("COMPLETE", Window<MissionResultPopup>().label2.text);
         int[] paid = { before[0] + 150, before[1] + 600, before[2] + 10 };
         Assert.Equal(paid, Earned());
@@ -133,7 +109,8 @@ public class MissionTests
     }
 
     // The first commit's MissionReward pays a failure a third of the tier's cheapest training soft
-    // currency reward (training1: 300), and no XP nor research points.
+    // currency reward (training1: 300), and no XP nor research points. The player who does not
+    // fight back falls to the enemies' shots; a first wave of five seconds runs out of time.
     [Theory]
     [InlineData(Mission.ExitReason.FailurePlayerKilled)]
     [InlineData(Mission.ExitReason.FailureOutOfTime)]
@@ -147,11 +124,11 @@ public class MissionTests
                 Singleton.data.waves["story1-1-1"].timeLimit = 5;
         });
 
-        if (reason == Mission.ExitReason.FailurePlayerKilled)
-            player.OnDamage(Shot(10000, null, player));
         Run(() => Window<MissionResultPopup>());
 
         Assert.Equal(reason, Singleton.game.lastMissionResult);
+        if (reason == Mission.ExitReason.FailurePlayerKilled)
+            Assert.IsType<Bot>(player.lastDamageInfo.source);
         Assert.Equal("FAILED", Window<MissionResultPopup>().label2.text);
         Assert.Equal(new[] { before[0], before[1] + 100, before[2] }, Earned());
         Assert.False(Singleton.playerInfo.missions.IsMissionCompleted("story1"));
@@ -193,6 +170,19 @@ public class MissionTests
         Assert.Equal(medkits - 1, Singleton.playerInfo.consumables.GetConsumableCount("medkit"));
     }
 
+    [Fact]
+    public void DroneConsumableBringsDronesThatShootTheEnemies()
+    {
+        Play("story1", () => Singleton.playerInfo.consumables.SetConsumableCount("drone", 1));
+        InCover();
+        Run(() => Scene.Enemies.Count > 0);
+
+        Tap("HudScreen(Clone)/Buttons/Drone");
+        Run(() => Scene.Enemies.Any(e => e.lastDamageInfo != null && e.lastDamageInfo.source is Drone));
+        Assert.Equal(2, Scene.Friends.OfType<Drone>().Count());
+        Assert.Equal(0, Singleton.playerInfo.consumables.GetConsumableCount("drone"));
+    }
+
     // The white suit's defense field node gives a field of 200 hit points.
     [Fact]
     public void DefenseFieldHoldsDamageOffInCover()
@@ -213,6 +203,31 @@ public class MissionTests
         Assert.Equal(health, player.health);
         player.OnDamage(Shot(100, null, player));
         Assert.Equal(health - 50, player.health);
+    }
+
+    // The black suit's hostile response node: for six seconds the player's shots do a quarter more
+    // damage to the enemies.
+    [Fact]
+    public void HostileResponseBoostsTheDamageUntilItsDurationEnds()
+    {
+        Play("story1", () =>
+        {
+            var costumes = Singleton.playerInfo.costumes;
+            costumes.AddCostume("suit_black");
+            costumes.EquipCostume("suit_black");
+            var response = Singleton.data.upgradeTrees["costume2_tree"].GetAllNodes().First(n => n.nodeId == "response1");
+            Singleton.playerInfo.upgrades.InitUpgrade("suit_black", response, false).Complete();
+            Singleton.playerInfo.upgrades.Update(true);
+            costumes.GetEquippedCostumeData().RefreshUpgrades();
+        });
+        InCover();
+
+        player.consumables.GetConsumable<HostileResponseAbility>().Consume();
+        float start = Time.time;
+        Assert.Equal(125f, player.ModifyDamageToEnemies(100f), 3);
+        Run(() => !player.IsHostileResponseActive());
+        Assert.Equal(6f, Time.time - start, 1);
+        Assert.Equal(100f, player.ModifyDamageToEnemies(100f));
     }
 
     [Fact]

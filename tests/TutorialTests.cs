@@ -9,16 +9,9 @@ public class TutorialTests
         return Singleton.tutorial.state.name;
     }
 
-    // What a mission's level holds: the player and the mission.
     static Mission BuildLevel()
     {
-        GameObject player = new GameObject("Player");
-        player.AddComponent<CapsuleCollider>();
-        player.AddComponent<Animator>();
-        foreach (string bone in new[] { "aim1", "aim2", "spine_Bone", "chest_Bone", "weapon1", "magazine1", "weapon2", "magazine2", "R_hand_Bone" })
-            new GameObject(bone).transform.SetParent(player.transform, false);
-        player.AddComponent<Player>();
-        Mission mission = new GameObject("Mission").AddComponent<Mission>();
+        Mission mission = TestLevel.Build();
         Engine.Frames(5);
         return mission;
     }

@@ -4,7 +4,8 @@
 // A prefab whose parts a job needs is described in a "<name>.prefab" text file: one GameObject a line,
 // "name: Component, Component(field=value; field=value)", children indented by two spaces under their parent
 // (a component's public fields or properties of a plain type take the values given in brackets, a vector
-// written "x y z"; "GameObject(layer=10)" and "Transform(localPosition=0 1 0)" give the object's own values);
+// written "x y z", a curve as its keys "time value time value ..."; "GameObject(layer=10)" and
+// "Transform(localPosition=0 1 0)" give the object's own values);
 // a script's empty field of an object type is pointed at the descendant of the same name, as the prefab's
 // saved references would be.
 using System;
@@ -105,15 +106,26 @@ namespace UnityEngine
                 var type = f?.FieldType ?? p?.PropertyType ?? throw new ArgumentException("No field " + kv[0] + " in " + entry);
                 var v = kv[1].Trim();
                 object value = type.IsEnum ? Enum.Parse(type, v) : type == typeof(Vector3) ? Vector(v)
-                    : Convert.ChangeType(v, type, System.Globalization.CultureInfo.InvariantCulture);
+                    : type == typeof(AnimationCurve) ? Curve(v) : Convert.ChangeType(v, type, System.Globalization.CultureInfo.InvariantCulture);
                 if (f != null) f.SetValue(c, value); else p.SetValue(c, value);
             }
         }
 
+        static float[] Numbers(string text)
+        {
+            return text.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        }
+
         static Vector3 Vector(string text)
         {
-            var n = text.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(x => float.Parse(x, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+            var n = Numbers(text);
             return new Vector3(n[0], n[1], n[2]);
+        }
+
+        static AnimationCurve Curve(string text)
+        {
+            var n = Numbers(text);
+            return new AnimationCurve(Enumerable.Range(0, n.Length / 2).Select(i => new Keyframe(n[2 * i], n[2 * i + 1])).ToArray());
         }
 
         static Type TypeNamed(string name)
