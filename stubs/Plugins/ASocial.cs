@@ -7,29 +7,20 @@ namespace Zenmetor.Plugins.ASocial
     {
         public enum FaceBookLoginStatus { LOGIN_SUCCESS, LOGIN_CANCELED, LOGIN_FAILED }
 
-        readonly FaceBookLoginStatus status;
-
-        public FacebookEventArgs(FaceBookLoginStatus status) { this.status = status; }
-
-        public FaceBookLoginStatus GetStatus() { return status; }
+        public FaceBookLoginStatus GetStatus() { return default(FaceBookLoginStatus); }
     }
 
     public static class Facebook
     {
-        public static bool initialized { get; private set; }
-
         public static event EventHandler<FacebookEventArgs> FacebookLoginHandler;
 
-        public static void Init() { initialized = true; SdkLog.Write("ASocial.Facebook.Init"); }
+        public static void Init() { SdkLog.Write("ASocial.Facebook.Init"); }
     }
 
     public static class PlayGameServices
     {
-        public static bool initialized { get; private set; }
-
         public static void Initialize(bool signInOnStart, bool showErrors, int clients)
         {
-            initialized = true;
             SdkLog.Write("ASocial.PlayGameServices.Initialize", signInOnStart, showErrors, clients);
         }
 

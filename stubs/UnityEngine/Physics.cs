@@ -124,8 +124,6 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
-        public Vector3 velocity { get; private set; }
-
         internal override Bounds WorldBounds() { return BoxBounds(center, new Vector3(2f * radius, Mathf.Max(height, 2f * radius), 2f * radius)); }
 
         // Moves until the first collider in the way (a sphere cast of the controller's radius), and tells of the hit.
@@ -137,20 +135,16 @@ namespace UnityEngine
             {
                 motion = motion / length * hit.distance;
                 flags = hit.normal.y > 0.7f ? CollisionFlags.Below : hit.normal.y < -0.7f ? CollisionFlags.Above : CollisionFlags.Sides;
-                Engine.Send(gameObject, "OnControllerColliderHit", new ControllerColliderHit { controller = this, collider = hit.collider, point = hit.point, normal = hit.normal });
+                Engine.Send(gameObject, "OnControllerColliderHit", new ControllerColliderHit { collider = hit.collider });
             }
             transform.position += motion;
-            velocity = Time.deltaTime > 0f ? motion / Time.deltaTime : Vector3.zero;
             return flags;
         }
     }
 
     public class ControllerColliderHit
     {
-        public CharacterController controller { get; internal set; }
         public Collider collider { get; internal set; }
-        public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
     }
 
     public struct ContactPoint

@@ -37,7 +37,6 @@ namespace UnityEngine
         }
 
         public static Object Load(string path) { return Load(path, typeof(Object)); }
-        public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 
         public static Object Load(string path, Type type)
         {
@@ -136,6 +135,5 @@ namespace UnityEngine
 
         public static Object[] FindObjectsOfTypeAll(Type type) { return Object.FindObjectsOfType(type); }
 
-        public static void UnloadUnusedAssets() { }
     }
 }
