@@ -110,23 +110,21 @@ public class FightTests
         Assert.Equal(target.healthTotal - 10 - 25, target.health);
     }
 
-    // A scan finds a walking robot's weak spot: a hit there takes the scan's modifier and counts for
+    // A scan finds an attack drone's weak spot: a hit there takes the scan's modifier and counts for
     // the mission summary's weak-spot row.
     [Fact]
     public void ScannedWeakSpotHitCountsForTheMission()
     {
-        TestGame.Start();
-        var robot = new GameObject("Chicken");
-        var weakSpot = new GameObject("WeakSpot").AddComponent<BoxCollider>();
-        weakSpot.transform.SetParent(robot.transform, false);
-        var chicken = robot.AddComponent<Chicken>();
-        chicken.Init(null);
-        chicken.Scan(2, false);
+        Level("training1");
+        var drone = Scene.Hive.Spawn("drone1", null, null, null).GetComponent<Drone>();
+        Engine.Frame();
+        drone.Scan(2, false);
+        var weakSpot = drone.GetComponentInChildren<BoxCollider>();
 
-        chicken.OnDamage(new HitInfo(10, DamageInfo.Type.Bullet, WeaponData.AmmoType.Jacketed, null, Vector3.forward,
-            0, 0, 0, 1, weakSpot.transform.position, robot, 0, 0.09f));
+        drone.OnDamage(new HitInfo(10, DamageInfo.Type.Bullet, WeaponData.AmmoType.Jacketed, null, Vector3.forward,
+            0, 0, 0, 1, weakSpot.transform.position, weakSpot.gameObject, 0, 0.09f));
 
-        Assert.Equal(chicken.healthTotal - 20, chicken.health);
+        Assert.Equal(drone.healthTotal - 20, drone.health);
         Assert.Equal(1, Singleton.statistics.missionStatistics.weakSpotHits);
     }
 
