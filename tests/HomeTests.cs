@@ -79,12 +79,12 @@ public class HomeTests
         Assert.NotNull(popup);
         float volume = Singleton.settings.SoundVolume;
 
-        // A finger drags the slider to the left (in screen pixels; the placeholder's track is one unit wide).
+        // A finger drags the slider to the left, a tenth of its track (in screen pixels).
         UISimpleSlider slider = popup.transform.Find("Settings/SoundSlider").GetComponent<UISimpleSlider>();
-        slider.gameObject.SendMessage("OnDrag", new Vector2(-0.1f, 0f));
+        slider.gameObject.SendMessage("OnDrag", new Vector2(-36f / UIUtil.PixelsToLocal(), 0f));
         Engine.Frame();
         float dragged = slider.progressValue;
-        Assert.True(dragged < volume);
+        Assert.Equal(volume - 0.1f, dragged, 3);
         Assert.Equal(dragged, Singleton.settings.SoundVolume);
 
         TestGame.Start(folder);
