@@ -212,8 +212,8 @@ public class MissionTests
         Assert.Equal(health - 50, player.health);
     }
 
-    // The black suit's hostile response node: for six seconds the player's shots do a quarter more
-    // damage to the enemies.
+    // The black suit's hostile response node, used from the HUD's ability button: for six seconds the
+    // player's shots do a quarter more damage to the enemies.
     [Fact]
     public void HostileResponseBoostsTheDamageUntilItsDurationEnds()
     {
@@ -229,7 +229,8 @@ public class MissionTests
         });
         InCover();
 
-        player.consumables.GetConsumable<HostileResponseAbility>().Consume();
+        // The HUD's ability button is the equipped suit's own.
+        Tap("HudScreen(Clone)/Buttons/Ability");
         float start = Time.time;
         Assert.Equal(125f, player.ModifyDamageToEnemies(100f), 3);
         Run(() => !player.IsHostileResponseActive());
