@@ -117,10 +117,12 @@ public class DlcTests : IDisposable
 
     static bool ShowsBuy(ShopScreen shop) { return shop.GetComponentsInChildren<UILabel>().Any(l => l.text == "BUY"); }
 
+    // The pack's bundle holds the black suit's shop image.
     [Fact]
     public void ALockedSuitsPackDownloadsIsCheckedAndCachedAndIsReadFromTheCacheNextTime()
     {
-        ServePack(Bundle(200000));
+        const string image = "Assets/UI/Shop/Textures/Bundles/Shop/Suit_Black";
+        ServePack(Encoding.UTF8.GetBytes(image + "\n").Concat(Bundle(200000)).ToArray());
         string folder = StartGame();
         Assert.True(Suit().IsLockedByDLC());
 
@@ -139,6 +141,9 @@ public class DlcTests : IDisposable
         Assert.NotNull(bundle.assetBundle);
         Assert.Null(bundle.downloadInfo);
         Assert.Equal(1, BundleRequests());
+        // The suit's plate in the shop shows the image from the loaded bundle, not the one in Resources.
+        CommonShopItemPlate plate = TapTheBlackSuit().GetComponentsInChildren<CommonShopItemPlate>().Single(p => p.item == Suit());
+        Assert.Same(bundle.assetBundle.Load(image, typeof(Texture)), plate.icon.mainTexture);
     }
 
     // A bundle that does not match the MD5 in its index fails the download: nothing is cached and the item stays

@@ -174,6 +174,28 @@ public class FightTests
         Assert.Equal(15, weapon.GetAmmoInBackpack());
     }
 
+    // Held fire overheats the weapon after the shop's overheat time; it fires again once cooled, fire still held.
+    [Fact]
+    public void HeldFireOverheatsTheWeaponWhichFiresAgainOnceCooled()
+    {
+        Level("training1");
+        Run(() => player.IsCoveredIn());
+        var weapon = player.inventory.weapon;
+        int shots = 0;
+        player.onWeaponShot += c => shots++;
+        Func<Vector3> ahead = () => player.transform.position + new Vector3(0, 1.6f, 30);
+
+        HoldFire(ahead);
+        Run(() => shots > 0, ahead);
+        float start = Time.time;
+        Run(() => !weapon.CanShoot(), ahead);
+        Assert.Equal(Singleton.shopData.GetWeaponShopItemByWeapon(weapon.weaponData.id).overheatTime, Time.time - start, 0.5f);
+
+        int fired = shots;
+        Run(() => weapon.CanShoot(), ahead, () => Assert.Equal(fired, shots));
+        Run(() => shots > fired, ahead);
+    }
+
     [Fact]
     public void LaunchersRocketsFlyToTheAimedPointAndExplode()
     {
