@@ -207,4 +207,34 @@ public class FightTests
         Assert.True(enemy.health < enemy.healthTotal);
         Assert.False(player.lastDamageInfo is ExplosionInfo);
     }
+
+    // A finger taps the screen where the world point shows, as the UI library hands the tap to the HUD.
+    static void TapScreenAt(Vector3 world)
+    {
+        UICamera.currentTouch.pos = Scene.Camera.camera.WorldToScreenPoint(world);
+        GameObject.Find("Singleton/UI/HudScreen(Clone)/PointShooting").SendMessage("OnClick");
+    }
+
+    // Focus mode: a tap on the sky marks nothing, a tap on the far enemy's head marks it, and only
+    // that enemy takes the round (the weapon's damage times the modifier of 3), not the nearest one.
+    [Fact]
+    public void PointShootingHitsTheTappedEnemyOnly()
+    {
+        Level("training1");
+        Run(() => Scene.Enemies.Count == 4 && Scene.Enemies.All(e => ((Bot)e).IsInCoverAny()) && player.IsCoveredIn());
+        var byDistance = Scene.Enemies.OrderBy(e => (e.transform.position - player.transform.position).sqrMagnitude).ToList();
+        Character nearest = byDistance.First(), tapped = byDistance.Last();
+
+        GameObject.Find("Singleton/UI/HudScreen(Clone)/Buttons/PointShooting").SendMessage("OnClick");
+        Assert.True(Singleton.nui.hud.IsPlayerShootingWithPointShooting());
+        TapScreenAt(tapped.headBone.position + Vector3.up * 5);
+        Assert.Null(Singleton.nui.hud.GetCurrentShootingPoint());
+        TapScreenAt(tapped.headBone.position);
+        Assert.Same(tapped, Singleton.nui.hud.GetCurrentShootingPoint().target);
+
+        Run(() => !Singleton.nui.hud.IsPlayerShootingWithPointShooting());
+        Assert.Same(player, tapped.lastDamageInfo.source);
+        Assert.Equal(tapped.healthTotal - player.inventory.weapon.damageToHumans * 3, tapped.health, 3);
+        Assert.Equal(nearest.healthTotal, nearest.health);
+    }
 }
