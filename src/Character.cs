@@ -42,7 +42,6 @@ public class Character : MonoBehaviourExt
         public bool move;
         public float gravity;
         public Vector3 velocity;
-        public Jumping(Vector3 to) { this.to = to; }
     }
 
     /// <summary>

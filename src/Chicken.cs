@@ -23,7 +23,6 @@ public class Chicken : Character, IShooter
     float _lastAttackTime;
     Collider _weakSpot;
     float _weakSpotDamageModifier = 1f;
-    int _weakSpotHits;
     bool _weakSpotIsExplosive;
 
     public override void Init(Hive.EnemyInfo newEnemyInfo)
@@ -153,11 +152,6 @@ public class Chicken : Character, IShooter
         return _weakSpot;
     }
 
-    public override int GetWeakSpotHits()
-    {
-        return _weakSpotHits;
-    }
-
     public override bool WeakSpotIsExplosive()
     {
         return _weakSpotIsExplosive;
@@ -169,7 +163,6 @@ public class Chicken : Character, IShooter
         if (hit != null && hit.hitObject && IsWeakSpotHit(_weakSpot, hit.hitPoint, hit.weakSpotDistance))
         {
             damage *= _weakSpotDamageModifier;
-            _weakSpotHits++;
             Singleton.statistics.missionStatistics.weakSpotHits += 1;
         }
         return base.ModifyDamage(damage, info);

@@ -11,8 +11,6 @@ public class MissionDifficultyButton : UIBaseButton
 	UILabel _label;
 	bool _selected;
 
-	public Mission.Difficulty difficulty { get; private set; }
-
 	protected override void Awake()
 	{
 		base.Awake();
@@ -22,7 +20,6 @@ public class MissionDifficultyButton : UIBaseButton
 
 	public void Init(Mission.Difficulty difficulty, string text)
 	{
-		this.difficulty = difficulty;
 		_label.text = text;
 		UpdateLook();
 	}

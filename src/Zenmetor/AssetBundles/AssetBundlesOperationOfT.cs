@@ -25,9 +25,6 @@ namespace Zenmetor.AssetBundles
             Complete(asset);
         }
 
-        public T asset { get; private set; }
-        public bool isDone { get; private set; }
-
         private IEnumerator Wait(AssetBundleRequest request)
         {
             yield return request;
@@ -36,8 +33,6 @@ namespace Zenmetor.AssetBundles
 
         private void Complete(T asset)
         {
-            this.asset = asset;
-            isDone = true;
             foreach (var handler in handlers)
             {
                 handler(asset);
