@@ -88,4 +88,42 @@ public class BoxData : BaseData
         return name + (amount > 1 ? " x" + amount : string.Empty);
     }
 
+    /// <summary>
+    /// Gives the row's prize once and logs it.
+    /// </summary>
+    public void Give()
+    {
+        string itemId = string.Empty;
+        // Numeric rewards go straight to stats by key; anything else is looked up as a
+        // shop item and given amount times.
+        if (numerics.Contains (item)) {
+            itemId = item + "_" + amount;
+
+            StatsSave.Controller stats = Singleton.playerInfo.stats;
+            switch (item) {
+            case "xp":
+                stats.xp += amount;
+                break;
+            case "sc":
+                stats.EarnMoney ("soft", amount, "MysteryBox", "Reward", "CREDIT_IN_GAME_AWARD");
+                break;
+            case "hc":
+                stats.EarnMoney ("hard", amount, "MysteryBox", "Reward", "CREDIT_IN_GAME_AWARD");
+                break;
+            case "rp":
+                stats.EarnRP (amount, "MysteryBox", "Reward");
+                break;
+            default:
+                break;
+            }
+        } else {
+            CommonShopItem shopItem = Singleton.shopData.GetShopItem(GetItem()) as CommonShopItem;
+            itemId = shopItem.nameId;
+            for (int i = 0; i < amount; ++i) {
+                shopItem.Give ();
+            }
+        }
+        GameAnalytics.LogMysteryBoxContent(box, string.Empty, itemId);
+    }
+
 }

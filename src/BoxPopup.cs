@@ -87,42 +87,7 @@ public class BoxPopup : NUIPopup
 				// Clearing the timer makes the reward branch run exactly once.
 				timer = null;
 
-				string itemId = string.Empty;
-				// Numeric rewards go straight to stats by key; anything else is looked up as a
-				// shop item and given amount times.
-				if (BoxData.numerics.Contains (item.item)) {
-					itemId = item.item + "_" + item.amount;
-
-
-					Controller stats = Singleton.playerInfo.stats;
-					switch (item.item) {
-					case "xp":
-						stats.xp += item.amount;
-						break;
-					case "sc":
-						stats.EarnMoney ("soft", item.amount, "MysteryBox", "Reward", "CREDIT_IN_GAME_AWARD");
-						break;
-					case "hc":
-						stats.EarnMoney ("hard", item.amount, "MysteryBox", "Reward", "CREDIT_IN_GAME_AWARD");
-						break;
-					case "rp":
-						stats.EarnRP (item.amount, "MysteryBox", "Reward");
-						break;
-					default:
-						break;
-					}
-				} else {
-
-					CommonShopItem shopItem = Singleton.shopData.GetShopItem(item.GetItem()) as CommonShopItem;
-
-						itemId = shopItem.nameId;
-
-						for (int i = 0; i < item.amount; ++i) {
-							shopItem.Give ();
-						}
-
-				}
-				GameAnalytics.LogMysteryBoxContent(boxName, string.Empty, itemId);
+				item.Give();
 			}
 		}
 	}

@@ -43,34 +43,6 @@ public class MysteryBoxItem : NUIElement
 		if (_rewardReceived) return;
 		_rewardReceived = true;
 
-		string content;
-		if (BoxData.numerics.Contains(itemData.item))
-		{
-			content = itemData.item + "_" + itemData.amount;
-			StatsSave.Controller stats = Singleton.playerInfo.stats;
-			switch (itemData.item)
-			{
-			case "xp":
-				stats.xp += itemData.amount;
-				break;
-			case "sc":
-				stats.EarnMoney("soft", itemData.amount, "MysteryBox", "Reward", "CREDIT_IN_GAME_AWARD");
-				break;
-			case "hc":
-				stats.EarnMoney("hard", itemData.amount, "MysteryBox", "Reward", "CREDIT_IN_GAME_AWARD");
-				break;
-			case "rp":
-				stats.EarnRP(itemData.amount, "MysteryBox", "Reward");
-				break;
-			}
-		}
-		else
-		{
-			CommonShopItem shopItem = Singleton.shopData.GetShopItem(itemData.GetItem()) as CommonShopItem;
-			content = shopItem.nameId;
-			for (int i = 0; i < itemData.amount; ++i)
-				shopItem.Give();
-		}
-		GameAnalytics.LogMysteryBoxContent(itemData.box, string.Empty, content);
+		itemData.Give();
 	}
 }
