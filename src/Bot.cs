@@ -282,6 +282,7 @@ public class Bot : Human
 
     protected override void OnDying()
     {
+        wantToShoot = isShooting = false;
         Hive hive = SceneHive();
         if (hive)
             hive.StopSnipering(this);

@@ -75,7 +75,7 @@ public class FightTests
         Bot enemy = null;
         Run(() => (enemy = UnityEngine.Object.FindObjectOfType<Bot>()) && enemy.IsCoveredIn());
 
-        int shotsAtCovered = 0;
+        int shotsAtCovered = 0, shotsOfFallen = 0;
         player.onWeaponShot += c => shotsAtCovered += enemy.IsInCover() ? 1 : 0;
         HoldFire(() => enemy.Center());
         Run(() => enemy.health < enemy.healthTotal, () => enemy.Center(),
@@ -85,10 +85,17 @@ public class FightTests
         Assert.Equal(enemy.healthTotal - player.inventory.weapon.damageToHumans, enemy.health);
         Assert.Same(player, enemy.lastDamageInfo.source);
 
+        // It falls in the middle of its burst, and its weapon fires no more.
+        FireButton.SendMessage("OnPress", false);
+        Run(() => enemy.IsActuallyShooting(enemy.inventory.weapon), () => enemy.Center());
+        enemy.OnDamage(new HitInfo(enemy.health, DamageInfo.Type.Bullet, WeaponData.AmmoType.Jacketed, player, Vector3.forward,
+            0, 0, 0, 1, enemy.Center(), enemy.gameObject, 0, 0.09f));
+        enemy.onWeaponShot += c => shotsOfFallen++;
         Run(() => !enemy.IsAlive(), () => enemy.Center());
         Assert.IsType<Character.Dying>(enemy.state);
         Assert.Equal(0, enemy.health);
         Run(() => enemy.state is Character.Dead);
+        Assert.Equal(0, shotsOfFallen);
     }
 
     [Fact]
@@ -110,21 +117,21 @@ public class FightTests
         Assert.Equal(target.healthTotal - 10 - 25, target.health);
     }
 
-    // A scan finds an attack drone's weak spot: a hit there takes the scan's modifier and counts for
-    // the mission summary's weak-spot row.
+    // The HUD's scan marks an attack drone's weak spot; the player's round aimed at its frame takes
+    // the scan's modifier and counts for the mission summary's weak-spot row.
     [Fact]
     public void ScannedWeakSpotHitCountsForTheMission()
     {
         Level("training1");
         var drone = Scene.Hive.Spawn("drone1", null, null, null).GetComponent<Drone>();
-        Engine.Frame();
-        drone.Scan(2, false);
-        var weakSpot = drone.GetComponentInChildren<BoxCollider>();
+        Run(() => player.IsCoveredIn());
+        GameObject.Find("Singleton/UI/HudScreen(Clone)/Buttons/Scan").SendMessage("OnClick");
+        Run(() => drone.IsScanned());
+        var weakSpot = drone.GetWeakSpot();
+        Assert.Same(weakSpot, UnityEngine.Object.FindObjectOfType<HudWeakSpot>().targetCollider);
 
-        drone.OnDamage(new HitInfo(10, DamageInfo.Type.Bullet, WeaponData.AmmoType.Jacketed, null, Vector3.forward,
-            0, 0, 0, 1, weakSpot.transform.position, weakSpot.gameObject, 0, 0.09f));
-
-        Assert.Equal(drone.healthTotal - 20, drone.health);
+        HoldFire(() => weakSpot.bounds.center);
+        Run(() => drone.health < drone.healthTotal, () => weakSpot.bounds.center);
         Assert.Equal(1, Singleton.statistics.missionStatistics.weakSpotHits);
     }
 

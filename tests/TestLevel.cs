@@ -4,7 +4,7 @@ using UnityEngine;
 /// What a mission's level holds, as its scene would, built when the level has loaded: under the
 /// Mission, a task a stage, each with the player's cover, enemy covers facing it (a close one ten
 /// meters ahead, two at medium range, one of them for a boss, and a far one for a sniper), a spawn
-/// behind them, a spawn for drones and the KillEnemies that plays the stage's waves. The mission
+/// behind them, a spawn for drones with the place they hover at, and the KillEnemies that plays the stage's waves. The mission
 /// makes the player from the equipped suit.
 /// </summary>
 static class TestLevel
@@ -47,7 +47,9 @@ static class TestLevel
             Enemy(task, new Vector3(3, 0, 12), EnemyCover.Range.Medium).boss = true;
             Enemy(task, new Vector3(0, 0, 16), EnemyCover.Range.Far).sniper = true;
             Child(task, "Spawn", new Vector3(0, 0, 20)).gameObject.AddComponent<Spawn>();
-            Child(task, "DroneSpawn", new Vector3(0, 3, 15)).gameObject.AddComponent<Spawn>().drone = true;
+            var drones = Child(task, "DroneSpawn", new Vector3(0, 3, 15)).gameObject.AddComponent<DroneSpawn>();
+            drones.drone = true;
+            Child(drones.gameObject, "DronePlace", new Vector3(0, -0.5f, -3)).gameObject.AddComponent<DronePlace>().canBeFirst = true;
             Child(task, "KillEnemies", Vector3.zero).gameObject.AddComponent<KillEnemies>();
             task.AddComponent<Task>();
         }
