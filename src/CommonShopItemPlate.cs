@@ -66,8 +66,10 @@ public class CommonShopItemPlate : BaseShopItemPlate
 		if (onStateChange != null) onStateChange();
 	}
 
+	// The picture too: a pack that arrives while the plate shows brings the item's image.
 	protected virtual void RefreshState()
 	{
+		icon.mainTexture = Util.LoadFromResourcesOrBundles<Texture>("Assets/UI/Shop/Textures/Bundles", item.image);
 		item.SetupShopPlate(this);
 	}
 

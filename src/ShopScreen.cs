@@ -538,6 +538,7 @@ public sealed class ShopScreen : BaseHomeScreen
 			if (_dlcLoadingInfo == null)
 			{
 				_dlcLoadingInfo = DLCLoadingInfo.Create();
+				Util.SetParent(_dlcLoadingInfo.cachedTransform, cachedTransform);
 			}
 			_dlcLoadingInfo.Init(item);
 		}

@@ -113,7 +113,8 @@ public class DlcTests : IDisposable
         return shop;
     }
 
-    static string DownloadText() { return UnityEngine.Object.FindObjectOfType<DLCLoadingInfo>().GetComponentInChildren<UILabel>().text; }
+    // The download status that the open shop shows.
+    static string DownloadText() { return TestGame.Window<ShopScreen>().GetComponentInChildren<DLCLoadingInfo>().GetComponentInChildren<UILabel>().text; }
 
     static bool ShowsBuy(ShopScreen shop) { return shop.GetComponentsInChildren<UILabel>().Any(l => l.text == "BUY"); }
 
@@ -133,6 +134,9 @@ public class DlcTests : IDisposable
         Assert.True(ShowsBuy(shop));
         Assert.False(Suit().IsLockedByDLC());
         Assert.Equal(1, BundleRequests());
+        // The pack arrived with the shop open: the suit's plate shows the image from the pack's bundle.
+        CommonShopItemPlate plate = shop.GetComponentsInChildren<CommonShopItemPlate>().Single(p => p.item == Suit());
+        Assert.Same(Singleton.dlc.GetIndexInfo("hd_pack").assetBundleInfo.Single().assetBundle.Load(image, typeof(Texture)), plate.icon.mainTexture);
 
         // The next run finds the pack in its cache: the bundle is loaded from there, not fetched again.
         StartGame(folder);
@@ -142,7 +146,7 @@ public class DlcTests : IDisposable
         Assert.Null(bundle.downloadInfo);
         Assert.Equal(1, BundleRequests());
         // The suit's plate in the shop shows the image from the loaded bundle, not the one in Resources.
-        CommonShopItemPlate plate = TapTheBlackSuit().GetComponentsInChildren<CommonShopItemPlate>().Single(p => p.item == Suit());
+        plate = TapTheBlackSuit().GetComponentsInChildren<CommonShopItemPlate>().Single(p => p.item == Suit());
         Assert.Same(bundle.assetBundle.Load(image, typeof(Texture)), plate.icon.mainTexture);
     }
 

@@ -64,7 +64,6 @@ namespace UnityEngine
             bool active = g.activeInHierarchy;
             foreach (var o in SelfAndChildren(g))
             {
-                if (!o.activeSelf) continue;
                 if (active) foreach (var a in o.components.OfType<Animation>().ToList()) a.PlayAutomatically();
                 foreach (var b in o.components.OfType<MonoBehaviour>().ToList())
                 {
@@ -169,6 +168,7 @@ namespace UnityEngine
                 bool more;
                 try { more = c.stack.Peek().MoveNext(); }
                 catch (Exception e) { Debug.LogException(e); c.stack.Clear(); break; }
+                if (c.done) return; // stopped by its own step (its object switched off)
                 if (!more) { c.stack.Pop(); continue; }
                 var y = c.stack.Peek().Current;
                 if (y is IEnumerator nested) { c.stack.Push(nested); continue; }
