@@ -118,7 +118,7 @@ public class BankPopup : NUIPopup
 		// are skipped.
 		Singleton.shopData.onIAPsValidationUpdated -= Populate;
 
-		_shopItems.Clear();
+		Clear();
 	}
 	
 	public void OnIAPPurchased(bool isHC, int count, decimal price)
