@@ -47,7 +47,7 @@ public class BoxData : BaseData
     {
         return Singleton.data.boxes.Values
             .Where(b => b.GetItem() != string.Empty)
-            .Where(b => !Singleton.playerInfo.weapons.HasWeapon(b.GetItemName()))
+            .Where(b => numerics.Contains(b.item) || !Singleton.playerInfo.weapons.HasWeapon(Singleton.shopData.GetShopWeaponWeapon(b.GetItem())))
             .Where(b => b.box == box)
             .OrderBy(b => b.order);
     }
