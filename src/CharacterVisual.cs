@@ -78,9 +78,8 @@ public class CharacterVisual : CharacterComponent {
 
             if (Singleton.quality.ComplexShadows) {
                 _shadowOcclusionController = _shadow.GetComponent<OcclusionController>();
-                // Uses the first three anchors, so complex shadows need at least three; the first
-                // gets the inner radius.
-                for (int i = 0; i < 3; i++) {
+                // Uses up to the first three anchors; the first gets the inner radius.
+                for (int i = 0; i < Mathf.Min(3, _character.shadowAnchors.Length); i++) {
                     _shadowOcclusionController.AddOccluder(_character.shadowAnchors[i].transform, i == 0 ? innerRadius : outerRadius);
                 }
             }
