@@ -73,7 +73,7 @@ public class CostumeData : BaseDataWithDLC
     /// </summary>
     public GameObject CreatePlayer()
     {
-        var prefab = Resources.Load(modelPath) as GameObject;
+        var prefab = Util.LoadFromResourcesOrBundles<GameObject>("Assets/Characters/Models/Bundles", modelPath);
         var player = Object.Instantiate(prefab) as GameObject;
 
         var script = player.GetComponent<Player>();
@@ -85,7 +85,7 @@ public class CostumeData : BaseDataWithDLC
 
     public GameObject CreateHomeModel()
     {
-        var obj = Util.CreateGameObject<HomeRobocop>(homeModelPath);
+        var obj = Object.Instantiate(Util.LoadFromResourcesOrBundles<HomeRobocop>("Assets/Characters/Models/Bundles", homeModelPath));
         ApplyMaterial(obj.renderersToSetMaterial, homeModelMaterialPath);
         return obj.gameObject;
     }

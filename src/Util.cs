@@ -399,12 +399,6 @@ public static class Util
 		return obj;
 	}
 
-	public static T CreateGameObject<T>(string path) where T : Component
-	{
-		var prefab = Resources.Load(path, typeof(T)) as T;
-		return prefab != null ? Object.Instantiate(prefab) : null;
-	}
-
 	public static GameObject AttachInstantiated(GameObject parent, string prefab)
 	{
 		return AttachInstantiated(parent, prefab, parent.transform.position, parent.transform.rotation);
