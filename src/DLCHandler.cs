@@ -195,6 +195,8 @@ public class DLCHandler : MonoBehaviour
 			else if (action.actionState > ActionState.Started)
 			{
 				action.Reset();
+				action.OnFinish -= OnLoadPackActionFinish;
+				action.OnFinish += OnLoadPackActionFinish;
 				action.Start();
 			}
 		}
