@@ -158,11 +158,12 @@ public class Drone : Character, IShooter
             Where((c) => {return c is EnemyCover ? !(c as EnemyCover).sniper : true;}).
             Select((c) => {return c.inside.position + (IsFriend() ? Scene.Mission.FightingDir() * 4 : Vector3.zero);}).ToList();
 
+        if (!centers.Any())
+            centers.Add(transform.position);
         float dronesRange = IsEnemy() ? 5 : 3;
         float tooCloseRange = IsEnemy() ? 2 : 1.5f;
 
-        // Adds one place per center on each pass until there are 80. The places list must have a
-        // usable center, or this never ends.
+        // Adds one place per center on each pass until there are 80.
         while (places.Count() < 80) // Performance and memory
         {
             centers.Shuffle();
