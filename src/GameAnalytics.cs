@@ -23,7 +23,7 @@ public static class GameAnalytics
 	/// Each array lists the keys that group writes and must stay in sync with its Buffer method,
 	/// because removal only deletes the keys named here. "campaign_id" appears in both the ad and
 	/// push groups. Whichever group runs later in Log decides its value: push writes after ad, and
-	/// when push is off it removes the key even if ad has just written it.
+	/// when push is off it keeps the key if ad has just written it.
 	/// </summary>
 	private static string[] CustomWeaponDataParameters = new string[]
 	{
@@ -677,7 +677,7 @@ public static class GameAnalytics
 		{
 			for (int i = 0; i < GameAnalytics.PushDataParameters.Length; i++)
 			{
-				if (GameAnalytics._buffer.ContainsKey(GameAnalytics.PushDataParameters[i]))
+				if (GameAnalytics._buffer.ContainsKey(GameAnalytics.PushDataParameters[i]) && !(GameAnalytics.PushDataParameters[i] == "campaign_id" && GameAnalytics._buffer.ContainsKey("ad_type")))
 				{
 					GameAnalytics._buffer.Remove(GameAnalytics.PushDataParameters[i]);
 				}
@@ -782,7 +782,7 @@ public static class GameAnalytics
 	}
 
 	/// <summary>
-	/// Hand-built JSON with no escaping; a quote or backslash in a value produces invalid JSON. An
+	/// Hand-built JSON; quotes and backslashes in values are escaped. An
 	/// empty or null dictionary returns null rather than "{}".
 	/// </summary>
 	public static string DictionaryToJson(Dictionary<string, string> dict)
@@ -802,7 +802,7 @@ public static class GameAnalytics
 			retVal += "\"";
 			retVal += pair.Key;
 			retVal += "\":\"";
-			retVal += pair.Value;
+			retVal += pair.Value.Replace("\\", "\\\\").Replace("\"", "\\\"");
 			retVal += "\"";
 		}
 		retVal += "}";
