@@ -361,7 +361,7 @@ public class Hive : MonoBehaviourExt
 
                 bool dronesDoFound = false;
                 // 1. Search for already created drone spawn
-                if (isInformant && pendingSpawns.Any(s => s is EnemyDroneSpawn))
+                if (isInformant && pendingSpawns.Any(s => s is EnemyDroneSpawn && !droneSpawnsUsage.ContainsKey((DroneSpawn)(s as EnemyDroneSpawn))))
                 {
                     // Enemy drone spawns already holding a drone are skipped. They become usable
                     // again only through FreeDroneSpawn.
@@ -417,6 +417,8 @@ public class Hive : MonoBehaviourExt
 
         // Spawn
         GameObject ret = SubSpawn(info, parent, point, spawn.transform.rotation);
+        if (ret == null)
+            return null;
         Character result = ret.GetComponent<Character>();
 
         // The drone is recorded against its spawn so the next enemy drone skips that spawn until
