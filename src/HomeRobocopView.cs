@@ -56,8 +56,8 @@ public class HomeRobocopView : MonoBehaviour
         
         // The plate's designed position is stored before shifting it off-screen by
         // documentationShift; ShowDocumentationPlate moves it between these two points.
-        _baseDocumentationPos = robocopDocumentationPlate.transform.position;
-        robocopDocumentationPlate.transform.position += new Vector3(documentationShift.x, documentationShift.y, 0);
+        _baseDocumentationPos = robocopDocumentationPlate.transform.localPosition;
+        robocopDocumentationPlate.transform.localPosition += new Vector3(documentationShift.x, documentationShift.y, 0);
 
         // Must run after the plate setup above, since loading the model also equips the weapon and
         // aims the camera.
