@@ -88,12 +88,12 @@ public class HomeSaleItemPlate : MonoBehaviour
             }
             else
             {
-                // With hc1_pay equal to 1 the method returns here. Nothing further is displayed or
-                // toggled, including any sale already found in earlier groups.
+                // With hc1_pay equal to 1 the in-app group is skipped. Other groups are still
+                // considered and any sale found is displayed.
                 if (App.hc1_pay == 1)
                 {
                     _iapShopItem = null;
-                    return;
+                    continue;
                 }
 
                 foreach (ShopConfigGroup.Reference itemRef in group.rawItemRefs)
