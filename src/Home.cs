@@ -29,9 +29,6 @@ public class Home : MonoBehaviourExt
 	{
 		instance = this;
 		robocopView = CreateRobocopView();
-		// The home screen shows this atlas while open but loads it itself only where gifting is
-		// supported, so the level makes sure it is there.
-		HomeScreen.AndroidAtlas.SetActive(false);
 		Singleton.nui.OpenHomeScreen();
 	}
 

@@ -276,7 +276,9 @@ public class HomeScreen : BaseHomeScreen {
     protected override void OnActivate() {
         base.OnActivate();
 
-        atlas.SetActive(true);
+        if (atlas != null) {
+            atlas.SetActive(true);
+        }
 
         _bottomMenu = AttachElement<HomeBottomMenu>(cachedTransform);
         // Anchors the bottom menu to the bottom screen edge. The same value is stored as the
@@ -330,10 +332,12 @@ public class HomeScreen : BaseHomeScreen {
         // screen reopens.
         _isRateMePrompted = false;
 
-        // atlas is static and is only created by the AndroidAtlas getter. OnActivate and
-        // OnDeactivate dereference it directly, so the getter must have run first, which happens
-        // in Awake when gifting is supported.
-        atlas.SetActive(false);
+        // atlas is static and is only created by the AndroidAtlas getter, which runs in Awake
+        // when gifting is supported. On other builds it stays null and is skipped here and in
+        // OnActivate.
+        if (atlas != null) {
+            atlas.SetActive(false);
+        }
 
         base.OnDeactivate();
     }

@@ -29,6 +29,9 @@ public class StartTests
         TestGame.StartPastTutorial();
         Assert.False(Loader.IsGameScene());
         Assert.Equal(Loader.HomeLevel, Application.loadedLevelName);
-        Assert.NotNull(Singleton.nui.windowManager.FindActiveWindowOfType<HomeScreen>());
+        HomeScreen home = Singleton.nui.windowManager.FindActiveWindowOfType<HomeScreen>();
+        Assert.NotNull(home);
+        // Its activation ran to the end, on a build without gifting: the bottom menu is attached.
+        Assert.NotNull(home.GetComponentInChildren<HomeBottomMenu>());
     }
 }
