@@ -47,7 +47,7 @@ public class Human : Character, IShooter
   }
 
   protected class Firing : UpperState { }
-  protected class Reloading : UpperState { }
+  protected class Reloading : UpperState { public bool settled; }
   protected class Throwing : UpperState
   {
     public Vector3 to;
@@ -520,6 +520,7 @@ public class Human : Character, IShooter
     if (state is CoveredIn && upperState is Reloading) {
       if (upperState.progress >= 0.8f)
         inventory.weapon.OnReloadCompleted();
+      (upperState as Reloading).settled = true;
       upperStates.Done();
     }
 
@@ -534,7 +535,8 @@ public class Human : Character, IShooter
     }
 
     if (state is Reloading) {
-      inventory.weapon.OnReloadCompleted();
+      if (!(state as Reloading).settled)
+        inventory.weapon.OnReloadCompleted();
 
       onReloadingFinished(this);
     }
