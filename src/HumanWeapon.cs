@@ -109,6 +109,10 @@ public class HumanWeapon : MonoBehaviourExt {
 		if (_magazineModel2) {
 			Destroy(_magazineModel2.gameObject);
 		}
+		_weaponModel1 = null;
+		_weaponModel2 = null;
+		_magazineModel1 = null;
+		_magazineModel2 = null;
 		_magazine1MC = null;
 		_magazine2MC = null;
 		
