@@ -22,7 +22,7 @@ public class KillCamera : MonoBehaviour
 	void Update()
 	{
 		// Unscaled delta, kept independent of slow motion.
-		_dt = Time.deltaTime / Time.timeScale;
+		_dt = Time.unscaledDeltaTime;
 	}
 	
 	void LateUpdate()
