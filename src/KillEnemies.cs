@@ -168,9 +168,9 @@ public class KillEnemies : MonoBehaviourExt
 		// transfer time from the previous stage if still countdowning
 		if (wave.timeLimit != 0f)
 		{
-			// Example: 4 seconds carried over plus a current limit of 10 with a new wave limit of
-			// 30 gives 44.
-			float remainingTime = transferedTime + Scene.Mission.timeLimit;
+			// Example: 4 seconds carried over plus 10 seconds left of the current limit with a new
+			// wave limit of 30 gives 44.
+			float remainingTime = transferedTime + Mathf.Max(0f, Scene.Mission.timeLimitLeft);
 			transferedTime = 0f;
 
 			if (remainingTime != 0f)
