@@ -84,17 +84,17 @@ public class LightProbeSampler
         _x1 = Vector3.zero;
         _x2 = Vector3.zero;
         _x3 = Vector3.zero;
-        // Vector3.Dot on Vector4 arguments drops w, so the constant term in SHA*.w is never added.
-        _x1.x = Vector3.Dot(SHAr, normal);
-        _x1.y = Vector3.Dot(SHAg, normal);
-        _x1.z = Vector3.Dot(SHAb, normal);
+        // Vector3.Dot on Vector4 arguments drops w, so the constant term in SHA*.w is added separately.
+        _x1.x = Vector3.Dot(SHAr, normal) + SHAr.w;
+        _x1.y = Vector3.Dot(SHAg, normal) + SHAg.w;
+        _x1.z = Vector3.Dot(SHAb, normal) + SHAb.w;
         _vB.x = normal.x * normal.y;
         _vB.y = normal.y * normal.z;
         _vB.z = normal.z * normal.z;
         _vB.w = normal.z * normal.x;
-        _x2.x = Vector3.Dot(SHBr, _vB);
-        _x2.y = Vector3.Dot(SHBg, _vB);
-        _x2.z = Vector3.Dot(SHBb, _vB);
+        _x2.x = Vector4.Dot(SHBr, _vB);
+        _x2.y = Vector4.Dot(SHBg, _vB);
+        _x2.z = Vector4.Dot(SHBb, _vB);
         _vC = normal.x * normal.x - normal.y * normal.y;
         _x3 = SHC * _vC;
         _sample = _x1 + _x2 + _x3;
