@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class HomeRobocop : MonoBehaviour
 {
@@ -132,10 +133,10 @@ public class HomeRobocop : MonoBehaviour
             if (glowColor.Length == 4)
             {
                 var color = new Color(
-                    (float) System.Convert.ToDouble(glowColor[0]),
-                    (float) System.Convert.ToDouble(glowColor[1]),
-                    (float) System.Convert.ToDouble(glowColor[2]),
-                    (float) System.Convert.ToDouble(glowColor[3])
+                    (float) System.Convert.ToDouble(glowColor[0], CultureInfo.InvariantCulture),
+                    (float) System.Convert.ToDouble(glowColor[1], CultureInfo.InvariantCulture),
+                    (float) System.Convert.ToDouble(glowColor[2], CultureInfo.InvariantCulture),
+                    (float) System.Convert.ToDouble(glowColor[3], CultureInfo.InvariantCulture)
                 );
                 
                 glowMaterial.SetColor("_Color", color);

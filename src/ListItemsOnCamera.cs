@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -168,7 +169,7 @@ public class ListItemsOnCamera : NUIElement
         string[] s = Util.Split(d.modelGlowColor, new[] { "," });
         if(s.Length == 4)
         {
-            Color modelGlowColor = new Color((float)Convert.ToDouble(s[0]), (float)Convert.ToDouble(s[1]), (float)Convert.ToDouble(s[2]), (float)Convert.ToDouble(s[3]));
+            Color modelGlowColor = new Color((float)Convert.ToDouble(s[0], CultureInfo.InvariantCulture), (float)Convert.ToDouble(s[1], CultureInfo.InvariantCulture), (float)Convert.ToDouble(s[2], CultureInfo.InvariantCulture), (float)Convert.ToDouble(s[3], CultureInfo.InvariantCulture));
             m.SetColor("_Color", modelGlowColor);
             
             _shaderHelperShopScreen.light02.light.color = modelGlowColor;
