@@ -153,7 +153,7 @@ public class MissionData : BaseData
         _masteryConditions = new List<string>();
         _masteryUnfolded = new Dictionary<string, List<string>>();
 
-        var strings = mastery.Split(",");
+        var strings = mastery != string.Empty ? mastery.Split(",") : new string[0];
         foreach (var code in strings)
         {
             var split = code.Split("(");
