@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using System;
+using System.Globalization;
 using System.Reflection;
 using System.Linq;
 
@@ -130,7 +131,7 @@ public static class ConfigsToData
                         }
                         else if (!(val == String.Empty && (fieldInfo.FieldType == typeof(int) || fieldInfo.FieldType == typeof(float) || fieldInfo.FieldType == typeof(bool))))
                         {
-                            fieldInfo.SetValue(resultRow, Convert.ChangeType(val, fieldInfo.FieldType));
+                            fieldInfo.SetValue(resultRow, Convert.ChangeType(val, fieldInfo.FieldType, CultureInfo.InvariantCulture));
                         }
                     }
                     catch (Exception)

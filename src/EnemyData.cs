@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 public class EnemyData : BaseData
 {
@@ -62,7 +63,7 @@ public class EnemyData : BaseData
             var args = Util.HumanListToList(morph);
             morphTo = args[0];
             morphCond = args[1];
-            morphValue = float.Parse(args[2]);
+            morphValue = float.Parse(args[2], CultureInfo.InvariantCulture);
         }
     }
 

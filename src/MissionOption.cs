@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using ProBuilder2.Common;
 using System.Diagnostics;
 using SoundManagerLibrary;
@@ -30,12 +31,12 @@ public class MissionOption : BaseOption
 		switch (name)
 		{
 			case "powerRatios":
-				// Each list entry goes through float.Parse, which uses the current culture and
+				// Each list entry goes through float.Parse with the invariant culture, which
 				// throws on text it cannot read, so one bad entry aborts the whole option.
-				powerRatios = Util.HumanListToList(value).Select(delegate(string s) { return float.Parse(s); }).ToList();
+				powerRatios = Util.HumanListToList(value).Select(delegate(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }).ToList();
 				break;
 			case "durationPenalties":
-				durationPenalties = Util.HumanListToList(value).Select(delegate(string s) { return float.Parse(s); }).ToList();
+				durationPenalties = Util.HumanListToList(value).Select(delegate(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }).ToList();
 				break;
 			case "intensityMods":
 				// Intensity entries must be whole numbers; a value such as "1.5" makes Int32.Parse
@@ -43,13 +44,13 @@ public class MissionOption : BaseOption
 				intensityMods = Util.HumanListToList(value).Select(delegate(string s) { return Int32.Parse(s); }).ToList();
 				break;
 			case "healthMods":
-				healthMods = Util.HumanListToList(value).Select(delegate(string s) { return float.Parse(s); }).ToList();
+				healthMods = Util.HumanListToList(value).Select(delegate(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }).ToList();
 				break;
 			case "tPreShootMod":
-				tPreShootMod = Util.HumanListToList(value).Select(delegate(string s) { return float.Parse(s); }).ToList();
+				tPreShootMod = Util.HumanListToList(value).Select(delegate(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }).ToList();
 				break;
 			case "tSniperPreShootMod":
-				tSniperPreShootMod = Util.HumanListToList(value).Select(delegate(string s) { return float.Parse(s); }).ToList();
+				tSniperPreShootMod = Util.HumanListToList(value).Select(delegate(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }).ToList();
 				break;
 			case "modCapFrom": modCapFrom = Util.ConvertGeneric<float>(value); break;
 			case "modCapTo": modCapTo = Util.ConvertGeneric<float>(value); break;

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 
 public class WaveData : BaseData
 {
@@ -24,8 +25,8 @@ public class WaveData : BaseData
     public override void Process ()
     {
         var nextCondDict = Util.HumanModsToDictionary(nextCond);
-        nextDelay = nextCondDict.ContainsKey("time") ? float.Parse(nextCondDict["time"][0]) : 0f;
-        bossHealth = nextCondDict.ContainsKey ("boss") ? float.Parse (nextCondDict ["boss"] [0]) : 0f;
+        nextDelay = nextCondDict.ContainsKey("time") ? float.Parse(nextCondDict["time"][0], CultureInfo.InvariantCulture) : 0f;
+        bossHealth = nextCondDict.ContainsKey ("boss") ? float.Parse (nextCondDict ["boss"] [0], CultureInfo.InvariantCulture) : 0f;
     }
 
     public override void Check ()
