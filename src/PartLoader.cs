@@ -7,6 +7,7 @@ public class PartLoader : MonoBehaviour {
 
  public GameObject Elevator;
  private GameObject movingCharacter;
+ private bool loading;
 
  /// <summary>
  /// Waits for the elevator to close, then carries the elevator, this object and the character into
@@ -46,7 +47,7 @@ public class PartLoader : MonoBehaviour {
 
  void OnTriggerEnter(Collider collider) {
   Character character = collider.gameObject.GetComponent<Character>();
-  if (!character)
+  if (!character || loading)
    return;
 
   movingCharacter = character.gameObject;
@@ -57,6 +58,7 @@ public class PartLoader : MonoBehaviour {
   }
   Elevator.animation["Take 001"].speed = -.5f;
   Elevator.animation.Play("Take 001");
+  loading = true;
   StartCoroutine(LoadPart());
  }
 }
