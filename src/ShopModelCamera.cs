@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -140,7 +141,7 @@ public class ShopModelCamera : MonoBehaviour
       // warning and the glow keeps the material's default colour.
       if(colorParams.Length == 4)
       {
-        var glowColor = new Color((float)Convert.ToDouble(colorParams[0]), (float)Convert.ToDouble(colorParams[1]), (float)Convert.ToDouble(colorParams[2]), (float)Convert.ToDouble(colorParams[3]));
+        var glowColor = new Color((float)Convert.ToDouble(colorParams[0], CultureInfo.InvariantCulture), (float)Convert.ToDouble(colorParams[1], CultureInfo.InvariantCulture), (float)Convert.ToDouble(colorParams[2], CultureInfo.InvariantCulture), (float)Convert.ToDouble(colorParams[3], CultureInfo.InvariantCulture));
 
         glowMaterial.SetColor("_Color", glowColor);
         // The last glow mask set up also decides the colour of light02.
