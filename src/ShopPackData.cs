@@ -54,7 +54,10 @@ public class ShopPackData : BaseData
 			// an amount of zero gives nothing.
 			for (var i = 0; i < item.amount; i++)
 			{
-				shopItem.Give();
+				if (shopItem != null)
+				{
+					shopItem.Give();
+				}
 			}
 		}
 	}
