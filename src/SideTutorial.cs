@@ -212,6 +212,7 @@ public class SideTutorial : MonoBehaviourExt {
       // Puts back the handlers taken over by the tutorial.
       attemptButton.onClick = prevAttemptButtonOnClick;
       slider.onValueChanged = prevSliderOnValueChanged;
+      mCurrentCloseAction = null;
       closeButton.onClick = prevCloseButtonOnClick;
       addRPButton.isDisabled = false;
       removeRPButton.isDisabled = false;
@@ -231,6 +232,7 @@ public class SideTutorial : MonoBehaviourExt {
     if (prevCloseButtonOnClick != null) 
      prevCloseButtonOnClick();
     closeButton.onClick = prevCloseButtonOnClick;
+    mCurrentCloseAction = null;
     addRPButton.onClick = prevAddRPButtonOnClick;
     attemptButton.onClick = prevAttemptButtonOnClick;
     addRPButton.isDisabled = false;
