@@ -1,6 +1,6 @@
 using UnityEngine;
 /// <summary>
-/// Base for machine states; time advances only through Update, so it is never reset here.
+/// Base for machine states; time advances only through Update and restarts when a state is entered anew.
 /// </summary>
 public abstract class State
 {
@@ -23,7 +23,10 @@ public abstract class State
     public virtual void Enter()
     {
         if (!interrupted)
+        {
             startTime = Time.time;
+            time = 0;
+        }
     }
 
     public virtual void Update()
