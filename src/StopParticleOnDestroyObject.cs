@@ -78,7 +78,7 @@ public class StopParticleOnDestroyObject : MonoBehaviour
         if (_activeObjectsList.Count > 0)
         {
             for (int i = 0; i < _activeObjectsList.Count; i++)
-                EmitParticles(_activeObjectsList[i].particlePosition, _activeObjectsList[i].particleNormal, _activeObjectsList[i].shockDuration - _activeObjectsList[i].timeLeft,
+                EmitParticles(_activeObjectsList[i].particlePosition, _activeObjectsList[i].particleNormal, _activeObjectsList[i].timeLeft,
                     _activeObjectsList[i].numParticles);
         }
         else
