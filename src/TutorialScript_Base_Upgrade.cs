@@ -63,6 +63,7 @@ public abstract class TutorialScript_Base_Upgrade<T> : TutorialScript where T : 
                     if(GetTutorialStep() != null)
                         GameAnalytics.LogTutorialStepCompleted((Tutorial.Step)GetTutorialStep());
                     Next<T>();
+                    return;
                 }
             }
         }
@@ -105,6 +106,7 @@ public abstract class TutorialScript_Base_Upgrade<T> : TutorialScript where T : 
 
 
             if (IsUpgraded(_targetNodePlate)) {
+                _upgradeScreen.SetBackButtonAction(Singleton.nui.OpenHomeScreen);
                 if (GetTutorialStep() != null)
                     GameAnalytics.LogTutorialStepCompleted((Tutorial.Step)GetTutorialStep());
                 // Cleared so a later update does not find the same plate still upgraded and log
