@@ -115,7 +115,7 @@ public class UpgradeTreeBranch : NUIElement
 		// A wave runs across the tree at 300 units per second with a 1000-unit period. Each branch
 		// fires its fast runner once per cycle when the wave passes its x, unless the fill or the
 		// slow runner is playing.
-		var pos = cachedTransform.localPosition.x % 1000;
+		var pos = Mathf.Repeat(cachedTransform.localPosition.x, 1000);
 		var time = (Time.time * 300) % 1000;
 		if (time < pos)
 		{
