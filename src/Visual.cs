@@ -97,9 +97,9 @@ public class Visual : MonoBehaviourExt
 
     public void ForEachMaterial(Renderer r, Material m, System.Action<Material> callback)
     {
-        // Unlike HasMaterial, this does not skip null slots.
+        // Like HasMaterial, this skips null slots.
         for (int i = 0; i < r.sharedMaterials.Length; i++)
-            if (r.sharedMaterials[i].name == m.name)
+            if (r.sharedMaterials[i] != null && r.sharedMaterials[i].name == m.name)
                 callback(r.sharedMaterials[i]);
     }
 
@@ -131,7 +131,7 @@ public class Visual : MonoBehaviourExt
         	// Only the first material with this name is removed; the found flag keeps later
         	// copies.
         	for (int i = 0; i < materials.Length; i++)
-            	if (materials[i].name != m.name || found)				
+            	if (materials[i] == null || materials[i].name != m.name || found)				
 				{
 					materials2[j] = materials[i];
 					j ++;
