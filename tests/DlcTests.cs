@@ -51,7 +51,13 @@ public class DlcTests : IDisposable
             string form = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
             lock (files) { requests.Add(path); posted.Add(form); files.TryGetValue(path, out body); }
             if (body == null) context.Response.StatusCode = 404;
-            else { context.Response.ContentLength64 = body.Length; context.Response.OutputStream.Write(body, 0, body.Length); }
+            else
+            {
+                // The body's MD5 in base64, as RFC 1864 has a server send it.
+                context.Response.AddHeader("Content-MD5", Convert.ToBase64String(MD5.HashData(body)));
+                context.Response.ContentLength64 = body.Length;
+                context.Response.OutputStream.Write(body, 0, body.Length);
+            }
             context.Response.Close();
         }
     }

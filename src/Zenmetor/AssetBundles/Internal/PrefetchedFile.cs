@@ -302,6 +302,11 @@ namespace Zenmetor.AssetBundles.Internal
                 {
                     download.httpWebResponse.Close();
                 }
+
+                if (download.fileStream != null)
+                {
+                    download.fileStream.Close();
+                }
             }
 
             Dismiss();
@@ -331,6 +336,8 @@ namespace Zenmetor.AssetBundles.Internal
                     {
                         result = Result.BadInternetConnection;
                     }
+
+                    download.watcherTimeout = -1;
                 }
             }
 
@@ -670,6 +677,16 @@ namespace Zenmetor.AssetBundles.Internal
             return computedMD5;
         }
 
+        private static string HexToBase64(string hex)
+        {
+            var bytes = new byte[hex.Length / 2];
+            for (var i = 0; i < bytes.Length; i++)
+            {
+                bytes[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
+            }
+            return Convert.ToBase64String(bytes);
+        }
+
         /// <summary>
         /// Checks run in order: the byte count against Content-Length, then Content-MD5, then the
         /// ETag when the server is AmazonS3. Each is skipped when its header is absent, and the
@@ -695,7 +712,7 @@ namespace Zenmetor.AssetBundles.Internal
             {
                 computedMD5 = computedMD5 ?? ComputeMD5();
 
-                if ((computedMD5 != null) && (download.headers.contentMD5.ToLower() != computedMD5.ToLower()))
+                if ((computedMD5 != null) && (download.headers.contentMD5.ToLower() != computedMD5.ToLower()) && (download.headers.contentMD5 != HexToBase64(computedMD5)))
                 {
                     result = Result.WrongChecksum;
 
