@@ -38,9 +38,9 @@ namespace Zenmetor.FlurryAds
             /// </summary>
             public static void Show()
             {
-                FlurryAds.onStarted();
-                FlurryAds.onFinished();
-                FlurryAds.onReward(FlurryAds._rewardAmount);
+                FlurryAds.onStarted?.Invoke();
+                FlurryAds.onFinished?.Invoke();
+                FlurryAds.onReward?.Invoke(FlurryAds._rewardAmount);
             }
         }
 
