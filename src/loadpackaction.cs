@@ -56,6 +56,7 @@ public class LoadPackAction : GameAction
 			{
 				_trigger = new ActionTrigger(() => IndexInfo.state != IndexInfo.State.InProgress);
 				_trigger.OnFinish += StartDownloading;
+				_trigger.Start();
 			}
 			else
 			{
