@@ -175,36 +175,36 @@ public class AbstractProjectile : MonoBehaviourExt
 					// so the bounce is skipped then.
 					if (Active)
 					{
-						float bounceCombine = _collider.material.bounciness;
-						float bounceCombine1 = hit.collider.material.bounciness;
+						float ownBounciness = _collider.material.bounciness;
+						float hitBounciness = hit.collider.material.bounciness;
 						// Averaging is the fallback used when the combine mode is Average or any
 						// mode not listed.
-						float bounciness = (bounceCombine + bounceCombine1)/2;
+						float bounciness = (ownBounciness + hitBounciness)/2;
 						switch (_collider.material.bounceCombine)
 						{
 						case PhysicMaterialCombine.Maximum:
-							bounciness = Mathf.Max(bounceCombine, bounceCombine1);
+							bounciness = Mathf.Max(ownBounciness, hitBounciness);
 							break;
 						case PhysicMaterialCombine.Minimum:
-							bounciness = Mathf.Min(bounceCombine, bounceCombine1);
+							bounciness = Mathf.Min(ownBounciness, hitBounciness);
 							break;
 						case PhysicMaterialCombine.Multiply:
-							bounciness = bounceCombine * bounceCombine1;
+							bounciness = ownBounciness * hitBounciness;
 							break;
 						}
-						float frictionCombine = _collider.material.dynamicFriction;
-						float frictionCombine1 = hit.collider.material.dynamicFriction;
-						float friction = (frictionCombine + frictionCombine1)/2;
+						float ownFriction = _collider.material.dynamicFriction;
+						float hitFriction = hit.collider.material.dynamicFriction;
+						float friction = (ownFriction + hitFriction)/2;
 						switch (_collider.material.frictionCombine)
 						{
 						case PhysicMaterialCombine.Maximum:
-							friction = Mathf.Max(frictionCombine, frictionCombine1);
+							friction = Mathf.Max(ownFriction, hitFriction);
 							break;
 						case PhysicMaterialCombine.Minimum:
-							friction = Mathf.Min(frictionCombine, frictionCombine1);
+							friction = Mathf.Min(ownFriction, hitFriction);
 							break;
 						case PhysicMaterialCombine.Multiply:
-							friction = frictionCombine * frictionCombine1;
+							friction = ownFriction * hitFriction;
 							break;
 						}
 						

@@ -198,11 +198,11 @@ public class ChanceUpgradePopup : NUIPopup
 		}
 	}
 
-	public void SetProgressTextDescription(float progress, float colorProgress)
+	public void SetProgressTextDescription(float chancePercent, float colorProgress)
 	{
 		// Text is only rebuilt when the chance leaves the cached band, so the typing animation
 		// does not restart every frame; the -1 start values force the first rebuild.
-		if (progress <= _minValue || progress > _maxValue)
+		if (chancePercent <= _minValue || chancePercent > _maxValue)
 		{
 			string text = string.Empty;
 			
@@ -218,7 +218,7 @@ public class ChanceUpgradePopup : NUIPopup
 				// Picks the smallest threshold above the current chance, and the lower bound comes
 				// from the entry before it in iteration order, which assumes the entries are
 				// sorted by chance.
-				if (progress < info.chance && _maxValue > info.chance)
+				if (chancePercent < info.chance && _maxValue > info.chance)
 				{
 					_maxValue = info.chance;
 					_minValue = minPrevChance;

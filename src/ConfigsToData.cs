@@ -47,7 +47,7 @@ public static class ConfigsToData
     {
         // Rows are built as this type and cast to T, so it must derive from T and have a
         // parameterless constructor.
-        Type typeOfT = inheritedType;
+        Type rowType = inheritedType;
         if (!append)
             result = new Dictionary<string, T> { }; //drop everything unless we're in append mode
 
@@ -102,7 +102,7 @@ public static class ConfigsToData
             else
             {
                 int col = -1;
-                T resultRow = (T)Activator.CreateInstance(typeOfT);
+                T resultRow = (T)Activator.CreateInstance(rowType);
 
                 // Cells past the last header would index beyond the header list and throw, so rows
                 // must not be wider than row 1.
@@ -120,7 +120,7 @@ public static class ConfigsToData
                     }
                     // Field lookups are cached by header name; a name matching no field caches
                     // null and every cell in that column is then dropped by the catch below.
-                    var fieldInfo = fieldInfos.ContainsKey(fieldName) ? fieldInfos[fieldName] : typeOfT.GetField(fieldName);
+                    var fieldInfo = fieldInfos.ContainsKey(fieldName) ? fieldInfos[fieldName] : rowType.GetField(fieldName);
                     fieldInfos[fieldName] = fieldInfo;
 
                     try

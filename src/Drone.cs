@@ -431,21 +431,21 @@ public class Drone : Character, IShooter
         else if (state is Alive)
         {
             // Derives a stable per-instance value in [0, 0.99] from the hash code. Example: a hash
-            // of 3 gives 3 * 677 = 2031, 2031 % 100 = 31, so hp is 0.31. It only stays fixed while
+            // of 3 gives 3 * 677 = 2031, 2031 % 100 = 31, so instanceRandom is 0.31. It only stays fixed while
             // GetHashCode stays the same for this object.
-            float hp = (Mathf.Abs(GetHashCode()) * 677 % 100) / 100f; // Random from 0 to 1 that is penned to the object
+            float instanceRandom = (Mathf.Abs(GetHashCode()) * 677 % 100) / 100f; // Random from 0 to 1 that is penned to the object
             // All on the same place move ellipses so slowly that they won't be visible that they collide
-            float r = 10 * (Mathf.Abs(GetHashCode()) % 2 == 0 ? 1 : -1) * (1 + hp * 0.7f);
+            float r = 10 * (Mathf.Abs(GetHashCode()) % 2 == 0 ? 1 : -1) * (1 + instanceRandom * 0.7f);
             float wangle = (Time.time / r) * 2 * Mathf.PI;
-            float angle = (hp) * 2 * Mathf.PI;
+            float angle = (instanceRandom) * 2 * Mathf.PI;
             // The sway is added only outside MovingToPlace. It ramps in over one second after the
             // last MovingToPlace ended, so the drone does not jump on arrival. This requires a
             // MovingToPlace in the history and a non-null place whenever an Alive state updates.
             // The Waiting branch above plans a move first when place is null.
-            Vector3 alla = place.place + (state is MovingToPlace ? Vector3.zero : Quaternion.FromToRotation(Vector3.forward, transform.forward) * // Transform to Drone space
+            Vector3 hoverTarget = place.place + (state is MovingToPlace ? Vector3.zero : Quaternion.FromToRotation(Vector3.forward, transform.forward) * // Transform to Drone space
                 (Mathf.Clamp01((Time.time - states.xhistory.FirstOfType<MovingToPlace>().endTime) / 1) * new Vector3(0.5f * Mathf.Cos(wangle + angle), 0.25f * Mathf.Sin(2 * wangle + angle), 0)));
-            Debug.DrawLine(transform.position, alla, Color.green);
-            Vector3 diff = alla - transform.position;
+            Debug.DrawLine(transform.position, hoverTarget, Color.green);
+            Vector3 diff = hoverTarget - transform.position;
             direction = diff.normalized;
 
             // In movement the Drone is returning from straight to smooth
@@ -476,10 +476,10 @@ public class Drone : Character, IShooter
                 accelerations.Dequeue();
 
 
-            Vector3 targeting = (AimTo() - alla + Height() * Vector3.up).normalized;
+            Vector3 targeting = (AimTo() - hoverTarget + Height() * Vector3.up).normalized;
             if (state is PreShoot || state is Shoot || state is PostShoot)
                 if (aimSaved)
-                    targeting = (shootingTo - alla + Height() * Vector3.up).normalized;
+                    targeting = (shootingTo - hoverTarget + Height() * Vector3.up).normalized;
 
             Vector3 totalMovement = diff.magnitude > 3 ? diff.normalized : targeting;
             Debug.DrawRay(transform.position, Quaternion.LookRotation(totalMovement) * Vector3.forward, Color.red);

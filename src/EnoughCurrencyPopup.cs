@@ -67,9 +67,9 @@ public class EnoughCurrencyPopup : NUIPopup
 			UIUtil.SetTexture(ItemTexture, imagePath);
 			// Shows only the top 80% of the texture and shrinks the height to match so the image
 			// is not stretched. For example, a width of 500 gives a height of 400.
-			float num = 0.8f;
-			ItemTexture.uvRect = new Rect(0f, 1f - num, 1f, num);
-			UIUtil.SetHeight(ItemTexture, UIUtil.GetWidth(ItemTexture) * num);
+			float visibleFraction = 0.8f;
+			ItemTexture.uvRect = new Rect(0f, 1f - visibleFraction, 1f, visibleFraction);
+			UIUtil.SetHeight(ItemTexture, UIUtil.GetWidth(ItemTexture) * visibleFraction);
 		}
 	}
 

@@ -324,7 +324,7 @@ public class Firearm : Weapon {
         Character hitCharacter;
         // Get critical info
         float healthRatio;
-        bool isShootingCharacterDead;
+        bool isHitCharacterKilled;
 
         // Check if we shoot fully charged bullet
         bool isCharged = isPlayer && player.costumeData.chargeShot && Util.Chance(player.costumeData.chargeShotProbability / (rateOfFire * numPellets));
@@ -370,11 +370,11 @@ public class Firearm : Weapon {
             }
             // Compared against the requested damage, not actualDamage, so this can be true even
             // when resistances reduce the real hit.
-            isShootingCharacterDead = hitCharacter.health <= hitInfo.damage;
+            isHitCharacterKilled = hitCharacter.health <= hitInfo.damage;
             switch (ammunition) {
                 case WeaponData.AmmoType.Electric:
                     if (shockDPS > 0f && shockDuration > 0f) {
-                        if (Util.Chance(shockChance) || isShootingCharacterDead) {
+                        if (Util.Chance(shockChance) || isHitCharacterKilled) {
                             // The shock damage per target type is 1% of factor times the base
                             // damage, e.g. shockDPS 5 with 8 pellets gives 0.4 times
                             // damageToHumans.
@@ -390,7 +390,7 @@ public class Firearm : Weapon {
                     break;
                 case WeaponData.AmmoType.Cryo:
                     if (shockDPS > 0f && shockDuration > 0f) {
-                        if (Util.Chance(shockChance) || isShootingCharacterDead) {
+                        if (Util.Chance(shockChance) || isHitCharacterKilled) {
                             float factor = shockDPS * numPellets;
                             hitCharacter.gameObject.AddComponent<CryoShock>().
                                                  Init(projectilePos, shockDuration,

@@ -478,7 +478,7 @@ public class GameCamera : MonoBehaviourExt
 
 		UpdateCharacterInfo();
 
-		bool _point_shooting = _hud.IsCameraBeingRotated();
+		bool cameraBeingRotated = _hud.IsCameraBeingRotated();
 
 		Vector2 _deltaAngle			 = _hud.GetCameraRotationDeltaAndReset();
 		
@@ -580,7 +580,7 @@ public class GameCamera : MonoBehaviourExt
 
 		// The yaw lock eases back inside over time instead of clamping hard, and it is suspended
 		// while the HUD is rotating the camera.
-		if (_angleYLockEnabled && !_point_shooting)
+		if (_angleYLockEnabled && !cameraBeingRotated)
 		{
 			if (delta1 > 0 || delta2 > 0)
 			{
@@ -591,7 +591,7 @@ public class GameCamera : MonoBehaviourExt
 		// calc character angle
 		float pivotAngleY = _playerTransform.eulerAngles.y;
 
-		bool phirouetteEnabled = (_characterState == CharacterState.Run || _onEnableDamping.IsRunning()) && !_point_shooting;
+		bool phirouetteEnabled = (_characterState == CharacterState.Run || _onEnableDamping.IsRunning()) && !cameraBeingRotated;
 		
 		if(phirouetteEnabled && _coverOutDirection != Vector3.zero)
 		{

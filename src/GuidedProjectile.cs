@@ -78,17 +78,17 @@ public class GuidedProjectile : AbstractProjectile {
                 if (GuidanceUseDynamicAngularVel)
                 {
                     float minDistance = 0.0f;
-                    float maxDistance = 1440f;
+                    float maxAngularVel = 1440f;
 
                     float fromDistance = rigidbody.velocity.magnitude;
-                    float toDistance = GuidanceAngularVel;
+                    float baseAngularVel = GuidanceAngularVel;
 
                     float distanceToTarget = (GetTargetPosition(closestEnemy) - transform.position).magnitude;
                     // Distance is normalised by the current speed, so the turn rate climbs toward
                     // 1440 deg/s when the target is under one second of flight away.
                     distanceToTarget = Mathf.Clamp01((distanceToTarget - minDistance) / (fromDistance - minDistance));
 
-                    usedAngleVelocity = maxDistance * (1f - distanceToTarget) + toDistance * distanceToTarget;
+                    usedAngleVelocity = maxAngularVel * (1f - distanceToTarget) + baseAngularVel * distanceToTarget;
                 }
 
                 // Figure out which way to turn

@@ -130,7 +130,7 @@ public class HomeRobocopView : MonoBehaviour
     private bool _isPressed = false;
     private bool _isTapping = false;
     private float _pressTime = 0;
-    private float _lastTouchPos;
+    private float _spinLeft;
 
     public float TimeBeforeHideAll = 10f;
 
@@ -202,7 +202,7 @@ public class HomeRobocopView : MonoBehaviour
         ProcessTouch(false);
         // Each drag replaces any remaining spin with a new amount and direction; LateUpdate then
         // lets it decay.
-        _lastTouchPos = Mathf.Abs(drag.x*dragSpeed);
+        _spinLeft = Mathf.Abs(drag.x*dragSpeed);
         _lastTouchSign = -Mathf.Sign(drag.x);
     }
     
@@ -245,7 +245,7 @@ public class HomeRobocopView : MonoBehaviour
     {
         if (!_fullView)
         {
-            _lastTouchPos = 0;
+            _spinLeft = 0;
             // Outside full view, pending spin is dropped and the model eases back to its rest
             // rotation.
             robocop.transform.rotation = Quaternion.Lerp(robocop.transform.rotation, _baseRobocopRotation, Time.deltaTime * rotationDamping);
@@ -253,23 +253,23 @@ public class HomeRobocopView : MonoBehaviour
             return;
         }
 
-        if (_lastTouchPos > 0)
+        if (_spinLeft > 0)
         {
-            var deltaY = Mathf.Lerp(0f, _lastTouchPos, Time.deltaTime * swipeDamping);
+            var deltaY = Mathf.Lerp(0f, _spinLeft, Time.deltaTime * swipeDamping);
 
             if (robocop != null)
             {
                 // The full remaining amount is applied each frame and then reduced by a
                 // deltaTime*swipeDamping fraction, so the spin slows geometrically; values near
                 // zero are snapped to zero.
-                robocop.transform.RotateAround(Vector3.up, _lastTouchPos*_lastTouchSign);
+                robocop.transform.RotateAround(Vector3.up, _spinLeft*_lastTouchSign);
             }
 
-            _lastTouchPos -= deltaY;
+            _spinLeft -= deltaY;
 
-            if (_lastTouchPos <= 0 || Mathf.Approximately(_lastTouchPos, 0))
+            if (_spinLeft <= 0 || Mathf.Approximately(_spinLeft, 0))
             {
-                _lastTouchPos = 0;
+                _spinLeft = 0;
             }
         }
     }

@@ -34,9 +34,9 @@ public class KillCamera : MonoBehaviour
 			return;
 		}
 
-		Vector3 playerToEnemy = (Scene.Player.transform.position - _character.transform.position).normalized;
+		Vector3 enemyToPlayer = (Scene.Player.transform.position - _character.transform.position).normalized;
 
-		transform.position = Vector3.Lerp(transform.position, _character.transform.position + playerToEnemy*0f + Vector3.up*0, _dt*0f);
+		transform.position = Vector3.Lerp(transform.position, _character.transform.position + enemyToPlayer*0f + Vector3.up*0, _dt*0f);
 		transform.LookAt(_character.Eyes());
 	}
 

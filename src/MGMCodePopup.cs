@@ -86,7 +86,7 @@ public class MGMCodePopup : BasePopup
         // Pasted or preset text can skip the validator, so the text is upper-cased again before
         // matching.
         this._input.text = this._input.text.ToUpper();
-        bool flag = false;
+        bool isNewValidCode = false;
         MGMCode mgmCode = (MGMCode)null;
         // Empty input or a missing code list counts as a wrong code.
         if (this._allCodes != null && !(this._input.text == string.Empty))
@@ -96,9 +96,9 @@ public class MGMCodePopup : BasePopup
             // Redeemed codes are stored by upper-case id. A code already redeemed gets the same
             // message as a wrong one.
             if (mgmCode != null && !Singleton.playerInfo.mgmCodes.HasCode(mgmCode.id.ToUpper()))
-                flag = true;
+                isNewValidCode = true;
         }
-        if (flag)
+        if (isNewValidCode)
         {
             string text = Zenmetor.Localization.Strings.GetString("YOU HAVE RECIEVED:");
             if (mgmCode.sc > 0)

@@ -44,12 +44,12 @@ public class MedkitConsumable : Consumable
 	
 	public override bool IsReadyToConsume()
 	{
-		bool healthy = false;
+		bool hurt = false;
 		// Counts as hurt only below 99% of total health, so a near-full player cannot waste a
 		// medkit.
 		if (Scene.Player.health < Scene.Player.healthTotal * 0.99f)
-			healthy = true;
-		return base.IsReadyToConsume() && healthy;
+			hurt = true;
+		return base.IsReadyToConsume() && hurt;
 	}
 	
 	private MedkitConsumableData _data;

@@ -343,7 +343,7 @@ public class MysteryBoxPopup : NUIPopup
 		}
 		var recentlySpawned = false;
 		var goodItemAtRightPos = false;
-		var isSlowingDown = false;
+		var stopEnabled = false;
 		// Starting the removed count at the item count means the first condition alone keeps the
 		// loop going until Stop is pressed.
 		var removedItemCount = _numMysteryBoxItems;
@@ -355,10 +355,10 @@ public class MysteryBoxPopup : NUIPopup
 				// in about a third of a second.
 				currSpeed = Mathf.Min(MysterySpeed, currSpeed + 3.0F * MysterySpeed * Time.deltaTime);
 				
-				if(Mathf.Approximately(MysterySpeed, currSpeed) && !isSlowingDown)
+				if(Mathf.Approximately(MysterySpeed, currSpeed) && !stopEnabled)
 				{
 					_stopButton.SetStyle(UIMainButton.Style.Normal);
-					isSlowingDown = true;
+					stopEnabled = true;
 				}
 			}
 			else

@@ -154,8 +154,8 @@ public class PackShopItem : CommonShopItem
 	{
 		// Example: a start time of 12:00 with timerInMinutes 90 gives an end of 13:30; overrideEnd
 		// is set only while that is still ahead.
-		DateTime miliSinceStart = Singleton.playerInfo.statistics.startGameTime;
-		DateTime endSaleTimer = miliSinceStart.AddMinutes(timerInMinutes.Value);
+		DateTime gameStartTime = Singleton.playerInfo.statistics.startGameTime;
+		DateTime endSaleTimer = gameStartTime.AddMinutes(timerInMinutes.Value);
 		if( endSaleTimer > DateTime.Now )
 		{
 			overrideEnd = endSaleTimer;
@@ -212,8 +212,8 @@ public class PackShopItem : CommonShopItem
 	/// </summary>
 	public bool IsOnSpecialActive()
 	{
-		DateTime miliSinceStart = Singleton.playerInfo.statistics.startGameTime;
-		DateTime endSaleTimer = miliSinceStart.AddMinutes(timerInMinutes.Value);
+		DateTime gameStartTime = Singleton.playerInfo.statistics.startGameTime;
+		DateTime endSaleTimer = gameStartTime.AddMinutes(timerInMinutes.Value);
 		if( endSaleTimer > DateTime.Now )
 		{
 			overrideEnd = endSaleTimer;

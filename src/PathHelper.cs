@@ -10,7 +10,7 @@ public static class PathHelper
     /// </summary>
     public static Vector3 FindNearestPointOnPath( List<Vector3> path, Vector3 point, out int index )
     {
-        var bestNormal = Vector3.zero;
+        var nearestPoint = Vector3.zero;
         var bestDist = float.MaxValue;
 
         index = 0;
@@ -23,14 +23,14 @@ public static class PathHelper
             // Strict less-than keeps the earlier segment when two are equally close.
             if ( d.sqrMagnitude < bestDist )
             {
-                bestNormal = point - d;
+                nearestPoint = point - d;
                 index = i;
 
                 bestDist = d.sqrMagnitude;
             }
         }
 
-        return bestNormal;
+        return nearestPoint;
     }
 
     public static float GetPathLength( NavMeshPath path )

@@ -671,7 +671,7 @@ public class Player : Human
 
     private void BlendAimingAnimation()
     {
-        bool handChanged = IsProperHandSelected();
+        bool properHandSelected = IsProperHandSelected();
 
         Transform aimDummy;
         bool coveringOutOrIn = (IsCoveringOut() || IsCoveringIn());
@@ -697,7 +697,7 @@ public class Player : Human
         Vector3 aimDirZ = (forward2 * Vector3.Dot(forward2, aimDir) + up3 * Vector3.Dot(up3, aimDir)).normalized;
         float zOffset = Firearm.GetAngle(aimDirZ, up3, up2);
 
-        if (handChanged)
+        if (properHandSelected)
         {
             float pkTwist = Mathf.Pow(Mathf.Abs(xOffset) / 15, 1.5f);
             float pkBending = Mathf.Pow(Mathf.Abs(zOffset) / 15, 1.5f);

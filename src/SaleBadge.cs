@@ -32,14 +32,14 @@ public class SaleBadge : MonoBehaviour
         ShopConfigItem configItem = null;
         int amount = 0;
         
-        foreach (var shopItemsGroupKey in Singleton.shopData.shopConfig.groups)
+        foreach (var group in Singleton.shopData.shopConfig.groups)
         {
-            if (!_availableGroupsNames.Contains(shopItemsGroupKey.id))
+            if (!_availableGroupsNames.Contains(group.id))
             {
                 continue;
             }
 
-            foreach (var itemRef in shopItemsGroupKey.rawItemRefs)
+            foreach (var itemRef in group.rawItemRefs)
             {
                 var weapon = itemRef.item as WeaponShopItem;
                 var pack = itemRef.item as PackShopItem;

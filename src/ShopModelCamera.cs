@@ -252,10 +252,10 @@ public class ShopModelCamera : MonoBehaviour
 
       // Each renderer gets a BoxCollider for a moment only to read its bounds centre, which is
       // scaled into world space; the collider is then removed.
-      var colliders = place.GetComponentsInChildren<Renderer>();
-      for(int i = 0; i < colliders.Length; i++)
+      var renderers = place.GetComponentsInChildren<Renderer>();
+      for(int i = 0; i < renderers.Length; i++)
       {
-        BoxCollider col = Util.GetOrAddComponent<BoxCollider>(colliders[i].gameObject);
+        BoxCollider col = Util.GetOrAddComponent<BoxCollider>(renderers[i].gameObject);
         Util.SetParentAndReset(_modelsCenter, col.transform);
         _modelsCenter.Translate(new Vector3(col.center.x * col.transform.localScale.x, col.center.y * col.transform.localScale.y, col.center.z * col.transform.localScale.z), Space.World);
         GameObject.Destroy(col);

@@ -534,10 +534,10 @@ public class StatsSave : BaseSave<StatsSave, StatsSave.Controller>
 					_checkedServerTime = false;
 				}
 
-				bool isMenuKind = Singleton.game.isGameScene;
+				bool isGameScene = Singleton.game.isGameScene;
 				// Regeneration is zero while isGameScene is true. Assigning energy resets the
 				// timestamp, so each elapsed span is counted once.
-				energy += (float) (deltaMinutes*(isMenuKind ? 0f : energyIncreasePerMin));
+				energy += (float) (deltaMinutes*(isGameScene ? 0f : energyIncreasePerMin));
 			}
 		}
 	}

@@ -101,8 +101,8 @@ public class UIMainButton : UIBaseButton
 	/// </summary>
 	public void FitSizeToText()
 	{
-		float text = Mathf.Max(UIUtil.GetTextSize(_label1).x, _label2.gameObject.activeSelf ? UIUtil.GetTextSize(_label2).x : 0f);
-		if (text + TextPadding > _width) SetWidth(text + TextPadding);
+		float textWidth = Mathf.Max(UIUtil.GetTextSize(_label1).x, _label2.gameObject.activeSelf ? UIUtil.GetTextSize(_label2).x : 0f);
+		if (textWidth + TextPadding > _width) SetWidth(textWidth + TextPadding);
 	}
 
 	/// <summary>

@@ -284,29 +284,29 @@ public sealed class UpgradeScreen : BaseHomeScreen
 
     /// <summary>
     /// A plate that is upgrading, or has just finished and still has to play its completion, wins
-    /// and sets row to -1, which blocks the column rule after it. Otherwise the upgraded plate in
+    /// and sets bestCol to -1, which blocks the column rule after it. Otherwise the upgraded plate in
     /// the highest column is chosen. With no match, the first selectable plate is used.
     /// </summary>
     private void SelectDefaultUpgrade()
     {
         UpgradeTreeNodePlate nodePlate = null;
 
-        var row = 0;
+        var bestCol = 0;
         foreach (var pair in _nodePlates)
         {
             var p = pair.Value;
             if (p.CanBeSelected())
             {
-                if (p.state == UpgradeTreeNodePlate.State.Upgraded && p.node.posCol > row && row >= 0)
+                if (p.state == UpgradeTreeNodePlate.State.Upgraded && p.node.posCol > bestCol && bestCol >= 0)
                 {
                     nodePlate = p;
-                    row = p.node.posCol;
+                    bestCol = p.node.posCol;
                 }
 
                 if (p.state == UpgradeTreeNodePlate.State.Upgraded && p.ShouldPlayComplete() || p.state == UpgradeTreeNodePlate.State.Upgrading)
                 {
                     nodePlate = p;
-                    row = -1;
+                    bestCol = -1;
                 }
             }
         }
@@ -416,7 +416,7 @@ public sealed class UpgradeScreen : BaseHomeScreen
                 Util.SetLocal(_statsGrid.transform, 40f, -330f, 0f);
 
                 var shopData = Singleton.shopData;
-                var weaponPlate = node as UpgradeTreeData.WeaponNodeData;
+                var weaponNode = node as UpgradeTreeData.WeaponNodeData;
                 // When the node is already complete, the preview value equals the current one, so
                 // no gain is shown.
                 bool isCompleted = node.IsCompleted(_weaponItem.weapon);
@@ -425,21 +425,21 @@ public sealed class UpgradeScreen : BaseHomeScreen
                 var weaponMax = shopData.maxShopWeaponStatsByType[wType];
 
                 _statsGrid.AddStat(Zenmetor.Localization.Strings.GetString("Damage"), _weaponItem.damage,
-                        isCompleted ? _weaponItem.damage : _weaponItem.GetDamageWithUpgrade(weaponPlate), weaponMax.damage, mode);
+                        isCompleted ? _weaponItem.damage : _weaponItem.GetDamageWithUpgrade(weaponNode), weaponMax.damage, mode);
                 
                 _statsGrid.AddStat(Zenmetor.Localization.Strings.GetString("Accuracy"), _weaponItem.accuracy,
-                    isCompleted ? _weaponItem.accuracy : _weaponItem.GetAccuracyWithUpgrade(weaponPlate), weaponMax.accuracy, mode);
+                    isCompleted ? _weaponItem.accuracy : _weaponItem.GetAccuracyWithUpgrade(weaponNode), weaponMax.accuracy, mode);
 
                 _statsGrid.AddStat(Zenmetor.Localization.Strings.GetString("Rate Of Fire"), _weaponItem.rateOfFire,
-                    isCompleted ? _weaponItem.rateOfFire : _weaponItem.GetRateOfFireWithUpgrade(weaponPlate), weaponMax.rateOfFire, mode);
+                    isCompleted ? _weaponItem.rateOfFire : _weaponItem.GetRateOfFireWithUpgrade(weaponNode), weaponMax.rateOfFire, mode);
                 
                 _statsGrid.AddStat(Zenmetor.Localization.Strings.GetString("Overheat Time"), _weaponItem.overheatTime,
-                    isCompleted ? _weaponItem.overheatTime : _weaponItem.GetOverheatTimeWithUpgrade(weaponPlate), weaponMax.overheatTime, mode);
+                    isCompleted ? _weaponItem.overheatTime : _weaponItem.GetOverheatTimeWithUpgrade(weaponNode), weaponMax.overheatTime, mode);
                 
                 //power
                 string powerUpgradeText = isCompleted ? string.Empty :
                     UIUtil.ToNGUIString(Singleton.nui.colors.statsPositive) + "(+" +
-                    (_weaponItem.GetPowerWithUpgrade(weaponPlate) - _weaponItem.power).ToString() + ")";
+                    (_weaponItem.GetPowerWithUpgrade(weaponNode) - _weaponItem.power).ToString() + ")";
                 _powerLabel.text = Zenmetor.Localization.Strings.GetString("Power:") + " " + _weaponItem.power + " " + powerUpgradeText;
             }
             else if (_weaponItem == null && node as UpgradeTreeData.StatNodeData != null)

@@ -86,15 +86,15 @@ public class UpgradeTreeNodePlateBreakthrough : UpgradeTreeNodePlate
 	{
 		_anims.StopAndClear();
 
-		float[] duratioisn		= { 0.565f, 0.845f, 1.125f, 1.405f, 1.685f };
-		float[] threshholTos	= { 0.75f,  0.56f,  0.35f,  0.16f,  0.03f  };
+		float[] durations		= { 0.565f, 0.845f, 1.125f, 1.405f, 1.685f };
+		float[] thresholdsTo	= { 0.75f,  0.56f,  0.35f,  0.16f,  0.03f  };
 		// Picks one of five paired presets; index 2 gives a 1.125 s fill stopping at threshold
 		// 0.35.
-		int		rPreset	= UnityEngine.Random.Range(0, duratioisn.Length);
-		float	dur		= duratioisn[rPreset];
+		int		rPreset	= UnityEngine.Random.Range(0, durations.Length);
+		float	dur		= durations[rPreset];
 		
 		_lockFailAnim.duration		= dur;
-		_lockFailAnim.thresholdTo	= threshholTos[rPreset];
+		_lockFailAnim.thresholdTo	= thresholdsTo[rPreset];
 		_anims.Add(_lockFailAnim);
 		
 		// Failure colours begin three quarters into the lock fill plus half a second, e.g. 1.125 s

@@ -137,9 +137,9 @@ public class UpgradesSave : BaseSave<UpgradesSave, UpgradesSave.Controller>
 			foreach (var byEntry in _save.upgrades.Values) {
 				foreach (Upgrade upgrade in byEntry.Values) {
 					if (upgrade.IsUpgrading()) {
-						var timeSpan = (float)upgrade.GetUpgradeTimeLeft().TotalMinutes;
-						if (max < timeSpan) {
-							max = timeSpan;
+						var minutesLeft = (float)upgrade.GetUpgradeTimeLeft().TotalMinutes;
+						if (max < minutesLeft) {
+							max = minutesLeft;
 						}
 					}
 				}

@@ -210,25 +210,25 @@ public class WeaponShopItem : CommonShopItem
 			ShopConfigGroup group = GetShopGroup();
 			ShopConfigGroup.Reference eqRef = group.rawItemRefs.Find(r => r.item is WeaponShopItem && (r.item as WeaponShopItem).IsEquipped());
 			WeaponShopItem eqItem = eqRef == null ? null : eqRef.item as WeaponShopItem;
-			var hasAnyBoughtItem = group.rawItemRefs.Where(r => r.item is WeaponShopItem && (r.item as WeaponShopItem).IsBought());
-			var boughtItems = hasAnyBoughtItem.Select(i => i.item as WeaponShopItem);
+			var boughtRefs = group.rawItemRefs.Where(r => r.item is WeaponShopItem && (r.item as WeaponShopItem).IsBought());
+			var boughtItems = boughtRefs.Select(i => i.item as WeaponShopItem);
 			bool isSomeBoughtInCurrentGroup = boughtItems.Count() > 0;
-			WeaponShopItem maxPower = null;
+			WeaponShopItem maxPowerItem = null;
 			if (isSomeBoughtInCurrentGroup)
 			{
-				foreach(WeaponShopItem foo in boughtItems)
+				foreach(WeaponShopItem item in boughtItems)
 				{
-					if (maxPower == null || foo.powerBase > maxPower.powerBase)
-						maxPower = foo;
+					if (maxPowerItem == null || item.powerBase > maxPowerItem.powerBase)
+						maxPowerItem = item;
 				}
 			}
-			int power1 = eqItem != null 
+			int comparePower = eqItem != null 
 				? eqItem.power 
 					: isSomeBoughtInCurrentGroup 
-					? maxPower.power
+					? maxPowerItem.power
 						: this.power;
 			int power_ = this.power;
-			plate.SetPower(true, power_, power1);
+			plate.SetPower(true, power_, comparePower);
 		}
 		else
 		{

@@ -447,7 +447,7 @@ namespace Zenmetor.AssetBundles.Internal
                         }
                     }
 
-                    var isValid = false;
+                    var timedOut = false;
 
                     lock (download.watcherLocker)
                     {
@@ -457,7 +457,7 @@ namespace Zenmetor.AssetBundles.Internal
                         {
                             download.watcherTimeout = -1;
 
-                            isValid = true;
+                            timedOut = true;
                         }
                         else
                         {
@@ -465,7 +465,7 @@ namespace Zenmetor.AssetBundles.Internal
                         }
                     }
 
-                    if (successResponse && !isValid && download.httpWebRequest.HaveResponse)
+                    if (successResponse && !timedOut && download.httpWebRequest.HaveResponse)
                     {
                         if (!Directory.Exists(localDirectory))
                         {
@@ -551,7 +551,7 @@ namespace Zenmetor.AssetBundles.Internal
 
                 download.packetSize = download.httpWebResponseStream.EndRead(asyncResult);
 
-                var isValid = false;
+                var timedOut = false;
 
                 lock (download.watcherLocker)
                 {
@@ -559,7 +559,7 @@ namespace Zenmetor.AssetBundles.Internal
                     {
                         download.watcherTimeout = -1;
 
-                        isValid = true;
+                        timedOut = true;
                     }
                     else
                     {
@@ -567,7 +567,7 @@ namespace Zenmetor.AssetBundles.Internal
                     }
                 }
 
-                if (!isValid)
+                if (!timedOut)
                 {
                     if (download.packetSize > 0)
                     {
