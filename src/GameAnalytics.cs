@@ -169,10 +169,9 @@ public static class GameAnalytics
 	private static string Kontagenize(string s)
 	{
 		string text = string.Empty;
-		string text2 = s;
-		for (int i = 0; i < text2.Length; i++)
+		for (int i = 0; i < s.Length; i++)
 		{
-			char c = text2[i];
+			char c = s[i];
 			text += GameAnalytics.Kontagenize(c);
 		}
 		if (text.Length > 32)
@@ -188,9 +187,7 @@ public static class GameAnalytics
 	/// </summary>
 	private static string KontagenizeIAP(string s)
 	{
-		string text = s;
-		text = text.Replace("com.zenmetor.robocop.", string.Empty);
-		return GameAnalytics.Kontagenize(text);
+		return GameAnalytics.Kontagenize(s.Replace("com.zenmetor.robocop.", string.Empty));
 	}
 	
 	// --------------------------------
@@ -234,8 +231,7 @@ public static class GameAnalytics
 			return 0;
 		}
 		int result = 0;
-		string[] array = Singleton.playerInfo.weapons.EnumerateWeapons();
-		foreach (string weapon in array)
+		foreach (string weapon in Singleton.playerInfo.weapons.EnumerateWeapons())
 		{
 			WeaponShopItem weaponShopItemByWeapon = Singleton.shopData.GetWeaponShopItemByWeapon(weapon);
 			if (weaponShopItemByWeapon != null && result < weaponShopItemByWeapon.upgradedFirepower)
@@ -290,15 +286,15 @@ public static class GameAnalytics
 		{
 			return 0;
 		}
-		int num = 0;
-		foreach (UpgradeTreeData.NodeData allNode in upgradeTreeData.GetAllNodes())
+		int count = 0;
+		foreach (UpgradeTreeData.NodeData node in upgradeTreeData.GetAllNodes())
 		{
-			if (Singleton.playerInfo.upgrades.IsUpgraded(equippedWeapon, allNode))
+			if (Singleton.playerInfo.upgrades.IsUpgraded(equippedWeapon, node))
 			{
-				num++;
+				count++;
 			}
 		}
-		return num;
+		return count;
 	}
 	
 	private static int GetPrimaryWeaponMaxUpgrade()
@@ -318,13 +314,13 @@ public static class GameAnalytics
 		{
 			return 0;
 		}
-		int num = 0;
+		int count = 0;
 		// Counts every node in the tree whether or not it is upgraded.
-		foreach (UpgradeTreeData.NodeData allNode in upgradeTreeData.GetAllNodes())
+		foreach (UpgradeTreeData.NodeData node in upgradeTreeData.GetAllNodes())
 		{
-			num++;
+			count++;
 		}
-		return num;
+		return count;
 	}
 	
 	private static string GetPrimaryWeaponStats()
@@ -345,39 +341,38 @@ public static class GameAnalytics
 			return string.Empty;
 		}
 		UpgradeTreeData.WeaponNodeData summaryWeaponUpgrade = Singleton.playerInfo.upgrades.GetSummaryWeaponUpgrade(equippedWeapon);
-		float num = weaponData.accuracy + summaryWeaponUpgrade.accuracyAdd;
-		float num2 = weaponData.damageToCovers + summaryWeaponUpgrade.damageToCoversAdd;
-		float num3 = weaponData.damageToHumans + summaryWeaponUpgrade.damageToHumansAdd;
-		float num4 = weaponData.damageToRobots + summaryWeaponUpgrade.damageToRobotsAdd;
-		float num5 = (num2 + num3 + num4) / 3f;
+		float accuracy = weaponData.accuracy + summaryWeaponUpgrade.accuracyAdd;
+		float damageToCovers = weaponData.damageToCovers + summaryWeaponUpgrade.damageToCoversAdd;
+		float damageToHumans = weaponData.damageToHumans + summaryWeaponUpgrade.damageToHumansAdd;
+		float damageToRobots = weaponData.damageToRobots + summaryWeaponUpgrade.damageToRobotsAdd;
+		float averageDamage = (damageToCovers + damageToHumans + damageToRobots) / 3f;
 		// Inverse of the cooldown speed. A sum of zero gives infinity, and casting that to int
 		// gives an unspecified value.
-		float num6 = 1f / (weaponData.heatReduceSpeedOverheat + summaryWeaponUpgrade.heatReduceSpeedAdd);
-		float num7 = weaponData.burstNumShots + summaryWeaponUpgrade.burstNumShotsAdd;
+		float coolTime = 1f / (weaponData.heatReduceSpeedOverheat + summaryWeaponUpgrade.heatReduceSpeedAdd);
+		float burstShots = weaponData.burstNumShots + summaryWeaponUpgrade.burstNumShotsAdd;
 		// Burst size multiplies the rate only when it is greater than 1, so a burst of 0 or 1
 		// leaves the rate unchanged.
-		float num8 = (weaponData.rateOfFire + summaryWeaponUpgrade.rateOfFireAdd) * ((!(num7 > 1f)) ? 1f : num7);
+		float effectiveRate = (weaponData.rateOfFire + summaryWeaponUpgrade.rateOfFireAdd) * ((!(burstShots > 1f)) ? 1f : burstShots);
 		string text = string.Empty;
 		float[] array = new float[4]
 		{
-			num,
-			num5,
-			num6,
-			num8
+			accuracy,
+			averageDamage,
+			coolTime,
+			effectiveRate
 		};
-		float[] array2 = array;
-		foreach (float num9 in array2)
+		foreach (float value in array)
 		{
 			if (text.Length != 0)
 			{
 				text += ".";
 			}
-			string text2 = ((int)num9).ToString();
-			while (text2.Length < 3)
+			string part = ((int)value).ToString();
+			while (part.Length < 3)
 			{
-				text2 = "0" + text2;
+				part = "0" + part;
 			}
-			text += text2;
+			text += part;
 		}
 		return text;
 	}
@@ -621,17 +616,17 @@ public static class GameAnalytics
 			GameAnalytics._buffer["hetot"] = Singleton.playerInfo.consumables.GetConsumableCount("medkit").ToString();
 			GameAnalytics._buffer["drtot"] = Singleton.playerInfo.consumables.GetConsumableCount("drone").ToString();
 			GameAnalytics._buffer["retot"] = Singleton.playerInfo.consumables.GetConsumableCount("revive").ToString();
-			int num = 0;
-			int num2 = 0;
-			int num3 = 0;
+			int medkitsUsed = 0;
+			int dronesUsed = 0;
+			int revivesUsed = 0;
 			// TryGetValue sets the out value to 0 when the key is missing, so unused consumables
 			// are reported as "0".
-			Singleton.statistics.globalStatistics.numConsumablesUsed.TryGetValue("medkit", out num);
-			Singleton.statistics.globalStatistics.numConsumablesUsed.TryGetValue("drone", out num2);
-			Singleton.statistics.globalStatistics.numConsumablesUsed.TryGetValue("revive", out num3);
-			GameAnalytics._buffer["hest"] = num.ToString();
-			GameAnalytics._buffer["dron"] = num2.ToString();
-			GameAnalytics._buffer["revu"] = num3.ToString();
+			Singleton.statistics.globalStatistics.numConsumablesUsed.TryGetValue("medkit", out medkitsUsed);
+			Singleton.statistics.globalStatistics.numConsumablesUsed.TryGetValue("drone", out dronesUsed);
+			Singleton.statistics.globalStatistics.numConsumablesUsed.TryGetValue("revive", out revivesUsed);
+			GameAnalytics._buffer["hest"] = medkitsUsed.ToString();
+			GameAnalytics._buffer["dron"] = dronesUsed.ToString();
+			GameAnalytics._buffer["revu"] = revivesUsed.ToString();
 		}
 		else
 		{
@@ -711,8 +706,7 @@ public static class GameAnalytics
 		foreach (KeyValuePair<string, string> item in GameAnalytics._buffer)
 		{
 			text += ((text.Length <= 0) ? string.Empty : "; ");
-			string text2 = text;
-			text = text2 + item.Key + "=\"" + item.Value + "\"";
+			text += item.Key + "=\"" + item.Value + "\"";
 		}
 		UnityEngine.Debug.Log(text);
 	}
@@ -734,29 +728,29 @@ public static class GameAnalytics
 		// Each flag chooses whether a parameter group is written for this event or removed from
 		// the shared buffer. An event name missing from a list makes that group's keys get
 		// deleted, so a new event type has to be added to every list whose data it should carry.
-		bool write = st2 == "HC_SOURCE" || st2 == "HC_SINK" || st2 == "SC_SOURCE" || st2 == "SC_SINK" || st2 == "RP_SOURCE" || st2 == "RP_SINK" || st2 == "MISSION_STARTED" || st2 == "MISSION_FAILED" || st2 == "MISSION_COMPLETED" || st2 == "LEVEL_UP" || st2 == "MISSION_PROGRESSION";
-		bool write2 = st2 == "HC_SOURCE" || st2 == "HC_SINK" || st2 == "SC_SOURCE" || st2 == "SC_SINK" || st2 == "RP_SOURCE" || st2 == "RP_SINK" || st2 == "MBOX_CONTENT";
-		bool write3 = st2 == "MBOX_CONTENT";
-		bool write4 = st2 == "IAP_ADD_CURRENCY_CLICKED" || st2 == "IAP_PURCHASE_CLICKED" || st2 == "IAP_CANCEL_CLICKED" || st2 == "IAP_FAIL" || st2 == "IAP_SUCCESS";
-		bool write5 = st2 == "HC_SOURCE" || st2 == "HC_SINK" || st2 == "SC_SOURCE" || st2 == "SC_SINK" || st2 == "RP_SOURCE" || st2 == "RP_SINK";
-		bool write6 = st2 == "AD_DISPLAY" || st2 == "AD_CLICKED" || st2 == "AD_CONVERSION";
-		bool write7 = st2 == "HC_SOURCE" || st2 == "HC_SINK" || st2 == "SC_SOURCE" || st2 == "SC_SINK" || st2 == "RP_SOURCE" || st2 == "RP_SINK" || st2 == "MISSION_STARTED" || st2 == "MISSION_FAILED" || st2 == "MISSION_COMPLETED";
-		bool write8 = st2 == "TUTORIAL_STEP_COMPLETED" || st2 == "TUTORIAL_COMPLETED" || st2 == "LEVEL_UP";
-		bool write9 = st2 == "PUSH_DISPLAY" || st2 == "PUSH_TOKEN";
+		bool writeWeaponData = st2 == "HC_SOURCE" || st2 == "HC_SINK" || st2 == "SC_SOURCE" || st2 == "SC_SINK" || st2 == "RP_SOURCE" || st2 == "RP_SINK" || st2 == "MISSION_STARTED" || st2 == "MISSION_FAILED" || st2 == "MISSION_COMPLETED" || st2 == "LEVEL_UP" || st2 == "MISSION_PROGRESSION";
+		bool writeUpgrades = st2 == "HC_SOURCE" || st2 == "HC_SINK" || st2 == "SC_SOURCE" || st2 == "SC_SINK" || st2 == "RP_SOURCE" || st2 == "RP_SINK" || st2 == "MBOX_CONTENT";
+		bool writeMysteryBox = st2 == "MBOX_CONTENT";
+		bool writeIAP = st2 == "IAP_ADD_CURRENCY_CLICKED" || st2 == "IAP_PURCHASE_CLICKED" || st2 == "IAP_CANCEL_CLICKED" || st2 == "IAP_FAIL" || st2 == "IAP_SUCCESS";
+		bool writeEconomy = st2 == "HC_SOURCE" || st2 == "HC_SINK" || st2 == "SC_SOURCE" || st2 == "SC_SINK" || st2 == "RP_SOURCE" || st2 == "RP_SINK";
+		bool writeAd = st2 == "AD_DISPLAY" || st2 == "AD_CLICKED" || st2 == "AD_CONVERSION";
+		bool writeIGC = st2 == "HC_SOURCE" || st2 == "HC_SINK" || st2 == "SC_SOURCE" || st2 == "SC_SINK" || st2 == "RP_SOURCE" || st2 == "RP_SINK" || st2 == "MISSION_STARTED" || st2 == "MISSION_FAILED" || st2 == "MISSION_COMPLETED";
+		bool writeProgression = st2 == "TUTORIAL_STEP_COMPLETED" || st2 == "TUTORIAL_COMPLETED" || st2 == "LEVEL_UP";
+		bool writePush = st2 == "PUSH_DISPLAY" || st2 == "PUSH_TOKEN";
 		
 		// The standard block is written with GetAnalyticsLevel() again, not with the clamped
 		// level, so the "level" field in the data JSON is not clamped and can differ from the "l"
 		// parameter.
 		BufferStandartDataParameters(GetAnalyticsLevel());
-		BufferCustomWeaponDataParameters(write);
-		BufferCustomUpgradesParameters(write2);
-		BufferMysteryBoxDataParameters(write3);
-		BufferIAPDataParameters(write4);
-		BufferEconomyDataParameters(write5);
-		BufferAdDataParameters(write6);
-		BufferIGCDataParameters(write7);
-		BufferProgressionDataParameters(write8);
-		BufferPushDataParameters(write9);
+		BufferCustomWeaponDataParameters(writeWeaponData);
+		BufferCustomUpgradesParameters(writeUpgrades);
+		BufferMysteryBoxDataParameters(writeMysteryBox);
+		BufferIAPDataParameters(writeIAP);
+		BufferEconomyDataParameters(writeEconomy);
+		BufferAdDataParameters(writeAd);
+		BufferIGCDataParameters(writeIGC);
+		BufferProgressionDataParameters(writeProgression);
+		BufferPushDataParameters(writePush);
 		// Compaction must run after all groups are written. Empty values such as unset IAP, ad or
 		// push fields are dropped rather than sent as "".
 		CompactBuffer();
@@ -842,8 +836,7 @@ public static class GameAnalytics
 		string text = "Unknown";
 		if (Singleton.Exists())
 		{
-			List<BaseHomeScreen> list = Util.FindChildrenWithComponent<BaseHomeScreen>(Singleton.nui.gameObject);
-			foreach (BaseHomeScreen item in list)
+			foreach (BaseHomeScreen item in Util.FindChildrenWithComponent<BaseHomeScreen>(Singleton.nui.gameObject))
 			{
 				if (item.gameObject.activeSelf)
 				{
@@ -1074,15 +1067,15 @@ public static class GameAnalytics
 		{
 			return;
 		}
-		int num = (int)tutorialStep;
-		if (Singleton.playerInfo.statistics.globalStatistics.lastTutorialStepId < num)
+		int stepId = (int)tutorialStep;
+		if (Singleton.playerInfo.statistics.globalStatistics.lastTutorialStepId < stepId)
 		{
 			// The step id is saved before logging so that BufferProgressionDataParameters reports
 			// this step.
-			Singleton.playerInfo.statistics.globalStatistics.lastTutorialStepId = num;
+			Singleton.playerInfo.statistics.globalStatistics.lastTutorialStepId = stepId;
 			// Step ids are zero-based and reported one-based; for example, step 4 is logged as
 			// "5_<StepName>" with level 5.
-			GameAnalytics.Log(GameAnalytics.Kontagenize((num + 1) + "_" + tutorialStep), "PROG", "TUTORIAL_STEP_COMPLETED", string.Empty, num + 1, 0);
+			GameAnalytics.Log(GameAnalytics.Kontagenize((stepId + 1) + "_" + tutorialStep), "PROG", "TUTORIAL_STEP_COMPLETED", string.Empty, stepId + 1, 0);
 			if (tutorialStep == Tutorial.Step.Completed)
 			{
 				string text = "tutorial_completed";
