@@ -91,13 +91,13 @@ public class DailyHuntPopup : NUIPopup
             this.PriceHardPrevLabel.text = UIUtil.FormatCurrencyString(weapon.basePrice, weapon.currency, true);
             // With a zero discount the prices are still filled in, but the sale strike-through
             // block stays hidden.
-            this.SaleBlock.SetActive((double)discount > 0.0);
+            this.SaleBlock.SetActive(discount > 0f);
         }
     }
 
     public void SetPower(int power)
     {
-        this.PowerLabel.text = Zenmetor.Localization.Strings.GetStringFormat("POWER: {0}", UIUtil.FpSymbol + (object)power);
+        this.PowerLabel.text = Zenmetor.Localization.Strings.GetStringFormat("POWER: {0}", UIUtil.FpSymbol + power);
     }
 
     public void SetTier(int tier)

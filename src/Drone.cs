@@ -488,7 +488,7 @@ public class Drone : Character, IShooter
             var normal = Vector3.up;
             // Dividing by 6 and clamping to [-1, 1] limits the tilt. The 1.5 factor below then
             // puts the body up to about 56 degrees off vertical.
-            var acceleration = Util.ZeroY(direction).normalized * Mathf.Clamp((float)accelerations.Average() / 6 / 1, -1, 1);
+            var acceleration = Util.ZeroY(direction).normalized * Mathf.Clamp(accelerations.Average() / 6 / 1, -1, 1);
             Debug.DrawRay(transform.position, acceleration, Color.magenta);
             normal += 1.5f * acceleration;
             

@@ -361,11 +361,11 @@ public class Hive : MonoBehaviourExt
 
                 bool dronesDoFound = false;
                 // 1. Search for already created drone spawn
-                if (isInformant && pendingSpawns.Any(s => s is EnemyDroneSpawn && !droneSpawnsUsage.ContainsKey((DroneSpawn)(s as EnemyDroneSpawn))))
+                if (isInformant && pendingSpawns.Any(s => s is EnemyDroneSpawn && !droneSpawnsUsage.ContainsKey(s as EnemyDroneSpawn)))
                 {
                     // Enemy drone spawns already holding a drone are skipped. They become usable
                     // again only through FreeDroneSpawn.
-                    pendingSpawns = pendingSpawns.Where(s => s is EnemyDroneSpawn && !droneSpawnsUsage.ContainsKey((DroneSpawn)(s as EnemyDroneSpawn)));
+                    pendingSpawns = pendingSpawns.Where(s => s is EnemyDroneSpawn && !droneSpawnsUsage.ContainsKey(s as EnemyDroneSpawn));
                     dronesDoFound = true;
                 }
                 else if (!isInformant && pendingSpawns.Any(s => s is PlayerDroneSpawn))

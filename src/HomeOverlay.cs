@@ -248,7 +248,7 @@ public class HomeOverlay : NUIWindow
 	protected override void OnLayout()
 	{
         float containerWidth = UIUtil.ScreenWidth();
-        float barAreaWidth = (float)containerWidth - 2 * sideMargin;
+        float barAreaWidth = containerWidth - 2 * sideMargin;
         float buttonViewWidth = barAreaWidth - xpBarRightMargin - xpBarLeftMargin;
         _xpBar.SetWidth(buttonViewWidth);
 		_xpBar.transform.SetLocalX(-0.5f * barAreaWidth + xpBarLeftMargin);

@@ -133,7 +133,7 @@ public class HomeScreen : BaseHomeScreen {
 
             if (!string.IsNullOrEmpty(badgeNumber) && _moreGamesBadge != null) {
                 _moreGamesBadge.SetActive(true);
-                _moreGamesBadgeLabel.text = badgeNumber.ToString();
+                _moreGamesBadgeLabel.text = badgeNumber;
             } else if (_moreGamesBadge != null) {
                 _moreGamesBadge.SetActive(false);
             }

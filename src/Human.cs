@@ -886,7 +886,7 @@ public class Human : Character, IShooter
     preThrownProjectile.transform.localPosition = Vector3.zero;
 
     // fake it
-    (preThrownProjectile.GetComponent<AbstractProjectile>() as AbstractProjectile).enabled = false;
+    preThrownProjectile.GetComponent<AbstractProjectile>().enabled = false;
     preThrownProjectile.rigidbody.isKinematic = true;
     preThrownProjectile.AddComponent<MotionCapture>();
 

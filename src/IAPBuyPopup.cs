@@ -13,8 +13,8 @@ public class IAPBuyPopup : NUIPopup
         UILabel uiLabel = this.AttachLabel(80f);
         uiLabel.text = Zenmetor.Localization.Strings.GetString("Please wait...");
         // Z-order -1 keeps the label in front of the popup background.
-        this.LayoutAbsolute((IMGUILayoutElement) uiLabel, UIAnchorCustom.Side.Center, 0.0f, 0.0f, null);
-        this.SetZOrder((IMGUILayoutElement) uiLabel, -1);
+        this.LayoutAbsolute(uiLabel, UIAnchorCustom.Side.Center, 0.0f, 0.0f, null);
+        this.SetZOrder(uiLabel, -1);
         base.OnActivate();
     }
 

@@ -45,7 +45,7 @@ public class LevelUpPopup : NUIPopup
     {
         get
         {
-            return (UIBaseButton)this._okButton;
+            return this._okButton;
         }
     }
 
@@ -61,7 +61,7 @@ public class LevelUpPopup : NUIPopup
     {
         this._okButton.SetText(Zenmetor.Localization.Strings.GetString("CLAIM REWARD"));
         // Claim starts the fly-away animation instead of closing at once.
-        this._okButton.onClick = (Action)(() => this.StartCoroutine(this.DelayedClose()));
+        this._okButton.onClick = () => this.StartCoroutine(this.DelayedClose());
     }
 
     protected override void OnActivate()
@@ -78,7 +78,7 @@ public class LevelUpPopup : NUIPopup
     private IEnumerator LevelUpAnimation()
     {
         while (this._animation.isPlaying)
-            yield return (object)new WaitForEndOfFrame();
+            yield return new WaitForEndOfFrame();
         this._okButton.gameObject.SetActive(true);
     }
 
@@ -115,7 +115,7 @@ public class LevelUpPopup : NUIPopup
         this._rewardLabel.gameObject.AddComponent<UIAnimationScaleAbsolute>().Setup((Vector2)this._rewardLabel.cachedTransform.localScale, (Vector2)hcLabelSource.cachedTransform.localScale, 0.0f, 0.6f, Interpolators.EasingType.Linear).delayBeforeStart = flyAwayDelay;
         UIAnimationUtil.PlayAllUIAnimations(this._rewardLabel);
         while (moveAnim.isPlaying)
-            yield return (object)new WaitForEndOfFrame();
+            yield return new WaitForEndOfFrame();
         Singleton.playerInfo.stats.ResolveLevelUp();
         this.Close();
     }

@@ -53,18 +53,18 @@ public class MGMCodePopup : BasePopup
         Util.SetLocalY(this.transform, 91f);
         UIUtil.SetSize((IMGUILayoutElement)this._background, 1100f, 600f);
         UILabel label = this.AttachLabel(46, 900);
-        this.SetZOrder((IMGUILayoutElement)label, -1);
-        this.LayoutAbsolute((IMGUILayoutElement)label, UIAnchorCustom.Side.Top, 0.0f, -100f, (IMGUILayoutElement)this._background);
+        this.SetZOrder(label, -1);
+        this.LayoutAbsolute(label, UIAnchorCustom.Side.Top, 0.0f, -100f, this._background);
         label.text = Zenmetor.Localization.Strings.GetString("ENTER THE PROMO CODE");
         this._input = this.AttachPrefab<UIInput>("InputText", this.transform);
-        this.SetZOrder((IMGUILayoutElement)this._input, -2);
-        this.LayoutAbsolute((IMGUILayoutElement)this._input, UIAnchorCustom.Side.Top, 0.0f, -250f, (IMGUILayoutElement)this._background);
+        this.SetZOrder(this._input, -2);
+        this.LayoutAbsolute(this._input, UIAnchorCustom.Side.Top, 0.0f, -250f, this._background);
         this._input.validator = new UIInput.Validator(this.InputValidator);
         // Focuses the input at once so typing can start without a tap.
         this._input.selected = true;
         UISimpleButton buttonCheck = this.AttachPrefab<UISimpleButton>("PopupButton", this.transform);
-        this.SetZOrder((IMGUILayoutElement)buttonCheck, -1);
-        this.LayoutAbsolute((IMGUILayoutElement)buttonCheck, UIAnchorCustom.Side.Bottom, 0.0f, 150f, (IMGUILayoutElement)this._background);
+        this.SetZOrder(buttonCheck, -1);
+        this.LayoutAbsolute(buttonCheck, UIAnchorCustom.Side.Bottom, 0.0f, 150f, this._background);
         buttonCheck.onClick = new Action(this.CheckEnterCode);
         buttonCheck.SetText(Zenmetor.Localization.Strings.GetString("ENTER"));
         this._allCodes = Singleton.data.mgmCodes.codes;
@@ -87,12 +87,12 @@ public class MGMCodePopup : BasePopup
         // matching.
         this._input.text = this._input.text.ToUpper();
         bool isNewValidCode = false;
-        MGMCode mgmCode = (MGMCode)null;
+        MGMCode mgmCode = null;
         // Empty input or a missing code list counts as a wrong code.
         if (this._allCodes != null && !(this._input.text == string.Empty))
         {
             // Matching ignores case on both sides. If ids repeat, the first listed code wins.
-            mgmCode = this._allCodes.Find((Predicate<MGMCode>)(code => code.id.ToUpper() == this._input.text));
+            mgmCode = this._allCodes.Find(code => code.id.ToUpper() == this._input.text);
             // Redeemed codes are stored by upper-case id. A code already redeemed gets the same
             // message as a wrong one.
             if (mgmCode != null && !Singleton.playerInfo.mgmCodes.HasCode(mgmCode.id.ToUpper()))

@@ -16,7 +16,7 @@ public class NotEnoughEnergyPopup : InfoPopup
 
 	public static NotEnoughEnergyPopup Open()
 	{
-		return NUIWindow.Open<NotEnoughEnergyPopup>((string)null);
+		return NUIWindow.Open<NotEnoughEnergyPopup>(null);
 	}
 
 	protected override void OnActivate()

@@ -58,7 +58,7 @@ public class ShopModelCamera : MonoBehaviour
     // An empty path still clears the view and turns rotation off, but loads nothing.
     if(resourcePath != string.Empty)
     {
-      GameObject weaponPrefab = (GameObject)Util.CreateGameObject(resourcePath);
+      GameObject weaponPrefab = Util.CreateGameObject(resourcePath);
 
       foreach(var r in weaponPrefab.GetComponentsInChildren<MeshRenderer>(true))
       {
@@ -166,7 +166,7 @@ public class ShopModelCamera : MonoBehaviour
 
     if(data != null)
     {
-      GameObject weaponPrefab = (GameObject)Util.CreateGameObjectFromResourcesOrBundles("Assets/Weapons/Models/Bundles", data.modelPath);
+      GameObject weaponPrefab = Util.CreateGameObjectFromResourcesOrBundles("Assets/Weapons/Models/Bundles", data.modelPath);
 
       foreach(var r in weaponPrefab.GetComponentsInChildren<MeshRenderer>(true))
       {

@@ -444,7 +444,7 @@ public sealed class ShopScreen : BaseHomeScreen
 		SetModel((WeaponData)null);
 		SetNameText(null);
 		SetTitleText(null);
-		SetDescription((string)null);
+		SetDescription(null);
 		SetMysteryBoxContent(false, null);
 		SetPackContent(false, null);
 		SetPower(null);

@@ -160,10 +160,10 @@ public class Tutorial : MonoBehaviour
     {
         get
         {
-            if (_tip == null || (_tip as TutorialTip).isActivated == false) {
+            if (_tip == null || _tip.isActivated == false) {
                 _tip = TutorialTip.Create();
             }
-            return _tip as TutorialTip;
+            return _tip;
         }
     }
 

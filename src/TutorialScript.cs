@@ -32,7 +32,7 @@ public abstract class TutorialScript : MonoBehaviour
         T script = null;
         if (!_isFinished) {
             Tutorial.aimingTipEnabled = true;
-            script = gameObject.AddComponent<T>() as T;
+            script = gameObject.AddComponent<T>();
         }
         Finish();
         return script;

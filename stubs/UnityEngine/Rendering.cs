@@ -106,7 +106,7 @@ namespace UnityEngine
         {
             var m = shared[i];
             if (m == null || m.owner == this) return m;
-            var copy = (Material)Instantiate(m);
+            var copy = Instantiate(m);
             copy.name = m.name + " (Instance)";
             copy.owner = this;
             return shared[i] = copy;
