@@ -687,8 +687,7 @@ public class Drone : Character, IShooter
             Quaternion cYawFrom = Quaternion.Euler(0, cYawLimits.x, 0);
             Quaternion cYawTo = Quaternion.Euler(0, cYawLimits.y, 0);
             Quaternion rYawFrom = inRef * Quaternion.Inverse(cYawFrom);
-            Vector3 ee = rYawFrom.eulerAngles;
-            if (Util.NormAngle(ee.y) < 0)
+            if (Util.NormAngle(rYawFrom.eulerAngles.y) < 0)
                 return false;
             Quaternion rYawTo = inRef * Quaternion.Inverse(cYawTo);
             if (Util.NormAngle(rYawTo.eulerAngles.y) > 0)

@@ -31,8 +31,7 @@ public class FPSMemStoreWeb : FPSMemStoreAbstract
 
     WebClient CreateWebClient()
     {
-        var webClient = new WebClient();
-        return webClient;
+        return new WebClient();
     }
 
     NameValueCollection CreateParams(FPSMemRecord record)

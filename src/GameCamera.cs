@@ -289,8 +289,7 @@ public class GameCamera : MonoBehaviourExt
 			}
 			else
 			{
-				float h = baseHeight.GetValue(_characterState) * (1+_characterRelativeMoveSpeed*heightFromSpeedCoeff.GetValue(_characterState));
-				return h;
+				return baseHeight.GetValue(_characterState) * (1+_characterRelativeMoveSpeed*heightFromSpeedCoeff.GetValue(_characterState));
 			}
 		}
 	}

@@ -262,8 +262,7 @@ public class Hive : MonoBehaviourExt
         if (_coversCache.Count == 0 && gainedExistStatus)
             return null;
 
-        EnemyCover result = Util.RandomFrom(_coversCache);
-        return result;
+        return Util.RandomFrom(_coversCache);
     }
     static int AutoTier()
     {
@@ -462,8 +461,7 @@ public class Hive : MonoBehaviourExt
             data = data
         };
 
-        GameObject ret = SubSpawn(info, parent, pos.transform.position, pos.transform.rotation);
-        return ret;
+        return SubSpawn(info, parent, pos.transform.position, pos.transform.rotation);
     }
     public GameObject SpawnPlayerDrone(string droneDataId, PlayerDroneSpawn spawn, GameObject parent)
     {
@@ -476,8 +474,7 @@ public class Hive : MonoBehaviourExt
             data = data, spawn = spawn
         };
 
-        var ret = SubSpawn(info, parent, spawn.transform.position, spawn.transform.rotation);
-        return ret;
+        return SubSpawn(info, parent, spawn.transform.position, spawn.transform.rotation);
     }
 
     [NonSerialized]

@@ -157,8 +157,7 @@ public class MysteryBoxPopup : NUIPopup
 	
 	private MysteryBoxItem GetWinningMysteryBoxItem()
 	{
-		var item = _mysteryBoxItems[GetDroppedItemIndex()];
-		return item;
+		return _mysteryBoxItems[GetDroppedItemIndex()];
 	}
 	
 	/// <summary>

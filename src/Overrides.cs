@@ -164,9 +164,7 @@ public class ShopOverrideFull : LocaledTimedOverride<ShopConfig> {
 
   XmlSerializer serializer = new XmlSerializer(typeof(ShopOverrideFull), overrides);
 
-  ShopOverrideFull result = (ShopOverrideFull)serializer.Deserialize(stream);
-
-  return result;
+  return (ShopOverrideFull)serializer.Deserialize(stream);
  }
 
  /// <summary>

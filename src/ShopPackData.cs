@@ -16,9 +16,8 @@ public class ShopPackData : BaseData
 
 	public static List<ShopPackData> GetPackById(string pack)
 	{
-		var items = Singleton.data.ftbPacks.Values
-			.Where(b => b.pack == pack);
-		return items.ToList();
+		return Singleton.data.ftbPacks.Values
+			.Where(b => b.pack == pack).ToList();
 	}
 
 	public static void GivePackItem(ShopPackData item)

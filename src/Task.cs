@@ -170,7 +170,7 @@ public class Task : MonoBehaviourExt {
 		// Hint arrow
 		if(type == Type.GetItem || type == Type.GotoArea && _target.GetComponent<GotoArea>() && _target.GetComponent<GotoArea>().showArrow) {
 			var target = Util.FindCustomChild(_target, n => n.name.StartsWith("Item_")) ?? _target;
-			var lassoTableArrow = HintArrow.Create(target);
+			HintArrow.Create(target);
 		}
 		// The arrow is looked up after creation, so it also picks up one that was already placed
 		// as a child.

@@ -138,8 +138,7 @@ public class Tutorial : MonoBehaviour
             _tutorialScriptsObject = new GameObject("$TutorialScripts");
         }
 
-        T book = _tutorialScriptsObject.AddComponent<T>();
-        return book;
+        return _tutorialScriptsObject.AddComponent<T>();
     }
 
     public void Finish()

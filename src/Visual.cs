@@ -422,8 +422,7 @@ public class Visual : MonoBehaviourExt
 			Vector3 offset = barrel.right * -0.0125f + barrel.forward * -0.0125f;
 			Vector3 from = barrel.position + offset;
 			Vector3 from2 = barrel.position - barrel.up * (barrel.position - to).magnitude;
-			Vector3 to2 = to;
-			Vector3 to3 = from2 * (1 - intensity) + to2 * intensity;
+			Vector3 to3 = from2 * (1 - intensity) + to * intensity;
 			
 		
 			laser.renderer.SetVertexCount(2);

@@ -227,8 +227,7 @@ public class WeaponShopItem : CommonShopItem
 					: isSomeBoughtInCurrentGroup 
 					? maxPowerItem.power
 						: this.power;
-			int power_ = this.power;
-			plate.SetPower(true, power_, comparePower);
+			plate.SetPower(true, this.power, comparePower);
 		}
 		else
 		{
