@@ -308,7 +308,7 @@ public class Data : MonoBehaviourExt
         {
             // Each breakthrough node adds a flat 2 health: 10 stat bonus with 3 weapon and 2 suit
             // nodes gives 10 + 5 * 2 = 20.
-            return healthUpgradesTotalBonus + (weaponsBTNodesCount + suitBTNodesCount) * 2f;
+            return healthUpgradesTotalBonus + (weaponsBTNodesCount + suitBTNodesCount) * UpgradeTreeData.BreakThroughHPBonus;
         }
     }
 

@@ -128,7 +128,7 @@ public class Firearm : Weapon {
             trigApproximate = Mathf.PI;
         else
             // The angle itself is acos of trigApproximate
-            trigApproximate = 57.29578f * Mathf.Acos(trigApproximate); // Mathf.Rad2Deg = 57.29578f
+            trigApproximate = Mathf.Rad2Deg * Mathf.Acos(trigApproximate);
 
         // Check out if a normal is collinear to the pivot
         Vector3 cross = Vector3.Cross(v1, v2);

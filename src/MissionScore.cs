@@ -102,7 +102,7 @@ public class MissionScore : MonoBehaviour {
 				if(bot.IsScanned()) {
 					Score(Zenmetor.Localization.Strings.GetString("informant captured"), victim.data.score + captureInformant, informantXp, informantSc, informantTime);
                 } else {
-                    Score(Zenmetor.Localization.Strings.GetString("informant wasted"), 0f);
+                    Score(Zenmetor.Localization.Strings.GetString("informant wasted"), loseInformant);
                 }
 			} else {
 				Score(Zenmetor.Localization.Strings.GetString("enemy neutralized"), victim.data.score);

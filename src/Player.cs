@@ -976,7 +976,7 @@ public class Player : Human
         _defenseField.renderer.material = _defenseFieldMaterial;
         _defenseFieldMaterial.SetFloat("_Strength", 0.0f);
         _defenseFieldMaterial.SetFloat("_Thickness", 0.0f);
-        _defenseFieldMaterial.SetFloat("_Offset", fireDelaySec);
+        _defenseFieldMaterial.SetFloat("_Offset", 0.01f);
 
         Singleton.nui.hud.isChangeCoverLeftButtonVisible = false;
         Singleton.nui.hud.isChangeCoverRightButtonVisible = false;

@@ -228,7 +228,7 @@ public class UpgradeTreeNodePlateBreakthrough : UpgradeTreeNodePlate
             if (_upgrade.hasAwardedHP) {
                 var popup = InfoPopup.Open();
                 popup.Init(Strings.GetString("Hooray!"), 
-                           Strings.GetStringFormat("You've been awarded +{0} HP.", 2f));
+                           Strings.GetStringFormat("You've been awarded +{0} HP.", UpgradeTreeData.BreakThroughHPBonus));
                 popup.closeButtonEnabled = true;
                 popup.AddButton(Strings.GetString("OK"), UIMainButton.Style.Positive, null);
             }

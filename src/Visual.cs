@@ -387,7 +387,7 @@ public class Visual : MonoBehaviourExt
 		Laser	laser = new Laser();
 
         // The colour is scaled by 1.5 here, so white gets channels above 1.
-        laser.color = color * CCFactorPower;
+        laser.color = color * 1.5f;
 		GameObject obj = Resources.Load("LaserSight") as GameObject;
 		obj = Instantiate(obj) as GameObject;
 		Util.SetParent(obj, parent);

@@ -380,7 +380,7 @@ public class WeaponShopItem : CommonShopItem
 	public static int GetAccuracy(float accuracy) {
 		// Maps spread 0 to 3.3 onto 100 down to 0, and values outside that range are clamped.
 		// Example: 1.1 gives round((1 - 1/3) * 100) = 67.
-		return Mathf.RoundToInt((1 - Mathf.Clamp01(accuracy / 3.3f)) * 100);}
+		return Mathf.RoundToInt((1 - Mathf.Clamp01(accuracy / ShopData.maxWeaponAccuracy)) * 100);}
 
 	public float accuracyBase { get { return GetAccuracy( GetWeaponData().accuracyBase); }}
 
