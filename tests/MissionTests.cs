@@ -115,7 +115,7 @@ public class MissionTests
         Assert.True(Singleton.playerInfo.missions.IsMissionCompleted("story1"));
     }
 
-    // The first commit's MissionReward pays a failure a third of the tier's cheapest training soft
+    // MissionReward pays a failure a third of the tier's cheapest training soft
     // currency reward (training1: 300), and no XP nor research points. The player who does not
     // fight back falls to the enemies' shots; a first wave of five seconds runs out of time.
     [Theory]

@@ -1,4 +1,4 @@
-// Stand-in for the engine's Vector4: a 4-component vector (shader parameters, clip ranges) with conversions to and from Vector3.
+// Stand-in for the engine's Vector4: a 4-component vector (shader parameters, clip ranges) with a conversion to Vector3.
 using System;
 using System.Globalization;
 
