@@ -128,23 +128,23 @@ public class Task : MonoBehaviourExt {
 		_target = null;
 		// Kinds are tested in this order, and the first match wins. A task with both GetItem and
 		// KillEnemies children is treated as GetItem.
-		if((_target = _target = Util.QuickFindChild(this, "GetItem")) != null) {
+		if((_target = Util.QuickFindChild(this, "GetItem")) != null) {
 			type = Type.GetItem;
-		} else if((_target = _target = Util.QuickFindChild(this, "ActivateItem")) != null) {
+		} else if((_target = Util.QuickFindChild(this, "ActivateItem")) != null) {
 			type = Type.ActivateItem;
-		} else if((_target = _target = Util.QuickFindChild(this, "GotoArea")) != null) {
+		} else if((_target = Util.QuickFindChild(this, "GotoArea")) != null) {
 			type = Type.GotoArea;
-		} else if((_target = _target = Util.QuickFindChild(this, "KillAmount")) != null) {
+		} else if((_target = Util.QuickFindChild(this, "KillAmount")) != null) {
 			type = Type.KillAmount;
-		} else if((_target = _target = Util.QuickFindChild(this, "KillQuantity")) != null) {
+		} else if((_target = Util.QuickFindChild(this, "KillQuantity")) != null) {
 			type = Type.KillQuantity;
-		} else if((_target = _target = Util.QuickFindChild(this, "KillEnemies")) != null) {
+		} else if((_target = Util.QuickFindChild(this, "KillEnemies")) != null) {
 			type = Type.KillEnemies;
-		} else if((_target = _target = Util.QuickFindChild(this, "CutScene")) != null) {
+		} else if((_target = Util.QuickFindChild(this, "CutScene")) != null) {
 			type = Type.CutScene;
 			// A cutscene keeps no target, so code that reads _target must not assume one here.
 			_target = null;
-		} else if((_target = _target = Util.FindChildWithComponent<KillBoss>(this)) != null) {
+		} else if((_target = Util.FindChildWithComponent<KillBoss>(this)) != null) {
 			type = Type.KillBoss;
 		} else if((_target = Util.FindChildWithComponent<WaitForAction>(this)) != null) {
 			type = Type.WaitForAction;

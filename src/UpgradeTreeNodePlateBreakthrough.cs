@@ -43,9 +43,9 @@ public class UpgradeTreeNodePlateBreakthrough : UpgradeTreeNodePlate
 	
 	private UIAnimationShaderBTFill _lockFailAnim;
 	
-	public override void Init(UpgradeTreeData.NodeData node_, string weapon, UpgradeNodesSettings settings)
+	public override void Init(UpgradeTreeData.NodeData node_, string entity, UpgradeNodesSettings settings)
 	{
-		base.Init(node_, weapon, settings);
+		base.Init(node_, entity, settings);
 		_flyDeltaLabel.text = string.Empty;
 		_flyDeltaLabel.gameObject.SetActive(false);
 	}

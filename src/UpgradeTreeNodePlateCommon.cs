@@ -52,9 +52,9 @@ public class UpgradeTreeNodePlateCommon : UpgradeTreeNodePlate
 		}
 	}
 
-	public override void Init(UpgradeTreeData.NodeData node_, string weapon, UpgradeNodesSettings settings)
+	public override void Init(UpgradeTreeData.NodeData node_, string entity, UpgradeNodesSettings settings)
 	{
-		base.Init(node_, weapon, settings);
+		base.Init(node_, entity, settings);
 
 		_needRemoveObjects = new List<GameObject>();
 		if(isSuitUnlock)
@@ -73,14 +73,14 @@ public class UpgradeTreeNodePlateCommon : UpgradeTreeNodePlate
 			{
 				_iconSuit.SetTexture(
                             Util.LoadFromResourcesOrBundles<Texture>("Assets/UI/Shop/Textures/Bundles", 
-                                    Singleton.shopData.GetCostumeShopItemByCostume(weapon).image));
+                                    Singleton.shopData.GetCostumeShopItemByCostume(entity).image));
 				_iconSuit.SetSize(205, 205);
 			}
 			else
 			{
                 _iconSuit.SetTexture(
                           Util.LoadFromResourcesOrBundles<Texture>("Assets/UI/Shop/Textures/Bundles", 
-                                  Singleton.shopData.GetWeaponShopItemByWeapon(weapon).image));
+                                  Singleton.shopData.GetWeaponShopItemByWeapon(entity).image));
 				_iconSuit.SetSize(150, 150);
 			}
 		}
