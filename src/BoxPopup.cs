@@ -71,7 +71,7 @@ public class BoxPopup : NUIPopup
 					_textLabel.text = string.Empty;
 					// Teases the first valuable item in the box the player does not already own as
 					// a weapon.
-					BoxData Valuable = BoxData.AllInBox(boxName).Where(b => b.IsValuable()).Where(b => !Singleton.playerInfo.weapons.HasWeapon(Singleton.shopData.GetShopWeaponWeapon(b.GetItem()))).FirstOrDefault();
+					BoxData Valuable = BoxData.AllInBox(boxName).Where(b => b.IsValuable()).FirstOrDefault();
 					if(Valuable!=null) {
 						_textLabel.text += Zenmetor.Localization.Strings.GetStringFormat("You can get {0}", Valuable.GetItemName());
 					}

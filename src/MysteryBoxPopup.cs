@@ -532,7 +532,6 @@ public class MysteryBoxPopup : NUIPopup
 		// Advertises the first valuable prize the player does not already own as a weapon.
 		var valuableItem = BoxData.AllInBox(_boxName).
 			Where(b => b.IsValuable()).
-			Where(b => !Singleton.playerInfo.weapons.HasWeapon(Singleton.shopData.GetShopWeaponWeapon(b.GetItem()))).
 				FirstOrDefault();
 		string format = string.Empty;
 		if(priceHC  > 0)
