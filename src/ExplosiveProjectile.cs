@@ -90,15 +90,14 @@ public class ExplosiveProjectile : GuidedProjectile
 			normal = (normal + Vector3.up).normalized;
 			Quaternion rotation = Quaternion.LookRotation(normal);
 			GameObject expl = Instantiate(EffectPrefab, transform.position, rotation) as GameObject;
-			TrailRenderer tr = GetComponent<TrailRenderer>();
-			// Destruction waits the trail's time so the trail can fade out.
-			if (tr)
-				Destroy(gameObject, tr.time);
-			else
-				Destroy(gameObject);
-			
 			Destroy(expl.gameObject, 5);
 		}
+		TrailRenderer tr = GetComponent<TrailRenderer>();
+		// Destruction waits the trail's time so the trail can fade out.
+		if (tr)
+			Destroy(gameObject, tr.time);
+		else
+			Destroy(gameObject);
 		
 		// NB: do it AFTER visuals triggered
 		Util.ExplosionDealsDamage(MaxDamage, MinDamage, DamageRandomness, transform.position, ActionRadius, ActionInnerRadius, Source, Consumable, MaxImpulse, c => true, null);

@@ -196,8 +196,8 @@ public class WeaponShopItem : CommonShopItem
 		plate.tempBlock.SetActive ((isTwoHanded || isExperimental) && !IsOnSale() );
 		
 		plate.tempLabel.text = isExperimental
-			? Strings.GetString ("ALL TIERS")
-			: Strings.GetString("EXPERIMENTAL");
+			? Strings.GetString("EXPERIMENTAL")
+			: Strings.GetString ("ALL TIERS");
 
 		plate.UpdateColor (isExperimental);
 

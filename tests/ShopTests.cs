@@ -39,6 +39,7 @@ public class ShopTests
 
         Tap(Window<HomeScreen>().transform.Find("Buttons/WeaponsButton"));
         Tap(Window<ShopScreen>().GetComponentsInChildren<WeaponTypePlate>().Single(p => p.GetWeaponType() == WeaponData.Type.Shotgun));
+        Assert.True(Shows(Window<ShopScreen>(), "ALL TIERS"));
         TapButton(Window<ShopScreen>(), UIUtil.FormatScCurrencyString(mauler.price, true));
 
         Assert.Equal(soft - mauler.price, stats.softCurrency);
